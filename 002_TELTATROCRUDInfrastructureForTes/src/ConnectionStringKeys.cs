@@ -1,0 +1,12 @@
+namespace TELTATRO.CRUD.InfrastructureForTests
+{
+    public class ConnectionStringKeys
+    {
+        public const string ColumnSpecificationsKey = "Columns";
+
+        public const string ItemsKey = "Items";
+
+        public const string DataListNameKey = "DataListName";
+
+    }
+}

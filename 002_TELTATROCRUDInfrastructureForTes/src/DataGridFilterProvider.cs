@@ -1,0 +1,7 @@
+namespace TELTATRO.CRUD.InfrastructureForTests
+{
+    public class DataGridFilterProvider
+    {
+        public string? FriendlyID { get; set; }
+    }
+}

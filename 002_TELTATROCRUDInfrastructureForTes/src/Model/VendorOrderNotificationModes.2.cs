@@ -1,0 +1,8 @@
+namespace TELTATRO.CRUD.InfrastructureForTests.Model;
+
+public enum VendorOrderNotificationModes
+{
+    Off,
+    ByVendorOrder,
+    ByLocation
+}

@@ -1,0 +1,18 @@
+namespace TELTATRO.CRUD.SQL
+{
+    public class ParameterSpecification
+    {
+        public string ColumnName { get; }
+        public object Value { get; }
+        public string DataTypeDeclaration { get; }
+        public int ExpressionNumber { get; }
+
+        public ParameterSpecification(string columnName, object value, string dataTypeDeclaration, int expressionNumber)
+        {
+            ColumnName = columnName;
+            Value = value;
+            DataTypeDeclaration = dataTypeDeclaration;
+            ExpressionNumber = expressionNumber;
+        }
+    }
+}

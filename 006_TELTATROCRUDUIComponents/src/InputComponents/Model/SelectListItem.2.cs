@@ -1,0 +1,10 @@
+namespace TELTATRO.CRUD.UI.Components.InputComponents.Model
+{
+    public class SelectListItem
+    {
+        public string ID { get; set; }
+        public string FriendlyID { get; set; }
+        public string Text { get; set; }
+        public bool Selected { get; set; }
+    }
+}

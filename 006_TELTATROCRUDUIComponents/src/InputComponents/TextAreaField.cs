@@ -1,0 +1,69 @@
+using TELTATRO.CRUD.UI.Components.InputComponents.Model;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace TELTATRO.CRUD.UI.Components.InputComponents
+{
+    public class TextAreaField : InputFieldBase<object>
+    {
+        [Parameter]
+        public int? Rows { get; set; }
+
+        [Parameter]
+        public decimal? MaxLength { get; set; }
+
+        [Parameter]
+        public bool IsReadonly { get; set; }
+
+        [Parameter]
+        public string Placeholder { get; set; }
+
+        [Parameter]
+        public int Height { get; set; }
+
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        {
+            builder.OpenElement(0, "textarea");
+            builder.AddAttribute(1, "id", ID);
+            builder.AddAttribute(2, "class", GetInputCssClass());
+            builder.AddAttribute(3, "rows", Rows);
+            builder.AddAttribute(4, "value", BindConverter.FormatValue(CurrentValueAsString));
+
+            if (MaxLength.HasValue)
+            {
+                builder.AddAttribute(6, "maxlength", MaxLength);
+            }
+
+
+            builder.AddAttribute(7, "onchange", EventCallback.Factory.CreateBinder<string>(this, value =>
+            {
+                OnValueChanged(new ChangeEventArgs() { Value = value });
+            }, CurrentValueAsString));
+
+
+            if (IsReadonly)
+            {
+                builder.AddAttribute(9, "readonly", "readonly");
+            }
+
+            if (!string.IsNullOrEmpty(Placeholder))
+            {
+                builder.AddAttribute(10, "placeholder", Placeholder);
+            }
+
+            if (Height > 0)
+            {
+                builder.AddAttribute(11, "style", $"height:{Height}px");
+            }
+
+
+            builder.CloseElement();
+        }
+
+        protected override bool TryParseValueFromString(string value, out object result)
+        {
+            result = value;
+            return true;
+        }
+    }
+}

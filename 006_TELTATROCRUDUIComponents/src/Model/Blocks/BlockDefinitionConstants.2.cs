@@ -1,0 +1,6 @@
+namespace TELTATRO.CRUD.UI.Components.Model.Blocks;
+
+public class BlockDefinitionConstants
+{
+    public const string AddressBlockDefinitionString = "[[AddressBlock]]";
+}

@@ -1,0 +1,7 @@
+namespace TELTATRO.CRUD.UI.Components.Model;
+
+public class ColumnSortingOption
+{
+    public const string ColumnName = "ColumnName";
+    public const string DisplayName = "DisplayName";
+}

@@ -1,0 +1,6 @@
+namespace TELTATRO.CRUD.UI.Components.Model;
+
+public class EditDataModel
+{
+
+}

@@ -1,0 +1,7 @@
+namespace TELTATRO.CRUD.UI.Components.Model;
+
+public class GridDropDownItem
+{
+    public int? Value { get; set; }
+    public string? Text { get; set; }
+}

@@ -1,0 +1,20 @@
+namespace TELTATRO.CRUD.Core.Columns
+{
+    /// <summary>
+    /// Always marked generated; the maximum length stays 0.
+    /// </summary>
+    public class GeneratedColumnDefinition : ColumnDefinition
+    {
+        internal GeneratedColumnDefinition(string name, 
+                     string simplifiedName, 
+                     Type type,
+                     bool isRequired,
+                     int columnNumber = -1, 
+                     int requiredAccessLevelForRead = 0,
+                     int requiredAccessLevelForModify = 0) 
+            : base(name, simplifiedName, type, isRequired, columnNumber, true,
+                   requiredAccessLevelForRead, requiredAccessLevelForModify)
+        {
+        }
+    }
+}

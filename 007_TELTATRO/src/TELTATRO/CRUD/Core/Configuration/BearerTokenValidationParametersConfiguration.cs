@@ -1,0 +1,7 @@
+namespace TELTATRO.CRUD.Core.Configuration;
+
+internal sealed class BearerTokenValidationParametersConfiguration
+{
+    public bool? ValidateIssuer { get; set; }
+    public string? IssuerSymmetricSigningKey { get; set; }
+}

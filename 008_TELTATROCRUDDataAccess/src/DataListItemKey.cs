@@ -1,0 +1,6 @@
+using System;
+
+namespace TELTATRO.CRUD.DataAccess
+{
+    public readonly record struct DataListItemKey(string DataStoreName, string DataListName, Guid ID);
+}
