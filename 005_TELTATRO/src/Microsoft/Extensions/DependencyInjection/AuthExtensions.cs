@@ -11,7 +11,7 @@ namespace Microsoft.Extensions.DependencyInjection
         {
             services.AddAuthentication("Bearer").AddJwtBearer();
             services.AddAuthorization();
-            services.AddSingleton<IAuthorizationHandler, HasScopeHandler>();
+            services.AddSingleton<IAuthorizationHandler, HasScopeOrRoleHandler>();
             services.AddSingleton<IAuthorizationHandler, HasApiAccessKeyHandler>();
             services.AddSingleton<IAuthorizationPolicyProvider, AuthorizationPolicyProvider>();
             return services;

@@ -29,8 +29,8 @@ namespace TELTATRO.CRUD.Auth
                 succeed = true;
             }
 
+            // No Fail() otherwise: another handler (the API access key) may still meet the requirement.
             if (succeed) context.Succeed(requirement);
-            else context.Fail();
             return Task.CompletedTask;
         }
     }

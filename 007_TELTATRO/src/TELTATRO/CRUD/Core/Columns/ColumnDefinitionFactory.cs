@@ -22,7 +22,8 @@ namespace TELTATRO.CRUD.Core.Columns
                 columnSpecification.Type,
                 columnSpecification.IsRequired,
                 columnSpecification.MaxLengthAtDataSource,
-                columnSpecification.ColumnNumber);
+                columnSpecification.ColumnNumber,
+                columnSpecification.IsGenerated);
         }
 
         public static IColumnDefinition GetColumnDefinition(
@@ -117,11 +118,11 @@ namespace TELTATRO.CRUD.Core.Columns
                 throw new Exception($"Invalid column specification: no referenced data list in '{name}'");
             }
             
-            // The prefix is compared case-insensitively. The list type is read from the full
-            // original name, not from the bracket text.
+            // The prefix is compared case-insensitively. The list type is read from the bracket
+            // text, so parentheses elsewhere in the name do not count.
             if (referenceColumnNameOrType.StartsWith("DL(", StringComparison.InvariantCultureIgnoreCase) || referenceColumnNameOrType.StartsWith("DL_CSV(", StringComparison.InvariantCultureIgnoreCase))
             {
-                var definedListTypeName = ColumnDefinitionExtensions.GetDefinedListTypeFromColumnName(name);
+                var definedListTypeName = ColumnDefinitionExtensions.GetDefinedListTypeFromColumnName(referenceColumnNameOrType);
                 
                 // Defined-list columns are always string-typed.
                 return new DefinedListColumnDefinition(name, simple, definedListTypeName, isRequired, columnNumber, 

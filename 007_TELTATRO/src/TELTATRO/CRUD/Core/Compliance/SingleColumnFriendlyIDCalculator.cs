@@ -30,7 +30,7 @@ namespace TELTATRO.CRUD.Core.Compliance
             // Only a null row value reaches this line, because the formatter returns null for
             // nothing else.
             if (result == null)
-                throw new ArgumentNullException($"Calculated FriendlyID was null.  " +
+                throw new ArgumentNullException(_sourceColumnKey, $"Calculated FriendlyID was null.  " +
                                                 $"Check the data in column '{_sourceColumnKey}' data?");
             
             // Covers values whose ToString() yields empty or whitespace text.

@@ -1,4 +1,3 @@
-using TELTATRO.Messaging.Core.Contracts;
 namespace TELTATRO.CRUD.Core.Compliance;
 
 public static class StandardColumns
