@@ -102,7 +102,7 @@ public class MySqlCommandWhereClause
         childWhereClause.AppendToWhereString(expressionGroup);
         if (!string.IsNullOrWhiteSpace(childWhereClause.WhereString))
         {
-            var nestedExpression = "(" + childWhereClause.WhereString + ")";
+            var nestedExpression = "'(', " + childWhereClause.WhereString + ", ')'";
             foreach (var parameterSpecification in childWhereClause.ParameterSpecifications)
             {
                 ParameterSpecifications.Add(parameterSpecification);

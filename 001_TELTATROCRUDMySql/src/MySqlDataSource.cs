@@ -1,7 +1,6 @@
 using TELTATRO.CRUD.Core.Columns;
 using TELTATRO.CRUD.Core.DataSource;
 using TELTATRO.CRUD.Core.Extensions;
-using TELTATRO.CRUD.InfrastructureCommon.Extensions;
 using TELTATRO.Data.Core.Dictionaries;
 using TELTATRO.Data.Core.QueryParameters;
 using MySqlConnector;
@@ -42,7 +41,7 @@ namespace TELTATRO.CRUD.MySql
             string tableName = Convert.ToString(tableName_result);
             if(string.IsNullOrEmpty(tableName))
             {
-                throw new Exception("Table name must be included in the connection string.  Use SQLDataSourceConfiguration to build the connection string");
+                throw new Exception("Table name must be included in the connection string.  Use MySqlDataSourceConfiguration to build the connection string");
             }            
             if(!tableName.Contains("."))
             {
@@ -145,7 +144,7 @@ namespace TELTATRO.CRUD.MySql
             await GetColumnDefinitions();
             var cancellationToken = new CancellationToken();
             var whereResult = dataListItemsFilter.GetWhereClause(_columns);
-            if (string.IsNullOrWhiteSpace(whereResult.WhereString) && dataListItemsFilter.GetEveryNthRecord <= 1)
+            if (string.IsNullOrWhiteSpace(whereResult.WhereString))
             {
                 return await GetCount();
             }
@@ -414,6 +413,13 @@ namespace TELTATRO.CRUD.MySql
 
                     await connection.OpenAsync(cancellationToken);
                     await command.ExecuteNonQueryAsync(cancellationToken);
+                    if (typeof(TIdentifier) == typeof(int))
+                    {
+                        // The auto-increment id that the server gave the new row.
+                        command.Parameters.Clear();
+                        command.CommandText = "SELECT LAST_INSERT_ID()";
+                        return (TIdentifier)(object)Convert.ToInt32(await command.ExecuteScalarAsync(cancellationToken));
+                    }
                     return (TIdentifier)newItem[idColumnInformation.ColumnDefinition.Name];
                 }
             }

@@ -26,8 +26,8 @@ namespace TELTATRO.CRUD.MySql
 	public class MySqlDataStore : IDataStore
 	{
 		/// <summary>
-		/// Both names are lowercased wherever they are used, so the existence check and the CREATE
-		/// statement refer to the same table name.
+		/// The names 007 and 006 read the change log under; the existence check and the CREATE
+		/// statement use them as they are.
 		/// </summary>
 		private const string LogChangeTableName = "_ChangeLog";
 		private const string LogChangeRecordSnapshotTableName = "_ChangeLogRecordSnapshot";
@@ -179,7 +179,7 @@ namespace TELTATRO.CRUD.MySql
 		/// </summary>
 		public async Task<bool> CreateChangeLogTableIfNotExist()
 		{
-			if (await TableExists(LogChangeTableName.ToLower()))
+			if (await TableExists(LogChangeTableName))
 			{
 				return true;
 			}
@@ -193,7 +193,7 @@ namespace TELTATRO.CRUD.MySql
 					{
 						// IF NOT EXISTS on both statements lets the command run even when the
 						// snapshot table already exists on its own.
-						command.CommandText = $@"CREATE TABLE IF NOT EXISTS `{LogChangeTableName.ToLower()}`
+						command.CommandText = $@"CREATE TABLE IF NOT EXISTS `{LogChangeTableName}`
                                         (
 	                                        `_id` varchar(64) primary key NOT NULL,
 	                                        Event varchar(64) NOT NULL,
@@ -209,7 +209,7 @@ namespace TELTATRO.CRUD.MySql
 	                                        DateCreated datetime NOT NULL,
 	                                        DateUpdated datetime NOT NULL
                                         );
-                                        CREATE TABLE IF NOT EXISTS {LogChangeRecordSnapshotTableName.ToLower()}
+                                        CREATE TABLE IF NOT EXISTS {LogChangeRecordSnapshotTableName}
                                         (
                                             `_id` varchar(64) PRIMARY KEY NOT NULL,
                                             RecordID varchar(128) NOT NULL,
@@ -218,7 +218,7 @@ namespace TELTATRO.CRUD.MySql
                                             DateUpdated datetime NOT NULL
                                         )";
 						await command.ExecuteNonQueryAsync();
-						return await TableExists(LogChangeTableName.ToLower());
+						return await TableExists(LogChangeTableName);
 					}
 				}
 			}

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Data;
 using TELTATRO.CRUD.Core;
 using TELTATRO.Data.Core.QueryParameters;
-using TELTATRO.Data.Core.QueryParameters.Filters;
 using MySqlConnector;
 
 namespace TELTATRO.CRUD.MySql
