@@ -6,9 +6,9 @@ namespace TELTATRO.CRUD.InfrastructureForTests
     public class ConnectionStringBuilder
     {
         public static string BuildInMemoryDataSourceConnectionString(IEnumerable<ColumnSpecification>? columnSpecifications,
-            IEnumerable<IDictionary<string, object>>? items)
+            IEnumerable<IDictionary<string, object>>? items, string? dataListName = null)
         {
-            var ret = "";
+            var ret = dataListName == null ? "" : $"{ConnectionStringKeys.DataListNameKey}={dataListName};";
 
             if (columnSpecifications != null)
             {

@@ -2,7 +2,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests
 {
     public class ConnectionStringKeys
     {
-        public const string ColumnSpecificationsKey = "Columns";
+        public const string ColumnSpecificationsKey = "ColumnSpecifications";
 
         public const string ItemsKey = "Items";
 

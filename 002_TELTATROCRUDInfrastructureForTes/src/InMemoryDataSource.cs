@@ -212,7 +212,8 @@ namespace TELTATRO.CRUD.InfrastructureForTests
         {
             var @record = new Dictionary<string, object>();
             UpdateRecord(item, @record);
-            var idObject = @record.GetSafeObjectValue("_id");
+            // An item without an id gets a new one, as Create gives it.
+            var idObject = @record.GetSafeObjectValue("_id") ?? SetItemId(@record);
             TIdentifier typedId;
 
             if (idObject is TIdentifier)
@@ -252,8 +253,8 @@ namespace TELTATRO.CRUD.InfrastructureForTests
         {
             IEnumerable<IDictionary<string, object>> values = _records.Values.Select(SafeClone);
             values = useDescendingOrder
-                ? values.OrderByDescending(x => orderByColumn)
-                : values.OrderBy(x => orderByColumn);
+                ? values.OrderByDescending(x => x.GetSafeObjectValue(orderByColumn))
+                : values.OrderBy(x => x.GetSafeObjectValue(orderByColumn));
 
             if (offset != null)
                 values = values.Skip(offset.Value);

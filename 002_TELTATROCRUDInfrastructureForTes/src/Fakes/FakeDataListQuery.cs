@@ -168,7 +168,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.Fakes
 
         public Task<TScalar> GetScalar<TScalar>(string dataStoreName, string query, string valueFormat = null, string replaceNullWithText = null)
         {
-            throw new NotSupportedException();
+            return GetScalarAsync<TScalar>(dataStoreName, query);
         }
 
         public Task<IDictionary<string, object>[]> ExecuteStoredProcedure(string dataStoreName, string storedProcedureName, IDictionary<string, object> storedProcedureParameters, CancellationToken cancellationToken = default)
@@ -191,7 +191,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.Fakes
             throw new NotSupportedException();
         }
 
-        public Task<(IDictionary<string, object>[] results, IDictionary<string, object> outputs)> ExecuteStoredProcedureWithOutputParameters(string dataStoreName, string storedProcedureName, IDictionary<string, object> storedProcedureInputParameters, IEnumerable<string> storedProcedureOuputParameters, CancellationToken cancellationToken = default)
+        public Task<(IDictionary<string, object>[] dataset, IDictionary<string, object> outputParameters)> ExecuteStoredProcedureWithOutputParameters(string dataStoreName, string storedProcedureName, IDictionary<string, object> storedProcedureInputParameters, IEnumerable<string> storedProcedureOuputParameters, CancellationToken cancellationToken = default)
         {
             throw new NotSupportedException();
         }

@@ -95,7 +95,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithGuidID
       Type seedClass = Type.GetType(typeTitleFullyQualified);
       if (seedClass == null)
       {
-        if (!createIfNotExist)
+        if (!createIfNotExist && !this._dataSources.ContainsKey(dataListName))
         {
           throw new NotImplementedException(
             $"{dataListName} not found and {"createIfNotExist"} not supported for {nameof(InMemoryDataStore)}");
@@ -147,7 +147,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithGuidID
     }
 
 
-    public Task<bool> ChangeLogTablesExists()
+    public Task<bool> CreateChangeLogTableIfNotExist()
     {
       return Task.FromResult(true);
     }

@@ -26,7 +26,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithStringID
       get => "";
     }
 
-    private readonly IDictionary<string, DataList<object>> _dataListCatalog = new Dictionary<string, DataList<object>>();
+    private readonly IDictionary<string, DataList<string>> _dataListCatalog = new Dictionary<string, DataList<string>>();
 
     public InMemoryDataStoreOfString(IErrorLogger errorLogger, string seederClassName,
       string seederAssemblyName,
@@ -115,6 +115,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithStringID
           dataList.Register(workflowTrigger);
         }
 
+        this._dataListCatalog[dataListName] = dataList;
         return (IDataList<TIdentifier>) dataList;
       }
       else
@@ -131,12 +132,13 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithStringID
           dataList.Register(workflowTrigger);
         }
 
+        this._dataListCatalog[dataListName] = dataList;
         return (IDataList<TIdentifier>) dataList;
       }
     }
 
 
-    public Task<bool> ChangeLogTablesExists()
+    public Task<bool> CreateChangeLogTableIfNotExist()
     {
       return Task.FromResult(true);
     }
