@@ -15,5 +15,16 @@ namespace TELTATRO.CRUD.SQL
             VariablesDeclaration = variablesDeclaration;
             VariablesValues = variablesValues;
         }
+
+        /// <summary>
+        /// Gives the parts in the order the data source takes them: the assignments passed to
+        /// sp_executesql, the declarations joined into @ExecParams, and the parameters of the command.
+        /// </summary>
+        public void Deconstruct(out IEnumerable<string> variablesValues, out IEnumerable<string> variablesDeclaration, out IEnumerable<SqlParameter> sqlParameters)
+        {
+            variablesValues = VariablesValues;
+            variablesDeclaration = VariablesDeclaration;
+            sqlParameters = SqlParameters;
+        }
     }
 }

@@ -13,7 +13,6 @@ using TELTATRO.CRUD.Core.DataSource;
 using TELTATRO.CRUD.Core.Extensions;
 using TELTATRO.Data.Core.Dictionaries;
 using TELTATRO.Data.Core.QueryParameters;
-using TELTATRO.Data.Core.QueryParameters.Expressions.Classes;
 using TELTATRO.Common.OtherExtensions;
 using TELTATRO.Common.Logging;
 using System.Data;
@@ -21,7 +20,6 @@ using System.Data.Common;
 using System.Text;
 using Microsoft.Data.SqlClient;
 using NodaTime;
-using TELTATRO.Data.Core.QueryParameters.Options;
 
 #pragma warning disable CS8625
 
@@ -43,8 +41,8 @@ namespace TELTATRO.CRUD.SQL
 
         private readonly IErrorLogger _errorLogger;
         /// <summary>
-        /// Schema and table reach the dynamic SQL only as parameters wrapped in quotename. The
-        /// exception is the bulk copy destination, which joins them directly.
+        /// Schema and table reach the dynamic SQL only as parameters wrapped in quotename; the bulk
+        /// copy destination quotes them the same way.
         /// </summary>
         protected readonly string _schemaName;
         protected readonly string _tableName;
@@ -241,9 +239,10 @@ namespace TELTATRO.CRUD.SQL
         }
 
         /// <summary>
-        /// Counts rows that match the filter's where clause. It falls back to the plain count
-        /// twice: before building the where clause when there are no expressions and no sampling,
-        /// and again when the expressions produce an empty WhereString.
+        /// Counts rows that match the filter's where clause; every-Nth sampling does not change the
+        /// count. It falls back to the plain count twice: before building the where clause when
+        /// there are no expressions and no sampling, and again when the expressions produce an
+        /// empty WhereString.
         /// </summary>
         public async Task<int> GetCount(DataListItemsFilter dataListItemsFilter)
         {
@@ -257,8 +256,8 @@ namespace TELTATRO.CRUD.SQL
             var cancellationToken = new CancellationToken();
             var whereClause = dataListItemsFilter.GetWhereClause(Columns);
 
-            // if no expressions came out and every record is wanted, we can do a normal count
-            if (string.IsNullOrWhiteSpace(whereClause.WhereString) && dataListItemsFilter.GetEveryNthRecord <= 1)
+            // if no expressions came out, we can do a normal count
+            if (string.IsNullOrWhiteSpace(whereClause.WhereString))
             {
                 return await GetCount();
             }
@@ -512,9 +511,10 @@ namespace TELTATRO.CRUD.SQL
         }
 
         /// <summary>
-        /// Inserts one record and returns the value stored under the id key. Only keys that match a
-        /// column definition name are inserted and other keys are ignored. The dictionary is
-        /// changed in place, because SetItemId writes the id into it.
+        /// Inserts one record and returns the value stored under the id key, or for int ids the one
+        /// the identity column gave. Only keys that match a column definition name are inserted
+        /// and other keys are ignored. The dictionary is changed in place, because SetItemId writes
+        /// the id into it.
         /// </summary>
         public async Task<TIdentifier> Create(IDictionary<string, object> newItem)
         {
@@ -553,7 +553,9 @@ declare @SqlCmd nvarchar(max) =
                     {
                         // Columns are walked in layout order, so generated parameter numbers
                         // follow that order and skip columns that are missing from the item.
-                        if (newItem.TryGetValue(columnInformation.ColumnDefinition.Name, out var columnValue))
+                        // An int id left null by SetItemId is not inserted: the identity column gives it.
+                        if (newItem.TryGetValue(columnInformation.ColumnDefinition.Name, out var columnValue)
+                            && !(columnInformation == idColumnInformation && columnValue == null))
                         {
                             // DateTime.MinValue is stored as NULL. Update and BulkCreate apply the
                             // same rule.
@@ -601,7 +603,7 @@ declare @SqlCmd nvarchar(max) =
                     // This closes the literal that holds the insert text, then passes every
                     // @vvN=@vN assignment to sp_executesql in the same order as their
                     // declarations.
-                    commandTextBuilder.Append(@");';
+                    commandTextBuilder.Append(@"); select scope_identity();';
 exec sp_executesql @SqlCmd, @ExecParams,")
                         .Append(sqlParameterValuesUpdateRowsList.ToCsv())
                         .Append(';');
@@ -611,7 +613,13 @@ exec sp_executesql @SqlCmd, @ExecParams,")
                     command.Parameters.AddWithValue("@ExecParams", columnValuesVariablesDeclarationRows.ToCsv());
                     command.CommandText = commandTextBuilder.ToString();
                     await connection.OpenAsync(cancellationToken);
-                    await command.ExecuteNonQueryAsync(cancellationToken);
+                    // scope_identity() runs in the same scope as the insert, so it gives the identity
+                    // value of the new row (null for a table without an identity column).
+                    var identity = await command.ExecuteScalarAsync(cancellationToken);
+                    if (typeof(TIdentifier) == typeof(int))
+                    {
+                        return (TIdentifier)(object)Convert.ToInt32(identity);
+                    }
 
                     return (TIdentifier)newItem[idColumnInformation.ColumnDefinition.Name];
                 }
@@ -669,7 +677,7 @@ exec sp_executesql @SqlCmd, @ExecParams,")
 
                     var dr = dataTable.NewRow();
                     // Every table column gets a value in each row. A key that is missing from the
-                    // item becomes DBNull.
+                    // item, or a null value, becomes DBNull.
                     foreach (var column in columns)
                     {
                         if (newItem.TryGetValue(column.ColumnDefinition.Name, out var v))
@@ -684,7 +692,7 @@ exec sp_executesql @SqlCmd, @ExecParams,")
                             v = DBNull.Value;
                         }
 
-                        dr[column.Name] = v;
+                        dr[column.Name] = v ?? DBNull.Value;
                     }
 
                     dataTable.Rows.Add(dr);
@@ -701,17 +709,18 @@ exec sp_executesql @SqlCmd, @ExecParams,")
                         // about 25000 values. With integer division, 10 columns give 2500 rows per
                         // batch and 40 columns give 625.
                         bulk.BatchSize = 25000 / Columns.Count();
-                        // Unlike the other statements, schema and table are joined directly here,
-                        // without quotename.
-                        bulk.DestinationTableName = _schemaName + "." + _tableName;
+                        // Schema and table are bracket-quoted like quotename does in the other
+                        // statements, with ] doubled.
+                        bulk.DestinationTableName = $"[{_schemaName.Replace("]", "]]")}].[{_tableName.Replace("]", "]]")}]";
                         // No ColumnMappings are set, so source columns map to destination columns
                         // by position. That matches because the DataTable columns were added in
                         // ordinal order from Columns.
                         await bulk.WriteToServerAsync(dataTable, cancellationToken);
                         await transaction.CommitAsync(cancellationToken);
 
-                        // Return the id values
-                        return newItems.Select(x => (TIdentifier)x[idColumnInformation.ColumnDefinition.Name]).ToArray();
+                        // Return the id values; int ids come back as 0, as SqlBulkCopy does not report
+                        // the values the identity column gave.
+                        return newItems.Select(x => x.GetSafeObjectValue<TIdentifier>(idColumnInformation.ColumnDefinition.Name)).ToArray();
                     }
                 }
             }

@@ -81,7 +81,7 @@ public class SQLDataStore : IDataStore
         
         var dataSource= new SQLDataSource<TIdentifier>(new SQLDataSourceConfiguration(dataListName, _connectionString), _errorLogger);
         var exceptionParser = _dbExceptionParserProvider.GetExceptionParser(DataProviderType.SqlServer);
-        var dataList = new DataList<TIdentifier>(_errorLogger, dataSource, exceptionParser, dataListName, this);
+        var dataList = new DataList<TIdentifier>(_errorLogger, dataSource, exceptionParser, dataListName, this, accessLevel);
         
         // AddColumns completes before any trigger is registered and before the list is returned.
         await dataList.AddColumns();
@@ -160,13 +160,13 @@ public class SQLDataStore : IDataStore
     /// </summary>
     public async Task<bool> CreateChangeLogTableIfNotExist()
     {
-        if (await TableExists("_ChangeLog"))
-        {
-            return true;
-        }
-
         try
         {
+            if (await TableExists("_ChangeLog"))
+            {
+                return true;
+            }
+
             await using var connection = new SqlConnection(_connectionString);
             await connection.OpenAsync();
 

@@ -6,9 +6,7 @@
  */
 using TELTATRO.CRUD.Core.Columns;
 using TELTATRO.Data.Core;
-using TELTATRO.Data.Core.Expressions;
 using TELTATRO.Data.Core.QueryParameters;
-using TELTATRO.Data.Core.Query;
 using Microsoft.Data.SqlClient;
 using NodaTime;
 using System.Data;

@@ -1,6 +1,8 @@
 using TELTATRO.Common.Logging;
 using TELTATRO.CRUD.Core.Columns;
 using TELTATRO.CRUD.DataAccess.MAUI.Extensions;
+using TELTATRO.CRUD.Core.DefinedLists;
+using TELTATRO.CRUD.UI.DataAccess.Extensions;
 using TELTATRO.Data.Core.DataSource;
 using TELTATRO.Data.Core.QueryParameters;
 using Newtonsoft.Json;
@@ -282,6 +284,42 @@ public class DataListQuery : IDataListQuery
 
     }
 
+
+    public Task<IDictionary<string, object>?> GetDataList(DataListItemKey key) =>
+        GetDataList(key.DataStoreName, key.DataListName, key.ID);
+
+    public Task<TModel?> GetDataListItem<TModel>(DataListItemKey key) =>
+        GetDataListItem<TModel, Guid>(key.DataStoreName, key.DataListName, key.ID);
+
+    public async Task<TModel[]> GetDataListItems<TModel>(string dataStoreName, string dataListName, DataListItemsFilter filter)
+    {
+        using var responseMessage = await _httpClient.PostAsJson($"catalogs/{dataStoreName}/datalists/{dataListName}/find/byfilter", filter);
+        await responseMessage.EnsureSuccessStatusCodeOrThrowServiceException2();
+        return await responseMessage.ReadContentAs<TModel[]>();
+    }
+
+    public async Task<IDictionary<string, object>?[]> GetDefinedListItems(string dataStoreName, string definedListType) =>
+        await GetByFieldValue(dataStoreName, DefinedListConstants.DataListName, DefinedListConstants.TypeColumnName, definedListType);
+
+    public async Task<IDictionary<string, object>?> GetDefinedListItem(string dataStoreName, string definedListType, string definedListValue) =>
+        (await GetDefinedListItems(dataStoreName, definedListType))
+        .FirstOrDefault(item => item != null && Equals(item.TryGetValue(DefinedListConstants.ValueColumnName, out var value) ? value?.ToString() : null, definedListValue));
+
+    public async Task<IEnumerable<ColumnInformation>> GetStoredProcedureColumnInformationsWithDefaults(string dataStoreName, string storedProcedureName, IDictionary<string, object> defaults)
+    {
+        using var responseMessage = await _httpClient.PostAsJson("catalogs/" + dataStoreName + "/storedprocedure/columns/" + storedProcedureName, defaults);
+        await responseMessage.EnsureSuccessStatusCodeOrThrowServiceException2();
+        return await responseMessage.ReadContentAs<IEnumerable<ColumnInformation>>();
+    }
+
+    public Task<IDictionary<string, object>[]> ExecuteStoredProcedure(string dataStoreName, string storedProcedureName, IDictionary<string, object> storedProcedureParameters, CancellationToken cancellationToken = default) =>
+        ExecuteStoredProcedure(dataStoreName, storedProcedureName, storedProcedureParameters);
+
+    public Task<TResult> ExecuteStoredProcedure<TResult>(string dataStoreName, string storedProcedureName, IDictionary<string, object> storedProcedureParameters, CancellationToken cancellationToken = default) =>
+        ExecuteStoredProcedure<TResult>(dataStoreName, storedProcedureName, storedProcedureParameters);
+
+    public async Task<(IDictionary<string, object>[] dataset, IDictionary<string, object> outputParameters)> ExecuteStoredProcedureWithOutputParameters(string dataStoreName, string storedProcedureName, IDictionary<string, object> storedProcedureInputParameters, IEnumerable<string> storedProcedureOutputParameters, CancellationToken cancellationToken = default) =>
+        await ExecuteStoredProcedureWithOutputParameters(dataStoreName, storedProcedureName, storedProcedureInputParameters, storedProcedureOutputParameters);
 
     [SuppressMessage("Minor Code Smell", "S3459:Unassigned members should be removed", Justification = "Returned by executed stored procedure")]
     private sealed class ExecuteStoredProcedureV2Response

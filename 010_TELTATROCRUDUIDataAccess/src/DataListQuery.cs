@@ -1,6 +1,5 @@
 using TELTATRO.CRUD.Core.Columns;
 using TELTATRO.CRUD.UI.DataAccess.Extensions;
-using TELTATRO.Data.Contexts;
 using TELTATRO.Data.Core.QueryParameters;
 using Newtonsoft.Json;
 

@@ -1,20 +1,32 @@
 using System.Net.Http.Headers;
 using TELTATRO.Common.OtherExtensions;
 using TELTATRO.CRUD.DataAccess.MAUI.Configuration;
+using TELTATRO.CRUD.UI.DataAccess.Infrastructure;
 using TELTATRO.IdentityClient.Basic.AccessToken.DelegatingHandlers;
 using TELTATRO.IdentityClient.Basic.Configuration;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using TELTATRO.Common.Logging;
+using TELTATRO.Common.SimpleLogging.Console;
+using TELTATRO.CRUD.Auth.Configuration;
 using Microsoft.Extensions.Options;
 
 namespace TELTATRO.CRUD.DataAccess.MAUI.Extensions;
 
 public static class StartupServicesExtensions
 {
+    /// <summary>What LoggingDelegatingHandler needs, unless the host registered its own.</summary>
+    private static void AddLoggingHandlerDependencies(IServiceCollection services)
+    {
+        services.TryAddSingleton<IEventLogger, ConsoleErrorLogger>();
+        services.TryAddSingleton<ICRUDAuthConfiguration>(new CRUDAuthConfiguration());
+    }
+
     public static void AddCRUDDataAccessWithClientCredentialsTokenHandlers(this IServiceCollection services, IBasicAuthConfiguration basicAuthConfiguration)
     {
         services.AddOptions<CRUDDataAccessConfiguration>().BindConfiguration(nameof(CRUDDataAccessConfiguration));
-        services.AddScoped<CRUDDataAccessConfiguration>();
+        services.AddScoped(sp => sp.GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>().Value);
         
         if (!services.Any(x => x.ServiceType == typeof(IBasicAuthConfiguration)))
         {
@@ -22,11 +34,12 @@ public static class StartupServicesExtensions
         }
         
         services.AddTransient<LoggingDelegatingHandler>();
+        AddLoggingHandlerDependencies(services);
         services.AddTransient<ClientCredentialsTokenDelegatingHandler>();
         
         services.AddHttpClient<IDataListWrite, DataListWrite>((serviceProvider, c) =>
         {
-            var scope = serviceProvider.CreateScope();
+            using var scope = serviceProvider.CreateScope();
             var configuration = scope.ServiceProvider.GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>()
                 .Value;
             c.BaseAddress = configuration.WriteServiceBaseURL.EnsureLastSlash().ToAbsoluteUri();
@@ -43,7 +56,7 @@ public static class StartupServicesExtensions
             //FOR DEBUGGING PURPOSES ONLY
             services.AddHttpClient<IDataListQuery, DataListQuery>((serviceProvider, c) =>
             {
-                var scope = serviceProvider.CreateScope();
+                using var scope = serviceProvider.CreateScope();
                 var configuration = scope.ServiceProvider.GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>()
                     .Value;
                 c.BaseAddress = configuration.QueryServiceBaseURL.EnsureLastSlash().ToAbsoluteUri();
@@ -57,7 +70,7 @@ public static class StartupServicesExtensions
         {
             services.AddHttpClient<IDataListQuery, DataListQuery>((serviceProvider, c) =>
                 {
-                    var scope = serviceProvider.CreateScope();
+                    using var scope = serviceProvider.CreateScope();
                     var configuration = scope.ServiceProvider
                         .GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>()
                         .Value;
@@ -75,7 +88,7 @@ public static class StartupServicesExtensions
     public static void AddCRUDDataAccessWithHybridTokenHandlers(this IServiceCollection services, IBasicAuthConfiguration basicAuthConfiguration)
     {
         services.AddOptions<CRUDDataAccessConfiguration>().BindConfiguration(nameof(CRUDDataAccessConfiguration));
-        services.AddScoped<CRUDDataAccessConfiguration>();
+        services.AddScoped(sp => sp.GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>().Value);
         
         if (!services.Any(x => x.ServiceType == typeof(IBasicAuthConfiguration)))
         {
@@ -83,11 +96,12 @@ public static class StartupServicesExtensions
         }
         
         services.AddTransient<LoggingDelegatingHandler>();
+        AddLoggingHandlerDependencies(services);
         
         
         services.AddHttpClient<IDataListWrite, DataListWrite>((serviceProvider, c) =>
             {
-                var scope = serviceProvider.CreateScope();
+                using var scope = serviceProvider.CreateScope();
                 var configuration = scope.ServiceProvider
                     .GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>()
                     .Value;
@@ -101,7 +115,7 @@ public static class StartupServicesExtensions
         
         services.AddHttpClient<IDataListQuery, DataListQuery>((serviceProvider, c) =>
             {
-                var scope = serviceProvider.CreateScope();
+                using var scope = serviceProvider.CreateScope();
                 var configuration = scope.ServiceProvider
                     .GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>()
                     .Value;
@@ -131,14 +145,15 @@ public static class StartupServicesExtensions
     public static void AddCRUDDataAccessWithAPIKeyOnly(this IServiceCollection services, string apiKey)
     {
         services.AddOptions<CRUDDataAccessConfiguration>().BindConfiguration(nameof(CRUDDataAccessConfiguration));
-        services.AddScoped<CRUDDataAccessConfiguration>();
+        services.AddScoped(sp => sp.GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>().Value);
 
         services.AddTransient<LoggingDelegatingHandler>();
+        AddLoggingHandlerDependencies(services);
         services.AddTransient<APIKeyDelegatingHandler>(_ => new APIKeyDelegatingHandler(apiKey));
 
         services.AddHttpClient<IDataListWrite, DataListWrite>((serviceProvider, c) =>
             {
-                var scope = serviceProvider.CreateScope();
+                using var scope = serviceProvider.CreateScope();
                 var configuration = scope.ServiceProvider
                     .GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>()
                     .Value;
@@ -153,7 +168,7 @@ public static class StartupServicesExtensions
 
         services.AddHttpClient<IDataListQuery, DataListQuery>((serviceProvider, c) =>
             {
-                var scope = serviceProvider.CreateScope();
+                using var scope = serviceProvider.CreateScope();
                 var configuration = scope.ServiceProvider
                     .GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>()
                     .Value;
@@ -178,7 +193,7 @@ public static class StartupServicesExtensions
         ConfigurationManager configurationManager)
     {
         serviceCollection.AddOptions<CRUDDataAccessConfiguration>().BindConfiguration(nameof(CRUDDataAccessConfiguration));
-        serviceCollection.AddScoped<CRUDDataAccessConfiguration>();
+        serviceCollection.AddScoped(sp => sp.GetRequiredService<IOptionsSnapshot<CRUDDataAccessConfiguration>>().Value);
         
         var config = configurationManager.GetSection("CRUDDataAccessConfiguration")
                          .Get<CRUDDataAccessConfiguration>()

@@ -5,7 +5,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace TELTATRO.CRUD.UI.DataAccess.Exceptions
+namespace TELTATRO.CRUD.DataAccess.Exceptions
 {
     public class CouldNotConnectException : Exception
     {

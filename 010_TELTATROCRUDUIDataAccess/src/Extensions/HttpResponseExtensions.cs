@@ -1,4 +1,4 @@
-using TELTATRO.CRUD.UI.DataAccess.Exceptions;
+using TELTATRO.CRUD.DataAccess.Exceptions;
 using TELTATRO.Common.ErrorHandling;
 
 namespace TELTATRO.CRUD.UI.DataAccess.Extensions;

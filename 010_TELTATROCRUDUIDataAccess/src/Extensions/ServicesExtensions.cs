@@ -8,6 +8,10 @@ using TELTATRO.Common.OtherExtensions;
 using TELTATRO.CRUD.Auth;
 using TELTATRO.CRUD.UI.DataAccess.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using TELTATRO.Common.Logging;
+using TELTATRO.Common.SimpleLogging.Console;
+using TELTATRO.CRUD.Auth.Configuration;
 using System;
 
 namespace TELTATRO.CRUD.UI.DataAccess.Extensions
@@ -37,7 +41,11 @@ namespace TELTATRO.CRUD.UI.DataAccess.Extensions
                 throw new ArgumentException("Invalid Url", nameof(crudOptions.QueryServiceBaseUrl));
             }
 
-            services.AddSingleton<CRUDComponentsOptions>();
+            services.AddSingleton(crudOptions);
+            // What the handlers need, unless the host registered its own.
+            services.AddHttpContextAccessor();
+            services.TryAddSingleton<IEventLogger, ConsoleErrorLogger>();
+            services.TryAddSingleton<ICRUDAuthConfiguration>(new CRUDAuthConfiguration());
 
             // The handlers are transient because the HTTP client factory builds a new handler
             // instance for each pipeline it creates.

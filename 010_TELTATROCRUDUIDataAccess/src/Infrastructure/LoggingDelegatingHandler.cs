@@ -1,6 +1,6 @@
 using TELTATRO.Common.Logging;
 using TELTATRO.CRUD.Auth.Configuration;
-using TELTATRO.CRUD.UI.DataAccess.Exceptions;
+using TELTATRO.CRUD.DataAccess.Exceptions;
 
 namespace TELTATRO.CRUD.UI.DataAccess.Infrastructure;
 

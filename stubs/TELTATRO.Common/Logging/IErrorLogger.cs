@@ -14,7 +14,7 @@ namespace TELTATRO.Common.Logging
         public static LogMetaData Create(string? tenantCode) => new(tenantCode);
     }
 
-    public interface IErrorLogger
+    public interface IEventLogger
     {
         void AddToErrorLog(Exception exception, LogMetaData? metaData = null);
         void AddToErrorLog(Exception exception, object? message, LogMetaData? metaData = null);
@@ -24,8 +24,8 @@ namespace TELTATRO.Common.Logging
         void AddToSystemLog(string message, LogMetaData? metaData = null);
     }
 
-    /// <summary>The same logging calls under the name the HTTP clients and older catalogs use.</summary>
-    public interface IEventLogger : IErrorLogger
+    /// <summary>The same logging calls under the name the data layer and the components use.</summary>
+    public interface IErrorLogger : IEventLogger
     {
     }
 }

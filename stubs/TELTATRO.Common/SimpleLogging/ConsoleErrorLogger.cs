@@ -4,7 +4,7 @@ using TELTATRO.Common.Logging;
 
 namespace TELTATRO.Common.SimpleLogging.Console
 {
-    public class ConsoleErrorLogger : IEventLogger
+    public class ConsoleErrorLogger : IErrorLogger
     {
         public void AddToErrorLog(Exception exception, LogMetaData? metaData = null) => Write("ERROR", exception.ToString(), metaData);
 
