@@ -30,6 +30,9 @@ public static class CrudServiceHost
             t.UniqueErrorTemplate = "{0} must be unique";
             t.CombinationUniqueErrorTemplate = "The combination of {0} must be unique";
         });
+        // With an APIAccessKey set, a call needs it in its accessKey header (or a user with the CRUD scope or role).
+        var apiAccessKey = builder.Configuration["APIAccessKey"];
+        if (!string.IsNullOrEmpty(apiAccessKey)) builder.Services.AddCrudAuthentication();
         var app = builder.Build();
         var settings = app.Configuration.GetSection("DataStores");
         var parsers = app.Services.GetRequiredService<IDbExceptionParserProvider>();
@@ -62,22 +65,24 @@ public static class CrudServiceHost
             }
         });
 
+        var api = app.MapGroup("");
+        if (!string.IsNullOrEmpty(apiAccessKey)) api.RequireAuthorization("CRUD");
         const string Lists = "catalogs/{ds}/datalists";
-        app.MapGet(Lists + "/{dl}/columns", async (string ds, string dl) =>
+        api.MapGet(Lists + "/{dl}/columns", async (string ds, string dl) =>
             Json((await List(ds, dl)).Columns.Select(ColumnSpecificationFactory.GetColumnSpecification)));
-        app.MapGet(Lists + "/{dl}/{id}", async (string ds, string dl, string id) =>
+        api.MapGet(Lists + "/{dl}/{id}", async (string ds, string dl, string id) =>
             Json(await (await List(ds, dl)).ReadItem(id) ?? throw new NotFound()));
-        app.MapGet(Lists + "/{dl}", async (string ds, string dl) => Json(await (await List(ds, dl)).GetAll()));
-        app.MapPost(Lists + "/find/ByQuery", async (string ds, HttpRequest request) =>
+        api.MapGet(Lists + "/{dl}", async (string ds, string dl) => Json(await (await List(ds, dl)).GetAll()));
+        api.MapPost(Lists + "/find/ByQuery", async (string ds, HttpRequest request) =>
             Json(await Query(Connection(ds), Sql((await Body<QueryBody>(request)).Query))));
-        app.MapPost(Lists + "/{dl}/find/byfilter", async (string ds, string dl, HttpRequest request) =>
+        api.MapPost(Lists + "/{dl}/find/byfilter", async (string ds, string dl, HttpRequest request) =>
             Json(await (await List(ds, dl)).GetAll(await Body<DataListItemsFilter>(request))));
-        app.MapGet(Lists + "/{dl}/find/{field}/{value}", async (string ds, string dl, string field, string value) =>
+        api.MapGet(Lists + "/{dl}/find/{field}/{value}", async (string ds, string dl, string field, string value) =>
             Json(await (await List(ds, dl)).GetAll(field, value)));
-        app.MapGet(Lists + "/{dl}/foreignkey/{column}", async (string ds, string dl, string column) =>
+        api.MapGet(Lists + "/{dl}/foreignkey/{column}", async (string ds, string dl, string column) =>
             Json(await ((await List(ds, dl)).GetFirstOrDefaultColumn<IForeignKeyColumnDefinition>(column) ?? throw new NotFound())
                 .GetAll<string>(Store(ds))));
-        app.MapPost("scalar/{ds}", async (string ds, HttpRequest request) =>
+        api.MapPost("scalar/{ds}", async (string ds, HttpRequest request) =>
         {
             var body = await Body<QueryBody>(request);
             await using var connection = await Open(Connection(ds));
@@ -86,24 +91,24 @@ public static class CrudServiceHost
                 : body.ValueFormat is null ? value : string.Format($"{{0:{body.ValueFormat}}}", value);
             return Json(new Dictionary<string, object?> { ["result"] = result });
         });
-        app.MapPost("catalogs/{ds}/storedprocedure/execute", async (string ds, HttpRequest request) =>
+        api.MapPost("catalogs/{ds}/storedprocedure/execute", async (string ds, HttpRequest request) =>
             Json((await Call(Connection(ds), await Body<ProcedureBody>(request))).Rows));
-        app.MapPost("catalogs/{ds}/storedprocedure/execute/v2", async (string ds, HttpRequest request) =>
+        api.MapPost("catalogs/{ds}/storedprocedure/execute/v2", async (string ds, HttpRequest request) =>
         {
             var (rows, outputs) = await Call(Connection(ds), await Body<ProcedureBody>(request));
             return Json(new { ListResult = rows, OutputValues = outputs });
         });
-        app.MapGet("catalogs/{ds}/storedprocedure/columns/{sp}", async (string ds, string sp) =>
+        api.MapGet("catalogs/{ds}/storedprocedure/columns/{sp}", async (string ds, string sp) =>
             Json(await ProcedureColumns(Connection(ds), sp, new Dictionary<string, object>())));
-        app.MapPost("catalogs/{ds}/storedprocedure/columns/{sp}", async (string ds, string sp, HttpRequest request) =>
+        api.MapPost("catalogs/{ds}/storedprocedure/columns/{sp}", async (string ds, string sp, HttpRequest request) =>
             Json(await ProcedureColumns(Connection(ds), sp, await Body<Dictionary<string, object>>(request))));
 
-        app.MapDelete(Lists + "/{dl}/{id}", async (string ds, string dl, string id) => { await (await List(ds, dl)).DeleteItem(id); });
-        app.MapPost(Lists + "/{dl}/delete/ByQuery", async (string ds, string dl, HttpRequest request) =>
+        api.MapDelete(Lists + "/{dl}/{id}", async (string ds, string dl, string id) => { await (await List(ds, dl)).DeleteItem(id); });
+        api.MapPost(Lists + "/{dl}/delete/ByQuery", async (string ds, string dl, HttpRequest request) =>
             await (await List(ds, dl)).DeleteItems(Sql((await Body<QueryBody>(request)).Query)));
-        app.MapPost(Lists + "/{dl}/{id}", async (string ds, string dl, string id, HttpRequest request) =>
+        api.MapPost(Lists + "/{dl}/{id}", async (string ds, string dl, string id, HttpRequest request) =>
             await (await List(ds, dl)).UpsertItem(id, await Body<Dictionary<string, object>>(request)));
-        app.MapPut(Lists + "/{dl}/{id}", async (string ds, string dl, string id, HttpRequest request) =>
+        api.MapPut(Lists + "/{dl}/{id}", async (string ds, string dl, string id, HttpRequest request) =>
         {
             var list = await List(ds, dl);
             if (await list.ReadItem(id) == null) throw new NotFound();
@@ -164,23 +169,29 @@ public static class CrudServiceHost
         return await Read(reader);
     }
 
-    /// <summary>Runs the procedure (CALL) with the named arguments; output parameters are read back after it.</summary>
+    /// <summary>
+    /// Runs the procedure (CALL) with its parameters by name: arguments fill the inputs (NULL where
+    /// none is given) and the requested output parameters are read back after it.
+    /// </summary>
     private static async Task<(List<Dictionary<string, object?>> Rows, Dictionary<string, object?> Outputs)> Call(string connectionString, ProcedureBody body)
     {
         await using var connection = await Open(connectionString);
-        var command = Procedure(connection, body.StoredProcedureName, body.Arguments ?? new());
-        var outputs = (body.OutputParameters ?? Array.Empty<string>())
-            .Select(name => command.Parameters.Add(new MySqlParameter(name, null) { Direction = ParameterDirection.Output })).ToList();
+        var command = await Procedure(connection, body.StoredProcedureName, body.Arguments ?? new());
         List<Dictionary<string, object?>> rows;
         await using (var reader = await command.ExecuteReaderAsync())
             rows = await Read(reader);
-        return (rows, outputs.ToDictionary(p => p.ParameterName, p => p.Value is DBNull ? null : p.Value));
+        return (rows, (body.OutputParameters ?? Array.Empty<string>()).ToDictionary(name => name,
+            name => command.Parameters.Cast<MySqlParameter>().Single(p => p.ParameterName.TrimStart('@').Equals(name, StringComparison.OrdinalIgnoreCase)).Value is { } v and not DBNull ? v : null));
     }
 
-    private static MySqlCommand Procedure(MySqlConnection connection, string name, IDictionary<string, object> arguments)
+    private static async Task<MySqlCommand> Procedure(MySqlConnection connection, string name, IDictionary<string, object> arguments)
     {
         var command = new MySqlCommand(name, connection) { CommandType = CommandType.StoredProcedure };
-        foreach (var (key, value) in arguments) command.Parameters.AddWithValue(key, value);
+        await Task.Run(() => MySqlCommandBuilder.DeriveParameters(command));
+        var byName = new Dictionary<string, object>(arguments, StringComparer.OrdinalIgnoreCase);
+        foreach (MySqlParameter parameter in command.Parameters)
+            if (parameter.Direction != ParameterDirection.Output)
+                parameter.Value = byName.TryGetValue(parameter.ParameterName.TrimStart('@'), out var value) ? value : DBNull.Value;
         return command;
     }
 
@@ -188,7 +199,7 @@ public static class CrudServiceHost
     private static async Task<IEnumerable<TELTATRO.Data.Core.DataSource.ColumnInformation>> ProcedureColumns(string connectionString, string name, IDictionary<string, object> arguments)
     {
         await using var connection = await Open(connectionString);
-        await using var reader = await Procedure(connection, name, arguments).ExecuteReaderAsync();
+        await using var reader = await (await Procedure(connection, name, arguments)).ExecuteReaderAsync();
         return (await reader.GetColumnSchemaAsync()).Select(c => new TELTATRO.Data.Core.DataSource.ColumnInformation(c.ColumnName, c.DataTypeName ?? "", c.AllowDBNull ?? true,
             c.ColumnSize, (byte?)c.NumericPrecision, (byte?)c.NumericScale,
             ColumnDefinitionFactory.GetColumnDefinition(c.ColumnName, c.DataType ?? typeof(object), !(c.AllowDBNull ?? true), c.ColumnSize, c.ColumnOrdinal ?? -1))).ToList();
