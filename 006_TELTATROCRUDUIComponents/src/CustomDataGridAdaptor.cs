@@ -15,7 +15,6 @@ using System.Dynamic;
 
 using TELTATRO.Messaging.Core.ServiceBus;
 using TELTATRO.Common.Logging;
-using TELTATRO.Common.OtherExtensions.TypeExtensions;
 using TELTATRO.Common.ErrorHandling.Exceptions;
 using TELTATRO.Data.Core.Dictionaries;
 using Newtonsoft.Json;

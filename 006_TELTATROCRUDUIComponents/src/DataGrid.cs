@@ -8,12 +8,10 @@
  * clears the adapter cache before asking TheGrid to refresh, and each grid call is skipped until
  * TheGrid or the adapter has been assigned. DisposeAsync releases the helper JS module once.
  */
-using TELTATRO.Common.DinosaurDI;
 using TELTATRO.Common.DynamicComponent;
 using TELTATRO.Common.ErrorHandling.Exceptions;
 using TELTATRO.Common.Logging;
 using TELTATRO.Common.OtherExtensions;
-using TELTATRO.Common.UIAuthorization;
 using TELTATRO.CRUD.Core.Columns;
 using TELTATRO.CRUD.Core.Columns.Embedded;
 using TELTATRO.CRUD.Core.Compliance;
@@ -48,7 +46,6 @@ using Microsoft.JSInterop;
 using Newtonsoft.Json.Linq;
 using NodaTime;
 using NodaTime.Text;
-using Syncfusion.Blazor.Calendars;
 using Syncfusion.Blazor.FileManager;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;

@@ -464,7 +464,7 @@ namespace TELTATRO.CRUD.UI.Components
                 // be the edit override.
                 await DataListWrite.Upsert(new DataListItemKey(DataStoreName, _dataListName, Guid.Parse(recordID)), Record);
 
-                await RecordSaved.InvokeAsync(new RecordSavedEventArgs(recordID, wasRecordUpdated: false, Record));
+                await RecordSaved.InvokeAsync(new RecordSavedEventArgs(recordID, isNew: false, Record));
             }
             catch (CouldNotConnectException)
             {

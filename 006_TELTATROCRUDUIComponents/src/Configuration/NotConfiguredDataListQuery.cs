@@ -111,7 +111,7 @@ internal sealed class NotConfiguredDataListQuery : IDataListQuery
     /// Both parts of the tuple are empty but non-null, and none of the requested output parameter
     /// names are filled in.
     /// </summary>
-    public Task<(IDictionary<string, object>[] ResultRows, IDictionary<string, object> ResultParams)> ExecuteStoredProcedureWithOutputParameters(
+    public Task<(IDictionary<string, object>[] dataset, IDictionary<string, object> outputParameters)> ExecuteStoredProcedureWithOutputParameters(
         string dataStoreName,
         string storedProcedureName,
         IDictionary<string, object> storedProcedureInputParameters,

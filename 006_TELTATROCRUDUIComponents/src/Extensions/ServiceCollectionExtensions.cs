@@ -8,6 +8,7 @@
  */
 using TELTATRO.Common.OtherExtensions;
 using TELTATRO.CRUD.DataAccess;
+using TELTATRO.CRUD.DataAccess.MAUI;
 using TELTATRO.CRUD.UI.Components.Configuration;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;

@@ -5,7 +5,7 @@
  */
 namespace TELTATRO.CRUD.UI.Components.Model
 {
-    using B3.Common.OtherExtensions;
+    using TELTATRO.Common.OtherExtensions;
     using NodaTime;
     using Syncfusion.Blazor.Grids;
 

@@ -6,7 +6,7 @@
  */
 namespace TELTATRO.CRUD.UI.Components.Model
 {
-    using B3.Common.OtherExtensions;
+    using TELTATRO.Common.OtherExtensions;
     using Microsoft.AspNetCore.Components;
     using System;
     using System.Collections.Generic;

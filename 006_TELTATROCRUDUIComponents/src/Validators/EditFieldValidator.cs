@@ -3,8 +3,6 @@ using TELTATRO.CRUD.UI.Components.Model;
 using System.Data.SqlTypes;
 using System.Text.RegularExpressions;
 using static TELTATRO.Common.OtherExtensions.StringFunctions;
-using static TELTATRO.Common.OtherExtensions.TypeExtensions;
-using static TELTATRO.Common.OtherExtensions.UriExtensions;
 
 namespace TELTATRO.CRUD.UI.Components.Validators;
 
