@@ -54,7 +54,7 @@ public partial class DataRecordFileManager : ComponentBase, IDynamicComponent
 
 			if (parameters.TryGetValue(nameof(RecordID), out string recordID))
 			{
-				if (recordID.IsNullOrEmpty()) throw new ArgumentNullException(nameof(recordID));
+				if (recordID.IsNullOrEmpty()) throw new ArgumentNullException(nameof(RecordID));
 			}
 
 			if (parameters.TryGetValue(nameof(NotesServiceUrl), out string url))

@@ -490,7 +490,7 @@ namespace TELTATRO.CRUD.UI.Components
 
         private async Task HandleValidSubmit()
         {
-            SaveRecord();
+            await SaveRecord();
         }
 
         /// <summary>

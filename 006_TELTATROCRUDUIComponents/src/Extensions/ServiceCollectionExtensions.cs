@@ -21,9 +21,10 @@ namespace TELTATRO.CRUD.UI.Components.Extensions;
 public static class ServiceCollectionExtensions
 {
     /// <summary>
-    /// Header that carries the API key on every request from both clients.
+    /// Header that carries the API key on every request from both clients; the CRUD service reads
+    /// it under this name.
     /// </summary>
-    private const string APIKeyHeaderName = "X-API-KEY";
+    private const string APIKeyHeaderName = "accessKey";
     /// <summary>
     /// Separate client names let the query and write clients be configured independently in the
     /// client factory.

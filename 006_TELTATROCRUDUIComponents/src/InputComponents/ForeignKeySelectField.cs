@@ -82,9 +82,9 @@ namespace TELTATRO.CRUD.UI.Components.InputComponents
 
         protected override void OnValueChanged(ChangeEventArgs e)
         {
-            // Looks up by FriendlyID because that is what each option carries as its value; no
-            // match sets CurrentValue to null.
-            var selItem = Items.FirstOrDefault(x => x.FriendlyID == (string)e.Value);
+            // Looks up by FriendlyID because that is what each option carries as its value; the
+            // blank option (no FriendlyID) comes back as the blank item, so callers get an item.
+            var selItem = Items.FirstOrDefault(x => (x.FriendlyID ?? "") == ((string)e.Value ?? ""));
             CurrentValue = selItem;
             SelectedItemChanged.InvokeAsync(selItem);
         }

@@ -52,7 +52,10 @@ public class EditFieldValidator : IEditFieldValidator
 
         if (editField.FieldDefinition is NumberFieldDefinition numericFieldDefinition)
         {
-            decimal numericValue = Convert.ToDecimal(inputValue);
+            if (!decimal.TryParse(inputValue, out var numericValue))
+            {
+                return (false, $"{editField.DisplayName} is not a number!");
+            }
             if (numericValue < numericFieldDefinition.MinValue)
             {
                 return (false, $"{editField.DisplayName} is less than the allowed value ({numericFieldDefinition.MinValue})!");
