@@ -312,6 +312,8 @@ namespace TELTATRO.CRUD.UI.Components
                 // message matches what the user sees.
                 await OnException.InvokeAsync(new Exception(ErrorMessage, ex));
             }
+
+            StateHasChanged();
         }
 
         /// <summary>

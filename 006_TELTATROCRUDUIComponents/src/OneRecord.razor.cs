@@ -167,6 +167,7 @@ namespace TELTATRO.CRUD.UI.Components
                 {
                     Error = $"Sorry, we couldn't load the record because an error occurred!";
                     await OnException.InvokeAsync(new Exception(Error, ex));
+                    StateHasChanged();
                 }
             }
         }
@@ -244,6 +245,8 @@ namespace TELTATRO.CRUD.UI.Components
             {
                 var dataItems = await DataListQuery.GetByFieldValue(DataStoreName, DataListName, "FriendlyID", FriendlyID);
                 dataItem = dataItems?.FirstOrDefault();
+                // The record's id, so that Editable can open it in EditOne.
+                if (dataItem != null) RecordID = dataItem.GetSafeObjectValue<TDataListIdentifierType>("_id");
             }
             if (dataItem == null)
             {

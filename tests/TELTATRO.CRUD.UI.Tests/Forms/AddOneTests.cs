@@ -1,0 +1,56 @@
+using Bunit;
+using TELTATRO.CRUD.UI.Components;
+using TELTATRO.CRUD.UI.Components.Events;
+using Xunit;
+
+namespace TELTATRO.CRUD.UI.Tests.Forms;
+
+public class AddOneTests : FormsContext
+{
+    private const string List = "forms_add";
+
+    public AddOneTests() => Sql($@"
+        DROP TABLE IF EXISTS {List};
+        CREATE TABLE {List} (`_id` varchar(64) PRIMARY KEY, FriendlyID varchar(64), Name varchar(64) NOT NULL, Email varchar(100), Qty int);");
+
+    [Fact]
+    public async Task Shows_errors_of_touched_fields_only_then_saves_a_new_record_with_its_defaults_and_resets_the_form()
+    {
+        var saved = new List<RecordSavedEventArgs>();
+        var cut = Render<AddOne<Guid>>(p => p
+            .Add(c => c.DataStoreName, Store).Add(c => c.DataListName, List)
+            .Add(c => c.ShowDataColumnsInGridColumns, "Name;Email(t=Email)|Qty(min=1)")
+            .Add(c => c.DefaultValues, new Dictionary<string, object> { ["Qty"] = 3 })
+            .Add(c => c.ValidationTiming, ValidationTiming.TouchedFields)
+            .Add(c => c.RecordSaved, e => saved.Add(e)));
+        cut.WaitForAssertion(() => Assert.Equal("3", cut.Find("[id^='data_Qty-']").GetAttribute("value")), Wait);
+        string[] Messages() => cut.FindAll(".validation-message").Select(m => m.TextContent).ToArray();
+
+        await cut.Find("[id^='data_Email-']").ChangeAsync("nope");
+        Assert.Empty(Messages());
+        await cut.Find("[id^='row_Email-']").FocusOutAsync(new());
+        Assert.Contains(Messages(), m => m.StartsWith("'nope' is not a valid email address"));
+        Assert.Single(Messages());
+
+        await cut.Find("form").SubmitAsync();
+        Assert.Contains("Name is required!", Messages());
+        Assert.Empty(saved);
+
+        await cut.Find("[id^='data_Name-']").ChangeAsync("Widget");
+        await cut.Find("[id^='data_Email-']").ChangeAsync("w@x.org");
+        await cut.Find("form").SubmitAsync();
+
+        var added = Assert.Single(saved);
+        Assert.True(added.IsNew);
+        var row = (await Row(List, Guid.Parse(added.ID)))!;
+        Assert.Equal(new object[] { "Widget", "w@x.org", 3L }, new[] { row["Name"], row["Email"], row["Qty"] });
+        cut.WaitForAssertion(() => Assert.Equal("", cut.Find("[id^='data_Name-']").GetAttribute("value") ?? ""));
+        Assert.Equal("3", cut.Find("[id^='data_Qty-']").GetAttribute("value"));
+        Assert.Empty(Messages());
+
+        await cut.Find("[id^='data_Name-']").ChangeAsync("Gadget");
+        await cut.Find("form").SubmitAsync();
+        Assert.Equal(2, saved.Count);
+        Assert.NotEqual(saved[0].ID, saved[1].ID);
+    }
+}
