@@ -293,7 +293,7 @@ public class CustomDataGridAdaptor : DataAdaptor
         }
 
 
-        return null;
+        return Task.FromResult(data);
     }
 
     public void UpdatePreFilters(FilterDataSourceBy[] preFilters)
@@ -450,7 +450,7 @@ public class CustomDataGridAdaptor : DataAdaptor
 
         if(HasIsArchivedColumn && !IncludeArchivedRecords)
         {
-            filters.Add("(IsArchived=0 OR IsArchived=NULL)");
+            filters.Add("(IsArchived=0 OR IsArchived IS NULL)");
         }
         return filters;
     }
@@ -501,7 +501,7 @@ public class CustomDataGridAdaptor : DataAdaptor
             {
                 if (column.Type.IsDateTime() || column.Type.IsLocalDate())
                 {
-                    var rawValue = row[column.Name];
+                    var rawValue = row.GetSafeObjectValue(column.Name);
                     var parsedDateValue = ResolveDateTimeValue(rawValue, column.Name);
                     if (parsedDateValue != null)
                     {
@@ -515,7 +515,7 @@ public class CustomDataGridAdaptor : DataAdaptor
                 }
                 else
                 {
-                    modifiedRow.TryAdd(column.Name, row[column.Name]);
+                    modifiedRow.TryAdd(column.Name, row.GetSafeObjectValue(column.Name));
                 }
             }
         }

@@ -196,17 +196,6 @@ namespace TELTATRO.CRUD.UI.Components
 
         #region DynamicComponent
 
-        public string Name => nameof(DataGrid<TDataListIdentifierType>);
-
-        public string Page { get; }
-
-        public Type Component { get; }
-
-        /// <summary>
-        /// Gets the menu item for the DataGrid component.
-        /// </summary>
-        public TELTATRO.Common.Navigation.IMenuItem MenuItem => null;
-
         public async Task SelectAllRows()
         {
             if (TheGrid == null)
@@ -218,27 +207,8 @@ namespace TELTATRO.CRUD.UI.Components
             var rowCount = TheGrid.TotalItemCount;
             await TheGrid.SelectRowsByRangeAsync(0, rowCount - 1);
         }
-        private async Task GroupButtonClick(CaptionTemplateContext captionTemplateContext, int buttonNumber)
-        {
-            if (DataGridGroupButtonConfigurations is not null && buttonNumber < DataGridGroupButtonConfigurations.Length)
-            {
-                if (DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked.Target is not null)
-                {
-                    await DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked.Invoke(new GroupButtonClickEventArgs()
-                    {
-                        ButtonKey = DataGridGroupButtonConfigurations[buttonNumber].ButtonKey,
-                        GroupName = captionTemplateContext.Key
-                    });
-                }
-            }
-        }
 
         #endregion
-
-        private async Task HandleActionFailure(FailureEventArgs arg)
-        {
-            await HandleExceptionAsync(arg.Error, "Error: the data could not be loaded.");
-        }
 
         /// <summary>
         /// Releases the resources, references and event callbacks held by the component.

@@ -8,11 +8,12 @@
  * exports go through BuildExcelExportProperties, which picks columns, fetches rows from
  * CustomDataGridAdapter and shifts zoned date columns into their zone; CSV export calls it once
  * per batch and joins the batch files. The spinner shown in HandleActionBegin is hidden there on
- * cancel or failure, or later by ResetViewStateAfterActionAsync.
+ * cancel or failure, or later by ResetViewStateAfterActionAsync. After an action,
+ * HandleActionComplete keeps the visible columns in local storage (column chooser), fits the page
+ * to the groups while grouped and resets the view; HandleActionFailure reports a failed action.
  */
 using TELTATRO.CRUD.Core.Columns;
 using TELTATRO.CRUD.Core.Extensions;
-using TELTATRO.CRUD.DataAccess.Abstractions;
 using TELTATRO.CRUD.UI.Components.Events;
 using TELTATRO.CRUD.UI.Components.JsModules;
 using TELTATRO.CRUD.UI.Components.Model;
@@ -30,16 +31,12 @@ using System.ComponentModel;
 using System.Dynamic;
 using System.Linq;
 using System.Threading.Tasks;
-using TELTATRO.Layout.Sizing;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Navigations;
 using System.Buffers;
 using System.IO;
 using System.Reflection.Emit;
 using System.Web;
-using TELTATRO.CRUD.Core.Exceptions;
-using TELTATRO.CRUD.DataAccess.Specification;
-using TELTATRO.CRUD.UI.Components.DataAccessAdapters;
 using TELTATRO.CRUD.UI.Components.GridCells;
 using TELTATRO.CRUD.UI.Components.Helpers;
 using TELTATRO.UI.Components;
@@ -48,8 +45,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Group = Syncfusion.Blazor.Grids.Group;
 using Action = Syncfusion.Blazor.Grids.Action;
 using TELTATRO.CRUD.DataAccess;
-using IRecordEditor = TELTATRO.CRUD.UI.Components.DataAccessAdapters.IRecordEditor;
-using IRecordFetcher = TELTATRO.CRUD.UI.Components.DataAccessAdapters.IRecordFetcher;
 
 namespace TELTATRO.CRUD.UI.Components;
 
@@ -334,6 +329,90 @@ namespace TELTATRO.CRUD.UI.Components;
                     await TheGrid.HideSpinnerAsync();
                 }
             }
+        }
+
+        protected async Task HandleActionComplete(ActionEventArgs<ExpandoObject> eventArgs)
+        {
+            try
+            {
+                try
+                {
+                    if (TheGrid == null)
+                    {
+                        if (!_disposed)
+                            ErrorLogger.AddToErrorLog(new Exception($"HandleActionComplete() called for '{DataListName}' but _grid is null."));
+                        return;
+                    }
+
+                    if (eventArgs.RequestType == Action.ColumnState)
+                    {
+                        List<GridColumn>? columns = await TheGrid.GetVisibleColumnsAsync();
+
+                        // Get the field names of the visible columns
+                        IEnumerable<string?> visibleColumnFields = columns.Select(x => x.Field);
+
+                        // The grid's ID is the storage key, so each grid instance keeps its own list
+                        // of visible field names.
+                        await LocalStorage.SetItemAsync(TheGrid.ID, visibleColumnFields);
+
+                    }
+
+                    if (eventArgs.RequestType == Action.Grouping ||
+                        (GroupColumns?.Length ?? 0) > 0)
+                    {
+                        // With grouping, for example, 120 total items and a page size of 20 become a
+                        // page size of 120, so every group sits on one page. A count of 0 keeps the
+                        // current size.
+                        PageSize = TheGrid.TotalItemCount > 0 ? TheGrid.TotalItemCount : PageSize;
+                    }
+                }
+                catch (Exception exc)
+                {
+                    await HandleExceptionAsync(exc,
+                        $"Error: the action '{eventArgs?.Action}' was not completed.");
+                }
+            }
+            finally
+            {
+                if (TheGrid != null)
+                {
+                    // This runs even after the early return above, but only when a grid exists. It
+                    // passes true when there is no selection checkbox or the action was a cancel.
+                    await ResetViewStateAfterActionAsync(!ShowSelectionCheckbox
+                        || eventArgs?.RequestType == Action.Cancel);
+                }
+            }
+        }
+
+        public string Name => nameof(DataGrid<TDataListIdentifierType>);
+
+        public string Page { get; }
+
+        public Type Component { get; }
+
+        /// <summary>
+        /// Gets the menu item for the DataGrid component.
+        /// </summary>
+        public TELTATRO.Common.Navigation.IMenuItem MenuItem => null;
+
+        private async Task GroupButtonClick(CaptionTemplateContext captionTemplateContext, int buttonNumber)
+        {
+            if (DataGridGroupButtonConfigurations is not null && buttonNumber < DataGridGroupButtonConfigurations.Length)
+            {
+                if (DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked.Target is not null)
+                {
+                    await DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked.Invoke(new GroupButtonClickEventArgs()
+                    {
+                        ButtonKey = DataGridGroupButtonConfigurations[buttonNumber].ButtonKey,
+                        GroupName = captionTemplateContext.Key
+                    });
+                }
+            }
+        }
+
+        private async Task HandleActionFailure(FailureEventArgs arg)
+        {
+            await HandleExceptionAsync(arg.Error, "Error: the data could not be loaded.");
         }
 
         /// <summary>
@@ -859,7 +938,7 @@ namespace TELTATRO.CRUD.UI.Components;
 
                         if (TheGrid == null)
                         {
-                            ErrorLogger.AddToErrorLog(new Exception($"{nameof(DeleteAllConfirmed)}() called but _grid is null. Proceeding anyway.."), LogMetaData.None);
+                            ErrorLogger.AddToErrorLog(new Exception($"{nameof(DeleteSelectedConfirmed)}() called but _grid is null. Proceeding anyway.."), LogMetaData.None);
                         }
                         else
                         {

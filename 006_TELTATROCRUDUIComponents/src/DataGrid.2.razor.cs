@@ -573,7 +573,7 @@ namespace TELTATRO.CRUD.UI.Components
 
         private bool HasAnyValidVisibleColumns(IColumnDefinition[] columnDefinitions, string visibleColumnsSpecification)
         {
-            // For each spec, the first settings dictionary with a Field entry supplies the name. A
+            // For each spec, the first settings dictionary with a Column entry supplies the name. A
             // spec without one cannot match a named column.
             string[] colSpecs = VisibleColumnParser.SplitByColumnSeparator(visibleColumnsSpecification);
             foreach (string colSpec in colSpecs)
@@ -583,9 +583,9 @@ namespace TELTATRO.CRUD.UI.Components
                 string fieldName = "";
                 foreach (var col in columnFieldSettings)
                 {
-                    if (col.ContainsKey(ColumnsSettingType.Field))
+                    if (col.ContainsKey(ColumnsSettingType.Column))
                     {
-                        _ = col.TryGetValue(ColumnsSettingType.Field, out fieldName);
+                        _ = col.TryGetValue(ColumnsSettingType.Column, out fieldName);
                         break;
                     }
                 }

@@ -39,6 +39,9 @@ namespace TELTATRO.CRUD.UI.Components;
 
 public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamicComponent, IAsyncDisposable
 {
+    /// <summary>What line breaks in date and yes/no cell texts become; blank leaves them.</summary>
+    [Parameter] public string? ReplaceNewlinesWith { get; set; }
+
     /// <summary>
     /// Emits the whole UI in one pass and runs again on each render. Every branch reads the current
     /// field and parameter values, so changing a flag such as ReadOnly or EnableGrouping and
@@ -589,14 +592,14 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                 // and its precomputed header and tooltip text, not those of the last column.
                 foreach (var column in DataColumns.OrEmpty())
                 {
-                    // A column counts as custom-calculated when any CalculatedColumns entry names
-                    // it as KeyColumn. It counts as sortable-calculated when any
+                    // A column counts as custom-calculated when any CalculatedColumns entry has
+                    // its name. It counts as sortable-calculated when any
                     // SortableCalculatedColumns dictionary holds its name under
                     // BaseB3DataGrid<TDataListIdentifierType>.CalculatedSortableColumnKey. A
                     // non-string value there becomes null through the as cast before the
                     // comparison.
-                    var hasCustomCalculatedColumnForThisColumn = CalculatedColumns.OrEmpty().Any(x => x.KeyColumn.OrEmpty() == column.Name);
-                    var hasCustomSortableCalculatedColumnForThisColumn = SortableCalculatedColumns.OrEmpty().Any(x => (x[BaseB3DataGrid<TDataListIdentifierType>.CalculatedSortableColumnKey] as string).OrEmpty() == column.Name);
+                    var hasCustomCalculatedColumnForThisColumn = CalculatedColumns.OrEmpty().Any(x => x.Name == column.Name);
+                    var hasCustomSortableCalculatedColumnForThisColumn = SortableCalculatedColumns.OrEmpty().Any(x => (x[BaseB3DataGrid<TDataListIdentifierType>.CalculatedSortableColumnKey] as string) == column.Name);
                     // Sorting stays allowed unless the column is calculated without a sortable
                     // counterpart. A column "Total" listed only in CalculatedColumns gives false,
                     // one listed in both gives true, and one listed in neither gives true.
@@ -659,7 +662,7 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                                 {
                                     __builder4.AddContent(307, "                                ");
                                     __builder4.OpenComponent<SfTooltip>(308);
-                                    __builder4.AddAttribute(309, "Content", GetHeaderTooltipText(columnHeaderText, column.Name));
+                                    __builder4.AddAttribute(309, "Content", GetHeaderTooltipText(column.Name, columnHeaderText));
                                     __builder4.AddAttribute(310, "ChildContent", (RenderFragment)((__builder5) => {
                                         __builder5.AddMarkupContent(311, "\r\n                                    ");
                                         __builder5.OpenElement(312, "span");
@@ -733,7 +736,7 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                                 {
                                     __builder4.AddContent(372, "                                ");
                                     __builder4.OpenComponent<SfTooltip>(373);
-                                    __builder4.AddAttribute(374, "Content", GetHeaderTooltipText(columnHeaderText, column.Name));
+                                    __builder4.AddAttribute(374, "Content", GetHeaderTooltipText(column.Name, columnHeaderText));
                                     __builder4.AddAttribute(375, "ChildContent", (RenderFragment)((__builder5) => {
                                         __builder5.AddMarkupContent(376, "\r\n                                    ");
                                         __builder5.OpenElement(377, "span");
@@ -806,7 +809,7 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                                 {
                                     __builder4.AddContent(448, "                                ");
                                     __builder4.OpenComponent<SfTooltip>(449);
-                                    __builder4.AddAttribute(450, "Content", GetHeaderTooltipText(columnHeaderText, column.Name));
+                                    __builder4.AddAttribute(450, "Content", GetHeaderTooltipText(column.Name, columnHeaderText));
                                     __builder4.AddAttribute(451, "ChildContent", (RenderFragment)((__builder5) => {
                                         __builder5.AddMarkupContent(452, "\r\n                                    ");
                                         __builder5.OpenElement(453, "span");

@@ -7,7 +7,6 @@
  */
 using System.Collections.Concurrent;
 using System.Dynamic;
-using TELTATRO.CRUD.Core.BlickPayloadFactories;
 using TELTATRO.CRUD.UI.Components.Model;
 using Microsoft.AspNetCore.Components;
 using Syncfusion.Blazor.RichTextEditor;

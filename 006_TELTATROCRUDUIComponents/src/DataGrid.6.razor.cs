@@ -51,59 +51,6 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
             eventArgs.Cancel = true;
     }
 
-    protected async Task HandleActionComplete(ActionEventArgs<ExpandoObject> eventArgs)
-    {
-        try
-        {
-            try
-            {
-                if (TheGrid == null)
-                {
-                    if (!_disposed)
-                        ErrorLogger.AddToErrorLog(new Exception($"HandleActionComplete() called for '{DataListName}' but _grid is null."));
-                    return;
-                }
-
-                if (eventArgs.RequestType == Action.ColumnState)
-                {
-                    List<GridColumn>? columns = await TheGrid.GetVisibleColumnsAsync();
-
-                    // Get the field names of the visible columns
-                    IEnumerable<string?> visibleColumnFields = columns.Select(x => x.Field);
-
-                    // The grid's ID is the storage key, so each grid instance keeps its own list
-                    // of visible field names.
-                    await LocalStorage.SetItemAsync(TheGrid.ID, visibleColumnFields);
-
-                }
-
-                if (eventArgs.RequestType == Action.Grouping ||
-                    (GroupColumns?.Length ?? 0) > 0)
-                {
-                    // With grouping, for example, 120 total items and a page size of 20 become a
-                    // page size of 120, so every group sits on one page. A count of 0 keeps the
-                    // current size.
-                    PageSize = TheGrid.TotalItemCount > 0 ? TheGrid.TotalItemCount : PageSize;
-                }
-            }
-            catch (Exception exc)
-            {
-                await HandleExceptionAsync(exc,
-                    $"Error: the action '{eventArgs?.Action}' was not completed.");
-            }
-        }
-        finally
-        {
-            if (TheGrid != null)
-            {
-                // This runs even after the early return above, but only when a grid exists. It
-                // passes true when there is no selection checkbox or the action was a cancel.
-                await ResetViewStateAfterActionAsync(!ShowSelectionCheckbox
-                    || eventArgs?.RequestType == Action.Cancel);
-            }
-        }
-    }
-
     protected async Task HandleToolbarClick(ClickEventArgs eventArgs)
     {
         try

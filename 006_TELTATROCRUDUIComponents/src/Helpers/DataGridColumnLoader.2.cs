@@ -47,39 +47,39 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
 
                     foreach (var lst in GetColumnArr)
                     {
-                        if (lst.ContainsKey(ColumnsSettingType.ColumnName))
+                        if (lst.ContainsKey(ColumnsSettingType.Column))
                         {
-                            lst.TryGetValue(ColumnsSettingType.ColumnName, out fieldName);
+                            lst.TryGetValue(ColumnsSettingType.Column, out fieldName);
                         }
-                        else if (lst.ContainsKey(ColumnsSettingType.ColumnDisplayName))
+                        else if (lst.ContainsKey(ColumnsSettingType.Title))
                         {
                             hasCustomDispName = true;
-                            lst.TryGetValue(ColumnsSettingType.ColumnDisplayName, out displayName);
+                            lst.TryGetValue(ColumnsSettingType.Title, out displayName);
                         }
                         else if (lst.ContainsKey(ColumnsSettingType.ColumnDefaultAlignment))
                         {
                             lst.TryGetValue(ColumnsSettingType.ColumnDefaultAlignment, out visible);
                         }
-                        else if (lst.ContainsKey(ColumnsSettingType.ColumnWidth))
+                        else if (lst.ContainsKey(ColumnsSettingType.Width))
                         {
-                            lst.TryGetValue(ColumnsSettingType.ColumnWidth, out width);
+                            lst.TryGetValue(ColumnsSettingType.Width, out width);
                         }
-                        else if (lst.ContainsKey(ColumnsSettingType.ColumnFormatString))
+                        else if (lst.ContainsKey(ColumnsSettingType.Type))
                         {
-                            lst.TryGetValue(ColumnsSettingType.ColumnFormatString, out formatStr);
+                            lst.TryGetValue(ColumnsSettingType.Type, out formatStr);
 
-                            if(lst.ContainsKey(ColumnsSettingType.DateTimeIANATimeZoneID))
+                            if(lst.ContainsKey(ColumnsSettingType.Timezone))
                             {
-                                lst.TryGetValue(ColumnsSettingType.DateTimeIANATimeZoneID, out IANATimeZoneID);
+                                lst.TryGetValue(ColumnsSettingType.Timezone, out IANATimeZoneID);
                             }
                         }
                         else if (lst.ContainsKey(ColumnsSettingType.ColumnCanSort))
                         {
                             lst.TryGetValue(ColumnsSettingType.ColumnCanSort, out canSort);
                         }
-                        else if (lst.ContainsKey(ColumnsSettingType.ColumnIsHidden))
+                        else if (lst.ContainsKey(ColumnsSettingType.Visible))
                         {
-                            lst.TryGetValue(ColumnsSettingType.ColumnIsHidden, out showCol);
+                            lst.TryGetValue(ColumnsSettingType.Visible, out showCol);
                         }
                     }
 
