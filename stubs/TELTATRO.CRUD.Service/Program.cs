@@ -147,7 +147,9 @@ public static class CrudServiceHost
             throw new ArgumentException($"A query needs -select and -from: {query}");
 
         var sql = $"SELECT {select} FROM {MySqlIdentifierHelper.EscapeColumnOrTableName(from)}";
-        if (parts.TryGetValue("where", out var where)) sql += $" WHERE {where}";
+        // The UI writes yes/no as 'True'/'False' (a text that MySQL would read as 0); a bit column compares with 1/0.
+        if (parts.TryGetValue("where", out var where))
+            sql += " WHERE " + Regex.Replace(where, @"=\s*'(True|False)'", m => m.Groups[1].Value.Equals("True", StringComparison.OrdinalIgnoreCase) ? "= 1" : "= 0", RegexOptions.IgnoreCase);
         if (parts.TryGetValue("orderby", out var orderBy)) sql += $" ORDER BY {orderBy}";
         if (parts.TryGetValue("fetch", out var fetch)) sql += $" LIMIT {int.Parse(fetch)}";
         if (parts.TryGetValue("offset", out var offset)) sql += $" OFFSET {int.Parse(offset)}";
