@@ -480,7 +480,7 @@ public class DataGridInMemory : ComponentBase, IAsyncDisposable
 
         var definitions = BuildColumnDefinitions(rows, VisibleColumns);
 
-        _columns = new DataGridColumnLoader().LoadColumns(definitions, VisibleColumns);
+        _columns = new DataGridColumnLoader().LoadColumns(definitions, VisibleColumns, int.MaxValue);
 
         // Every row gets every defined column, with null where the input row has no value.
         _data = rows.Select(row => ToExpando(row, definitions)).ToList();
@@ -1017,7 +1017,7 @@ public class DataGridInMemory : ComponentBase, IAsyncDisposable
             foreach (var setting in VisibleColumnParser.SplitByColumnSeparator(visibleColumns))
             {
                 var columnName = VisibleColumnParser.GetColumnSettings(setting)
-                    .Select(settings => settings.TryGetValue(ColumnsSettingType.ColumnName, out var name) ? name : null)
+                    .Select(settings => settings.TryGetValue(ColumnsSettingType.Column, out var name) ? name : null)
                     .FirstOrDefault(name => name is not null);
 
                 // For example, a setting naming "Notes" when no row has a Notes key still adds a

@@ -65,6 +65,12 @@ public static class CrudServiceHost
             }
         });
 
+        // Each store's change-log tables, as the service keeps them.
+        app.Lifetime.ApplicationStarted.Register(() => Task.Run(async () =>
+        {
+            foreach (var ds in settings.GetChildren()) await Store(ds.Key).CreateChangeLogTableIfNotExist();
+        }));
+
         var api = app.MapGroup("");
         if (!string.IsNullOrEmpty(apiAccessKey)) api.RequireAuthorization("CRUD");
         const string Lists = "catalogs/{ds}/datalists";

@@ -33,7 +33,8 @@ public static class CrudService
           ('9a1f0c2e-0000-4000-8000-000000000001','I-1','Bolt',5,'7d3c1c7e-0000-4000-8000-000000000001','bolt@x.org'),
           ('9a1f0c2e-0000-4000-8000-000000000002','I-2','Nut',2,NULL,'nut@x.org'),
           ('9a1f0c2e-0000-4000-8000-000000000003','I-3','Gear',9,'7d3c1c7e-0000-4000-8000-000000000002',NULL);
-        CREATE TABLE IF NOT EXISTS DefinedList (`_id` varchar(64) PRIMARY KEY, FriendlyID varchar(64), DefinedListType varchar(64), DefinedListValue varchar(64), DefinedListDescription varchar(256), DefinedListDefault bit, DefinedListSort int, DateUpdated datetime);
+        CREATE TABLE IF NOT EXISTS DefinedList (`_id` varchar(64) PRIMARY KEY, FriendlyID varchar(64), DefinedListType varchar(64), DefinedListValue varchar(64), DefinedListDescription varchar(256), DefinedListDefault bit, DefinedListSort int, DateUpdated datetime, IsArchived bit);
+        ALTER TABLE DefinedList ADD COLUMN IF NOT EXISTS IsArchived bit;
         DELETE FROM DefinedList WHERE DefinedListType = 'HttpColour';
         INSERT INTO DefinedList (`_id`, FriendlyID, DefinedListType, DefinedListValue, DefinedListSort) VALUES
           (UUID(),'red','HttpColour','Red',1),(UUID(),'blue','HttpColour','Blue',2);

@@ -1,0 +1,8 @@
+namespace TELTATRO.CRUD.Core
+{
+    /// <summary>The column that records when a row was last updated.</summary>
+    public interface IUpdateTransaction
+    {
+        DateTime DateUpdated { get; }
+    }
+}
