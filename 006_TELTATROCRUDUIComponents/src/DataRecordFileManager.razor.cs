@@ -66,6 +66,7 @@ public partial class DataRecordFileManager : ComponentBase, IDynamicComponent
 		}
 		catch (Exception ex)
 		{
+			if (!OnException.HasDelegate) OnException = parameters.GetValueOrDefault<EventCallback<Exception>>(nameof(OnException));
 			await HandleExceptionAsync(ex);
 		}
 	}

@@ -135,6 +135,7 @@ namespace TELTATRO.CRUD.UI.Components
             }
             catch (Exception ex)
             {
+                if (!OnException.HasDelegate) OnException = parameters.GetValueOrDefault<EventCallback<Exception>>(nameof(OnException));
                 Error = $"Sorry, we couldn't load the record because an error occurred!";
                 await OnException.InvokeAsync(new Exception(Error, ex));
             }

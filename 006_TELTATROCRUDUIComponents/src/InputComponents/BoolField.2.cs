@@ -48,6 +48,7 @@ namespace TELTATRO.CRUD.UI.Components.InputComponents
             }
             catch (Exception ex)
             {
+                if (!OnException.HasDelegate) OnException = parameters.GetValueOrDefault<EventCallback<Exception>>(nameof(OnException));
                 await OnException.InvokeAsync(ex);
             }
         }

@@ -62,6 +62,7 @@ namespace TELTATRO.CRUD.UI.Components.InputComponents
             }
             catch (Exception e)
             {
+                if (!OnException.HasDelegate) OnException = parameters.GetValueOrDefault<EventCallback<Exception>>(nameof(OnException));
                 await OnException.InvokeAsync(e);
             }
         }

@@ -77,6 +77,9 @@ public class InputComponentTests : FormsContext
         Assert.Equal(new DateTime?[] { new DateTime(2024, 6, 2), new DateTime(2024, 5, 1) }, dates);
         dateField.Render(p => p.Add(c => c.Value, "not a date"));
         Assert.Equal("Value", Assert.IsType<ArgumentException>(dateError).ParamName);
+        Exception? firstRenderError = null;
+        Render<DateField>(p => p.Add(c => c.Value, "not a date").Add(c => c.OnException, e => firstRenderError = e));
+        Assert.IsType<ArgumentException>(firstRenderError);
 
         bool? flag = null;
         var boolField = Render<BoolField>(p => p.Add(c => c.ID, "b").Add(c => c.Value, true).Add(c => c.Text, "Active").Add(c => c.ValueChanged, v => flag = v));
