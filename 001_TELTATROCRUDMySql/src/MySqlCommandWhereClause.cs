@@ -116,7 +116,8 @@ public class MySqlCommandWhereClause
     private void AppendToWhereString(string columnName, string @operator, string logicalOperator)
     {
         var queryPostfix = QueryNumber == -1 ? string.Empty : $"_{QueryNumber}_";
-        var wherePartial = $"@{columnName},'{@operator}',QUOTE(@{columnName}_Value{queryPostfix}{CurrentExpressionNumber})";
+        var parameterName = ParameterSpecification.ToParameterName(columnName);
+        var wherePartial = $"@{parameterName},'{@operator}',QUOTE(@{parameterName}_Value{queryPostfix}{CurrentExpressionNumber})";
         AppendWherePartialToWhereString(wherePartial, logicalOperator);
     }
 

@@ -467,7 +467,7 @@ namespace TELTATRO.CRUD.MySql
                         {
                             value = DBNull.Value;
                         }
-                        dataRow[column.Name] = value;
+                        dataRow[column.Name] = value ?? DBNull.Value;
                     }
 
                     dataTable.Rows.Add(dataRow);

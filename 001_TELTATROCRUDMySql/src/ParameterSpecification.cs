@@ -7,6 +7,8 @@ namespace TELTATRO.CRUD.MySql
     public class ParameterSpecification
     {
         public string ColumnName { get; }
+        /// <summary>The column name as a parameter name: every character but letters, digits and '_' becomes '_' ("Salary&lt;3,5&gt;" gives "Salary_3_5_").</summary>
+        public string ParameterName => ToParameterName(ColumnName);
         public object Value { get; }
         public string DataTypeDeclaration { get; }
 
@@ -19,5 +21,7 @@ namespace TELTATRO.CRUD.MySql
             DataTypeDeclaration = dataTypeDeclaration;
             ExpressionNumber = expressionNumber;
         }
+
+        public static string ToParameterName(string columnName) => System.Text.RegularExpressions.Regex.Replace(columnName, "[^A-Za-z0-9_]", "_");
     }
 }

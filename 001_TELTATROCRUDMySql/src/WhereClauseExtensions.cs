@@ -43,21 +43,21 @@ namespace TELTATRO.CRUD.MySql
             {
                 // Several expressions on the same column share one column-name parameter, but each
                 // still gets its own value parameter.
-                if (!mySqlParameters.Exists(x => x.ParameterName == "@" + parameterSpecification.ColumnName))
+                if (!mySqlParameters.Exists(x => x.ParameterName == "@" + parameterSpecification.ParameterName))
                 {
-                    mySqlParameters.Add(new MySqlParameter($"@{parameterSpecification.ColumnName}", MySqlIdentifierHelper.EscapeColumnOrTableName(parameterSpecification.ColumnName)));
+                    mySqlParameters.Add(new MySqlParameter($"@{parameterSpecification.ParameterName}", MySqlIdentifierHelper.EscapeColumnOrTableName(parameterSpecification.ColumnName)));
                 }
 
                 // DateTime values take a separate path, with the value set through the object
                 // initializer.
                 if (parameterSpecification.Value is DateTime)
                 {
-                    mySqlParameters.Add(new MySqlParameter($"@{parameterSpecification.ColumnName}_Value{queryModifier}{parameterSpecification.ExpressionNumber}", SqlDbType.DateTime2) { Value = parameterSpecification.Value });
+                    mySqlParameters.Add(new MySqlParameter($"@{parameterSpecification.ParameterName}_Value{queryModifier}{parameterSpecification.ExpressionNumber}", SqlDbType.DateTime2) { Value = parameterSpecification.Value });
 
                 }
                 else
                 {
-                    mySqlParameters.Add(new MySqlParameter($"@{parameterSpecification.ColumnName}_Value{queryModifier}{parameterSpecification.ExpressionNumber}", parameterSpecification.Value));
+                    mySqlParameters.Add(new MySqlParameter($"@{parameterSpecification.ParameterName}_Value{queryModifier}{parameterSpecification.ExpressionNumber}", parameterSpecification.Value));
                 }
             }
 

@@ -3,6 +3,8 @@ namespace TELTATRO.CRUD.SQL
     public class ParameterSpecification
     {
         public string ColumnName { get; }
+        /// <summary>The column name as a parameter name: every character but letters, digits and '_' becomes '_' ("Salary&lt;3,5&gt;" gives "Salary_3_5_").</summary>
+        public string ParameterName => ToParameterName(ColumnName);
         public object Value { get; }
         public string DataTypeDeclaration { get; }
         public int ExpressionNumber { get; }
@@ -14,5 +16,7 @@ namespace TELTATRO.CRUD.SQL
             DataTypeDeclaration = dataTypeDeclaration;
             ExpressionNumber = expressionNumber;
         }
+
+        public static string ToParameterName(string columnName) => System.Text.RegularExpressions.Regex.Replace(columnName, "[^A-Za-z0-9_]", "_");
     }
 }

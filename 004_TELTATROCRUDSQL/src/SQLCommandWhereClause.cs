@@ -112,7 +112,8 @@ namespace TELTATRO.CRUD.SQL
         private void AppendToWhereString(string columnName, string @operator, string logicalOperator)
         {
             var queryNumberString = QueryNumber == -1 ? string.Empty : $"_{QueryNumber}_";
-            var wherePartial = $"' + quotename(@{columnName}) + ' {@operator} @{columnName}_ValueVariable{queryNumberString}{CurrentExpressionNumber}";
+            var parameterName = ParameterSpecification.ToParameterName(columnName);
+            var wherePartial = $"' + quotename(@{parameterName}) + ' {@operator} @{parameterName}_ValueVariable{queryNumberString}{CurrentExpressionNumber}";
             AppendWherePartialToWhereString(wherePartial, logicalOperator);
         }
 

@@ -45,27 +45,27 @@ public static class WhereClauseExtensions
         {
             // Each column gets one parameter named @Column that holds the column name as text,
             // however many expressions use that column.
-            if (!filterParams.Exists(x => x.ParameterName == "@" + parameterSpecification.ColumnName))
+            if (!filterParams.Exists(x => x.ParameterName == "@" + parameterSpecification.ParameterName))
             {
-                filterParams.Add(new SqlParameter("@" + parameterSpecification.ColumnName, parameterSpecification.ColumnName));
+                filterParams.Add(new SqlParameter("@" + parameterSpecification.ParameterName, parameterSpecification.ColumnName));
             }
 
             // DateTime values are typed DateTime2 because SqlParameter would otherwise infer the
             // narrower DateTime type, which loses range and fractional-second precision.
             if (parameterSpecification.Value is DateTime)
             {
-                filterParams.Add(new SqlParameter($"@{parameterSpecification.ColumnName}_Value{queryPrefix}{parameterSpecification.ExpressionNumber}", SqlDbType.DateTime2) { Value = parameterSpecification.Value });
+                filterParams.Add(new SqlParameter($"@{parameterSpecification.ParameterName}_Value{queryPrefix}{parameterSpecification.ExpressionNumber}", SqlDbType.DateTime2) { Value = parameterSpecification.Value });
             }
             else
             {
-                filterParams.Add(new SqlParameter($"@{parameterSpecification.ColumnName}_Value{queryPrefix}{parameterSpecification.ExpressionNumber}", parameterSpecification.Value));
+                filterParams.Add(new SqlParameter($"@{parameterSpecification.ParameterName}_Value{queryPrefix}{parameterSpecification.ExpressionNumber}", parameterSpecification.Value));
             }
 
             // vars holds declarations such as @Age_ValueVariable_2_3 followed by the column's
             // declared type, and varsValues holds the matching assignment from the value
             // parameter.
-            vars.Add($"@{parameterSpecification.ColumnName}_ValueVariable{queryPrefix}{parameterSpecification.ExpressionNumber} {parameterSpecification.DataTypeDeclaration}");
-            varsValues.Add($"@{parameterSpecification.ColumnName}_ValueVariable{queryPrefix}{parameterSpecification.ExpressionNumber} = @{parameterSpecification.ColumnName}_Value{queryPrefix}{parameterSpecification.ExpressionNumber}");
+            vars.Add($"@{parameterSpecification.ParameterName}_ValueVariable{queryPrefix}{parameterSpecification.ExpressionNumber} {parameterSpecification.DataTypeDeclaration}");
+            varsValues.Add($"@{parameterSpecification.ParameterName}_ValueVariable{queryPrefix}{parameterSpecification.ExpressionNumber} = @{parameterSpecification.ParameterName}_Value{queryPrefix}{parameterSpecification.ExpressionNumber}");
         }
 
         return new ParametersAndVariables(filterParams, vars, varsValues);

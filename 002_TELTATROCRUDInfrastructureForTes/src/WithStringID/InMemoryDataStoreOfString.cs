@@ -86,7 +86,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithStringID
       Type seedClass = Type.GetType(typeTitleFullyQualified);
       if (seedClass == null)
       {
-        if (!createIfNotExist)
+        if (!createIfNotExist && this._dataSource == null)
         {
           throw new NotImplementedException(
             $"{dataListName} not found and {"createIfNotExist"} not supported for {"InMemoryDataStore"}");

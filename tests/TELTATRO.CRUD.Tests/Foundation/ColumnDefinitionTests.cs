@@ -66,5 +66,6 @@ public class ColumnDefinitionTests
         Assert.False(ColumnDefinitionFactory.GetColumnDefinition("order number", typeof(string), false, 10).IsValid());
         Assert.False(ColumnDefinitionFactory.GetColumnDefinition("A_B_C", typeof(string), false, 10).IsValid());
         Assert.Equal("First Name", ColumnDefinitionFactory.GetColumnDefinition("Customer_FirstName", typeof(string), false, 10).DisplayName);
+        Assert.Equal("Phone / Email", ColumnDefinitionFactory.GetColumnDefinition("Customer_PhoneOrEmail", typeof(string), false, 10).DisplayName);
     }
 }

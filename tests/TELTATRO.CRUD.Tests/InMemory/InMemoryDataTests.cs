@@ -108,6 +108,9 @@ public class InMemoryDataTests
         Assert.Same(strings, await ofString.GetDataList<string>("TestList"));
         Assert.Equal(new[] { "TestList" }, await ofString.GetDataListNames());
         Assert.True(await ofString.CreateChangeLogTableIfNotExist());
+
+        var codes = new InMemoryDataSource<string>(ConnectionStringBuilder.BuildInMemoryDataSourceConnectionString(Seeder.TestList.Columns, Seeder.TestList.Items, "Codes"), true, false);
+        Assert.Equal(2, (await (await new InMemoryDataStoreOfString(MariaDb.Logger, codes).GetDataList<string>("Codes")).GetAll()).Count());
     }
 
     [Fact]

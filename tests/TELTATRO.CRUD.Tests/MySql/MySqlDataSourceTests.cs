@@ -79,6 +79,16 @@ public class MySqlDataSourceTests
     }
 
     [Fact]
+    public async Task Filters_name_columns_with_markers_through_valid_parameter_names()
+    {
+        MariaDb.Execute("DROP TABLE IF EXISTS ds_staff; CREATE TABLE ds_staff (`_id` varchar(64) PRIMARY KEY, `Salary<3,5>` int, `Dept[bars_dept]` varchar(20));"
+            + "INSERT INTO ds_staff VALUES ('s1', 10, 'x'), ('s2', 30, 'y'), ('s3', 50, 'y');");
+        var source = new MySqlDataSource<string>(new MySqlDataSourceConfiguration("ds_staff", MariaDb.ConnectionString), MariaDb.Logger);
+        var filter = new DataListItemsFilter { ExpressionGroup = new ExpressionGroup { Operator = "AND", Expressions = new Expression[] { Is("Salary<3,5>", ">", 20), Is("Dept[bars_dept]", "=", "y") } } };
+        Assert.Equal(new[] { "s2", "s3" }, Ids(await source.GetWithFilter(filter, 0, 0)));
+    }
+
+    [Fact]
     public async Task Writes_create_update_and_delete_rows()
     {
         var source = Source();
@@ -109,6 +119,9 @@ public class MySqlDataSourceTests
         Assert.Equal(1, await source.Create(new Dictionary<string, object> { ["Name"] = "one" }));
         Assert.Equal(2, await source.Create(new Dictionary<string, object> { ["_id"] = 99, ["Name"] = "two" }));
         Assert.Equal("two", (await source.Read(2))!["Name"]);
+
+        await source.BulkCreate(new[] { new Dictionary<string, object> { ["Name"] = "three" }, new Dictionary<string, object> { ["Name"] = null! } });
+        Assert.Equal(new object?[] { "one", "two", "three", null }, (await source.GetAll()).Select(r => r["Name"]));
     }
 
     [Fact]

@@ -41,6 +41,11 @@ public class SqlWhereClauseTests
         Assert.Equal(new[] { "@Price_ValueVariable_2_1 = @Price_Value_2_1", "@Active_ValueVariable_2_2 = @Active_Value_2_2" }, secondValues);
         Assert.Equal(new[] { "@Price_ValueVariable_2_1 decimal(38,6)", "@Active_ValueVariable_2_2 bit" }, secondDeclarations);
         Assert.Equal(new[] { "@Price", "@Price_Value_2_1", "@Active", "@Active_Value_2_2" }, secondParameters.Select(p => p.ParameterName));
+
+        // Names with markers are named in valid parameter names; the column-name parameter keeps the marked name.
+        var marked = Where("AND", Is("Salary<3,5>", ">", 20)).GetWhereClause(Array.Empty<ColumnInformation>());
+        Assert.Equal("' + quotename(@Salary_3_5_) + ' > @Salary_3_5__ValueVariable1", marked.WhereString);
+        Assert.Equal(new (string, object)[] { ("@Salary_3_5_", "Salary<3,5>"), ("@Salary_3_5__Value1", 20) }, marked.GetParameters().SqlParameters.Select(p => (p.ParameterName, p.Value)));
     }
 
     [Fact]

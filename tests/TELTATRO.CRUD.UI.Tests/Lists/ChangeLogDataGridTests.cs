@@ -47,7 +47,7 @@ public class ChangeLogDataGridTests : GridTestContext
 
         await Filter(grid, "Event", "Upd");
         grid.WaitForAssertion(() => Assert.Equal(["Update"], Column(grid, "Event")), Wait);
-        Assert.Equal(("bob", "Qty", "5", "7"), (Column(grid, "Changed by")[0], Column(grid, "Changed Column Name")[0], Column(grid, "Old Value")[0], Column(grid, "New Value")[0]));
+        Assert.Equal(("bob", "Qty", "5", "7"), (Column(grid, "Changed By")[0], Column(grid, "Changed Column Name")[0], Column(grid, "Old Value")[0], Column(grid, "New Value")[0]));
     }
 
     private static async Task Filter(IRenderedComponent<DataGrid<Guid>> grid, string column, string text)
