@@ -11,6 +11,7 @@ using TELTATRO.Common.SimpleLogging.Console;
 using TELTATRO.CRUD.Core;
 using TELTATRO.CRUD.Core.Columns;
 using TELTATRO.CRUD.Core.ExceptionParser;
+using TELTATRO.CRUD.Core.Extensions;
 using TELTATRO.CRUD.InfrastructureCommon.ExceptionParser;
 using TELTATRO.CRUD.MySql;
 using TELTATRO.CRUD.MySql.ExceptionParser;
@@ -45,6 +46,20 @@ public static class CrudServiceHost
             if (!(await Store(ds).GetDataListNames()).Contains(dl, StringComparer.OrdinalIgnoreCase)) throw new NotFound();
             return await Store(ds).GetDataList<string>(dl);
         }
+        // A list whose _id is an int (AUTO_INCREMENT) is opened with int ids, any other with text ids; an
+        // id that is no number names no row of an int-id list, so an upsert there adds one with the next number.
+        async Task<(dynamic List, dynamic? Id)> Item(string ds, string dl, string? id)
+        {
+            var list = await List(ds, dl);
+            var idType = list.Columns.GetColumnDefinitionForSimplifiedName("_id", true)?.Type;
+            if ((Nullable.GetUnderlyingType(idType ?? typeof(string)) ?? idType) != typeof(int)) return (list, id);
+            return (await Store(ds).GetDataList<int>(dl), int.TryParse(id, out var number) ? number : 0);
+        }
+        async Task<object> Upsert(string ds, string dl, string? id, HttpRequest request)
+        {
+            var (list, key) = await Item(ds, dl, id);
+            return await list.UpsertItem(key, await Body<Dictionary<string, object>>(request));
+        }
 
         app.Use(async (context, next) =>
         {
@@ -77,7 +92,10 @@ public static class CrudServiceHost
         api.MapGet(Lists + "/{dl}/columns", async (string ds, string dl) =>
             Json((await List(ds, dl)).Columns.Select(ColumnSpecificationFactory.GetColumnSpecification)));
         api.MapGet(Lists + "/{dl}/{id}", async (string ds, string dl, string id) =>
-            Json(await (await List(ds, dl)).ReadItem(id) ?? throw new NotFound()));
+        {
+            var (list, key) = await Item(ds, dl, id);
+            return Json(await list.ReadItem(key) ?? throw new NotFound());
+        });
         api.MapGet(Lists + "/{dl}", async (string ds, string dl) => Json(await (await List(ds, dl)).GetAll()));
         api.MapPost(Lists + "/find/ByQuery", async (string ds, HttpRequest request) =>
             Json(await Query(Connection(ds), Sql((await Body<QueryBody>(request)).Query))));
@@ -109,16 +127,20 @@ public static class CrudServiceHost
         api.MapPost("catalogs/{ds}/storedprocedure/columns/{sp}", async (string ds, string sp, HttpRequest request) =>
             Json(await ProcedureColumns(Connection(ds), sp, await Body<Dictionary<string, object>>(request))));
 
-        api.MapDelete(Lists + "/{dl}/{id}", async (string ds, string dl, string id) => { await (await List(ds, dl)).DeleteItem(id); });
+        api.MapDelete(Lists + "/{dl}/{id}", async (string ds, string dl, string id) =>
+        {
+            var (list, key) = await Item(ds, dl, id);
+            await list.DeleteItem(key);
+        });
         api.MapPost(Lists + "/{dl}/delete/ByQuery", async (string ds, string dl, HttpRequest request) =>
             await (await List(ds, dl)).DeleteItems(Sql((await Body<QueryBody>(request)).Query)));
-        api.MapPost(Lists + "/{dl}/{id}", async (string ds, string dl, string id, HttpRequest request) =>
-            await (await List(ds, dl)).UpsertItem(id, await Body<Dictionary<string, object>>(request)));
+        api.MapPost(Lists + "/{dl}/{id}", (string ds, string dl, string id, HttpRequest request) => Upsert(ds, dl, id, request));
+        api.MapPost(Lists + "/{dl}", (string ds, string dl, HttpRequest request) => Upsert(ds, dl, null, request));
         api.MapPut(Lists + "/{dl}/{id}", async (string ds, string dl, string id, HttpRequest request) =>
         {
-            var list = await List(ds, dl);
-            if (await list.ReadItem(id) == null) throw new NotFound();
-            await list.UpsertItem(id, await Body<Dictionary<string, object>>(request));
+            var (list, key) = await Item(ds, dl, id);
+            if (await list.ReadItem(key) == null) throw new NotFound();
+            await list.UpsertItem(key, await Body<Dictionary<string, object>>(request));
         });
         return app;
     }

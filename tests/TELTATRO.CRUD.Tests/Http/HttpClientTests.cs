@@ -7,6 +7,7 @@ using TELTATRO.CRUD.DataAccess;
 using TELTATRO.CRUD.DataAccess.Exceptions;
 using TELTATRO.CRUD.DataAccess.MAUI;
 using TELTATRO.CRUD.DataAccess.MAUI.Extensions;
+using TELTATRO.CRUD.Tests.MySql;
 using TELTATRO.CRUD.UI.DataAccess.Extensions;
 using TELTATRO.Data.Core.QueryParameters;
 using Xunit;
@@ -135,6 +136,18 @@ public class HttpClientTests
         await write.Delete("http_items", id, Store);
         await write.DeleteByQuery("http_items", Store, "-select * -from http_items -where Name = 'Nut'");
         Assert.Equal(2, (await query.GetDataList(Store, "http_items")).Length);
+    }
+
+    [Fact]
+    public async Task Creates_in_int_id_lists_get_the_next_number_and_a_create_needs_no_id()
+    {
+        MariaDb.Execute("DROP TABLE IF EXISTS http_orders; CREATE TABLE http_orders (`_id` int AUTO_INCREMENT PRIMARY KEY, Item varchar(20)); INSERT INTO http_orders (Item) VALUES ('a'), ('b');");
+        await Write().Upsert(new DataListItemKey(Store, "http_orders", Guid.NewGuid()), (IDictionary<string, object>)new Dictionary<string, object> { ["Item"] = "c" });
+        var provider = new ServiceCollection().AddCRUDUIDataAccess(o => { o.QueryServiceBaseUrl = CrudService.BaseUrl; o.WriteServiceBaseUrl = CrudService.BaseUrl; }).BuildServiceProvider();
+        await provider.GetRequiredService<Older.IDataListWrite>().Upsert("http_orders", null!, Store, (IDictionary<string, object>)new Dictionary<string, object> { ["Item"] = "d" });
+
+        var query = provider.GetRequiredService<Older.IDataListQuery>();
+        Assert.Equal(("c", "d"), ((await query.GetDataList(Store, "http_orders", 3))!["Item"], (await query.GetDataList(Store, "http_orders", 4))!["Item"]));
     }
 
     [Fact]
