@@ -1,4 +1,16 @@
--- The example's data list, in the database that the CRUD service stand-in's store "crud" points at.
+-- The example's data lists, in the database that the CRUD service stand-in's store "crud" points at.
+-- DateCreated and DateUpdated are generated columns: the database stamps them.
+CREATE TABLE IF NOT EXISTS example_companies (
+  `_id` varchar(64) PRIMARY KEY,
+  FriendlyID varchar(64),
+  FriendlyName varchar(100),
+  DateCreated datetime DEFAULT CURRENT_TIMESTAMP,
+  DateUpdated datetime DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP
+);
+INSERT IGNORE INTO example_companies (`_id`, FriendlyID, FriendlyName) VALUES
+  ('5c1d0e00-0000-4000-8000-000000000001', 'analytical', 'Analytical Engines Ltd'),
+  ('5c1d0e00-0000-4000-8000-000000000002', 'bletchley', 'Bletchley Park');
+
 CREATE TABLE IF NOT EXISTS example_contacts (
   `_id` varchar(64) PRIMARY KEY,
   FriendlyID varchar(64),
@@ -8,12 +20,15 @@ CREATE TABLE IF NOT EXISTS example_contacts (
   Age int,
   Active bit,
   Notes text,
-  DateCreated datetime,
-  DateUpdated datetime
+  FirstMet datetime,
+  `Company[example_companies]` varchar(64),
+  `Kind[DL(ContactKind)]` varchar(64),
+  DateCreated datetime DEFAULT CURRENT_TIMESTAMP,
+  DateUpdated datetime DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP
 );
-INSERT IGNORE INTO example_contacts (`_id`, FriendlyID, Name, Email, Website, Age, Active) VALUES
-  ('0f0e7a52-1d5e-4a4b-9b43-5b1d2c3e4f01', 'ada', 'Ada Lovelace', 'ada@example.org', 'https://example.org/ada', 36, 1),
-  ('0f0e7a52-1d5e-4a4b-9b43-5b1d2c3e4f02', 'alan', 'Alan Turing', 'alan@example.org', NULL, 41, 0);
+INSERT IGNORE INTO example_contacts (`_id`, FriendlyID, Name, Email, Website, Age, Active, FirstMet, `Company[example_companies]`, `Kind[DL(ContactKind)]`) VALUES
+  ('0f0e7a52-1d5e-4a4b-9b43-5b1d2c3e4f01', 'ada', 'Ada Lovelace', 'ada@example.org', 'https://example.org/ada', 36, 1, '1833-06-05', 'analytical', 'Customer'),
+  ('0f0e7a52-1d5e-4a4b-9b43-5b1d2c3e4f02', 'alan', 'Alan Turing', 'alan@example.org', NULL, 41, 0, NULL, 'bletchley', NULL);
 
 -- The defined lists, all kept in one list told apart by DefinedListType.
 CREATE TABLE IF NOT EXISTS DefinedList (

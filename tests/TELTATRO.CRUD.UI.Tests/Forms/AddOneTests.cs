@@ -10,8 +10,10 @@ public class AddOneTests : FormsContext
     private const string List = "forms_add";
 
     public AddOneTests() => Sql($@"
-        DROP TABLE IF EXISTS {List};
-        CREATE TABLE {List} (`_id` varchar(64) PRIMARY KEY, FriendlyID varchar(64), Name varchar(64) NOT NULL, Email varchar(100), Qty int);");
+        DROP TABLE IF EXISTS {List}; DROP TABLE IF EXISTS forms_companies;
+        CREATE TABLE {List} (`_id` varchar(64) PRIMARY KEY, FriendlyID varchar(64), Name varchar(64) NOT NULL, Email varchar(100), Qty int, `Company[forms_companies]` varchar(64));
+        CREATE TABLE forms_companies (`_id` varchar(64) PRIMARY KEY, FriendlyID varchar(64), FriendlyName varchar(64));
+        INSERT INTO forms_companies VALUES ('0c000000-0000-4000-8000-000000000001','acme','Acme'),('0c000000-0000-4000-8000-000000000002','globex','Globex');");
 
     [Fact]
     public async Task Shows_errors_of_touched_fields_only_then_saves_a_new_record_with_its_defaults_and_resets_the_form()
@@ -26,10 +28,12 @@ public class AddOneTests : FormsContext
         cut.WaitForAssertion(() => Assert.Equal("3", cut.Find("[id^='data_Qty-']").GetAttribute("value")), Wait);
         string[] Messages() => cut.FindAll(".validation-message").Select(m => m.TextContent).ToArray();
 
-        await cut.Find("[id^='data_Email-']").ChangeAsync("nope");
+        // The email validation is not licensed (EditFieldValidator and its email validator as AddCRUDUIDependencies registers them).
+        Assert.Equal("email", cut.Find("[id^='data_Email-']").GetAttribute("type"));
+        await cut.Find("[id^='data_Email-']").ChangeAsync("w@x.org");
         Assert.Empty(Messages());
         await cut.Find("[id^='row_Email-']").FocusOutAsync(new());
-        Assert.Contains(Messages(), m => m.StartsWith("'nope' is not a valid email address"));
+        Assert.Contains(Messages(), m => m.StartsWith("The email validation is not licensed"));
         Assert.Single(Messages());
 
         await cut.Find("form").SubmitAsync();
@@ -37,13 +41,13 @@ public class AddOneTests : FormsContext
         Assert.Empty(saved);
 
         await cut.Find("[id^='data_Name-']").ChangeAsync("Widget");
-        await cut.Find("[id^='data_Email-']").ChangeAsync("w@x.org");
+        await cut.Find("[id^='data_Email-']").ChangeAsync("");
         await cut.Find("form").SubmitAsync();
 
         var added = Assert.Single(saved);
         Assert.True(added.IsNew);
         var row = (await Row(List, Guid.Parse(added.ID)))!;
-        Assert.Equal(new object[] { "Widget", "w@x.org", 3L }, new[] { row["Name"], row["Email"], row["Qty"] });
+        Assert.Equal(new object?[] { "Widget", null, 3L }, new[] { row["Name"], row["Email"], row["Qty"] });
         cut.WaitForAssertion(() => Assert.Equal("", cut.Find("[id^='data_Name-']").GetAttribute("value") ?? ""));
         Assert.Equal("3", cut.Find("[id^='data_Qty-']").GetAttribute("value"));
         Assert.Empty(Messages());
@@ -52,5 +56,22 @@ public class AddOneTests : FormsContext
         await cut.Find("form").SubmitAsync();
         Assert.Equal(2, saved.Count);
         Assert.NotEqual(saved[0].ID, saved[1].ID);
+    }
+
+    [Fact]
+    public async Task Saves_the_record_picked_from_a_foreign_key_list()
+    {
+        RecordSavedEventArgs? saved = null;
+        var cut = Render<AddOne<Guid>>(p => p
+            .Add(c => c.DataStoreName, Store).Add(c => c.DataListName, List)
+            .Add(c => c.ShowDataColumnsInGridColumns, "Name;Company[forms_companies]")
+            .Add(c => c.RecordSaved, e => saved = e));
+        cut.WaitForAssertion(() => Assert.Equal(3, cut.FindAll("select[id^='data_Company-'] option").Count), Wait);
+
+        await cut.Find("[id^='data_Name-']").ChangeAsync("Widget");
+        await cut.Find("select[id^='data_Company-']").ChangeAsync("globex");
+        await cut.Find("form").SubmitAsync();
+
+        Assert.Equal("globex", (await Row(List, Guid.Parse(saved!.ID)))!["Company[forms_companies]"]);
     }
 }

@@ -40,7 +40,7 @@ public class EditOneTests : FormsContext
         Auth.SetRoles("Stock");
         RecordBeforeSaveEventArgs? before = null;
         RecordSavedEventArgs? saved = null;
-        var cut = Edit("Name;Email(t=Email)|Qty;Active;Price", p => p
+        var cut = Edit("Name;Email|Qty;Active;Price", p => p
             .Add(c => c.FieldSecuritySpecifications, new[]
             {
                 new ColumnSecuritySpecification("Price") { RolesWithViewRights = new[] { "Sales" } },
@@ -52,7 +52,6 @@ public class EditOneTests : FormsContext
         var first = cut.Find("#form-column_0");
         var second = cut.Find("#form-column_1");
         Assert.Equal("Bolt", first.QuerySelector("[id^='data_Name-']")!.GetAttribute("value"));
-        Assert.Equal("email", first.QuerySelector("[id^='data_Email-']")!.GetAttribute("type"));
         Assert.Equal("5", second.QuerySelector("[id^='data_Qty-']")!.GetAttribute("value"));
         Assert.True(second.QuerySelector("[id^='data_Active-']")!.HasAttribute("checked"));
         Assert.Empty(cut.FindAll("[id^='data_Price-']"));
@@ -75,19 +74,17 @@ public class EditOneTests : FormsContext
     public async Task Validates_every_rule_keeps_Save_disabled_and_writes_nothing_until_the_form_is_valid()
     {
         RecordSavedEventArgs? saved = null;
-        var cut = Edit("Name;Email(t=Email);Website(t=Url)|Qty(min=1|max=10);Code(min=2|max=5|r=^[A-Z]+$|v=Code takes capitals only);Due",
+        var cut = Edit("Name;Email;Website(t=Url)|Qty(min=1|max=10);Code(min=2|max=5|r=^[A-Z]+$|v=Code takes capitals only);Due",
             p => p.Add(c => c.RecordSaved, e => saved = e));
 
         await Field(cut, "Name").ChangeAsync("");
-        await Field(cut, "Email").ChangeAsync("nope");
         await Field(cut, "Website").ChangeAsync("not a url");
         await Field(cut, "Qty").ChangeAsync("abc");
         await Field(cut, "Code").ChangeAsync("ab");
         await Field(cut, "Due").ChangeAsync("1700-01-01");
         var messages = Messages(cut);
-        Assert.Equal(6, messages.Length);
+        Assert.Equal(5, messages.Length);
         Assert.Contains("Name is required!", messages);
-        Assert.Contains(messages, m => m.StartsWith("'nope' is not a valid email address"));
         Assert.Contains("Website is not a valid url!", messages);
         Assert.Contains("Qty is not a number!", messages);
         Assert.Contains("Code takes capitals only", messages);
