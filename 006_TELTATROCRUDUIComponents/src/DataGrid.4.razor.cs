@@ -24,6 +24,7 @@ using Microsoft.AspNetCore.Components.Web;
 
 using Syncfusion.Blazor;
 using Syncfusion.Blazor.Buttons;
+using Syncfusion.Blazor.Calendars;
 using Syncfusion.Blazor.Data;
 using Syncfusion.Blazor.Grids;
 using Syncfusion.Blazor.Inputs;
@@ -713,6 +714,10 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                             }
                             ));
                             __builder3.AddAttribute(333, "FilterTemplate", (RenderFragment<object>)((context) => (__builder4) => {
+                                __builder4.OpenComponent<SfDatePicker<DateTime?>>(334);
+                                __builder4.AddAttribute(335, "ShowTodayButton", true);
+                                __builder4.AddAttribute(336, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, args => DateColumnFilterChanged(column.Name, args)));
+                                __builder4.CloseComponent();
                             }
                             ));
                             __builder3.CloseComponent();
@@ -776,6 +781,18 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                             }
                             ));
                             __builder3.AddAttribute(397, "FilterTemplate", (RenderFragment<object>)((context) => (__builder4) => {
+                                // A yes/no choice; the blank option clears the filter.
+                                __builder4.OpenElement(398, "select");
+                                __builder4.AddAttribute(399, "aria-label", $"Filter {column.Name}");
+                                __builder4.AddAttribute(400, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => BoolColumnFilterChanged(column.Name, e.Value?.ToString())));
+                                foreach (var (value, text) in new[] { ("", ""), ("true", "Yes"), ("false", "No") })
+                                {
+                                    __builder4.OpenElement(401, "option");
+                                    __builder4.AddAttribute(402, "value", value);
+                                    __builder4.AddContent(403, text);
+                                    __builder4.CloseElement();
+                                }
+                                __builder4.CloseElement();
                             }
                             ));
                             __builder3.CloseComponent();
@@ -833,6 +850,12 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                             }
                             ));
                             __builder3.AddAttribute(464, "FilterTemplate", (RenderFragment<object>)((context) => (__builder4) => {
+                                // Filters when the text is committed (Enter or leaving the box); an empty text clears the filter.
+                                __builder4.OpenElement(465, "input");
+                                __builder4.AddAttribute(466, "type", "text");
+                                __builder4.AddAttribute(467, "aria-label", $"Filter {column.Name}");
+                                __builder4.AddAttribute(468, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, e => StringColumnFilterChanged(column.Name, e.Value?.ToString())));
+                                __builder4.CloseElement();
                             }
                             ));
                             __builder3.CloseComponent();

@@ -19,6 +19,8 @@ builder.Services.AddSingleton(typeof(TELTATRO.Messaging.Core.ServiceBus.IMessage
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 
 var app = builder.Build();
+// Serves the files written under wwwroot at run time (the grid's CSV exports), in any environment.
+app.UseStaticFiles();
 app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<App>()

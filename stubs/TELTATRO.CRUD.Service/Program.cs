@@ -169,8 +169,11 @@ public static class CrudServiceHost
     /// </summary>
     public static string Sql(string query)
     {
+        // Column names with the project's markers ("Owner[Users]", "Salary<3,5>") are quoted for MySQL;
+        // quoted texts and names stay as they are.
         var parts = Regex.Split(" " + query, @"\s-(select|from|where|orderby|offset|fetch)\s", RegexOptions.IgnoreCase)
-            .Skip(1).Chunk(2).ToDictionary(p => p[0].ToLowerInvariant(), p => p[1].Trim());
+            .Skip(1).Chunk(2).ToDictionary(p => p[0].ToLowerInvariant(), p => Regex.Replace(p[1].Trim(), @"'(?:[^']|'')*'|`[^`]*`|\w+(?:\[[^\]]*\]|<\d+,\d+>)+",
+                m => m.Value[0] is '\'' or '`' ? m.Value : $"`{m.Value}`"));
         if (!parts.TryGetValue("select", out var select) || !parts.TryGetValue("from", out var from))
             throw new ArgumentException($"A query needs -select and -from: {query}");
 

@@ -25,6 +25,7 @@ public class SfMultiSelect<TValue, TItem> : ComponentBase
 
     internal (string? Text, string? Value)? Fields { get; set; }
     private string _customText = "";
+    private int _customValuesAdded;
     private FieldHost? _fieldHost;
 
     private IEnumerable<string> SelectedValues => Value switch
@@ -56,6 +57,7 @@ public class SfMultiSelect<TValue, TItem> : ComponentBase
         {
             await SetSelectionAsync(SelectedValues.Append(_customText.Trim()));
             _customText = "";
+            _customValuesAdded++;
         }
     }
 
@@ -85,10 +87,12 @@ public class SfMultiSelect<TValue, TItem> : ComponentBase
         builder.CloseElement();
         if (AllowCustomValue)
         {
+            // No value is written back while typing (a render could overwrite what is typed); a new
+            // key after each Add gives an empty box.
             builder.OpenElement(10, "input");
+            builder.SetKey(_customValuesAdded);
             builder.AddAttribute(11, "type", "text");
             builder.AddAttribute(12, "placeholder", Placeholder);
-            builder.AddAttribute(13, "value", _customText);
             builder.AddAttribute(14, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _customText = Convert.ToString(e.Value) ?? ""));
             builder.CloseElement();
             builder.OpenElement(15, "button");

@@ -998,7 +998,7 @@ public class SfGrid<TValue> : ComponentBase, IGridParent
                 builder.AddAttribute(6, "class", "e-search");
                 builder.AddAttribute(7, "placeholder", "Search");
                 builder.AddAttribute(8, "aria-label", "Search");
-                builder.AddAttribute(9, "value", _searchText);
+                // No value is written back, so that a render while typing cannot overwrite what is typed.
                 builder.AddAttribute(10, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _searchText = Convert.ToString(e.Value) ?? ""));
                 builder.AddAttribute(11, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, e => e.Key == "Enter" ? SearchAsync(_searchText) : Task.CompletedTask));
                 builder.CloseElement();
@@ -1224,6 +1224,8 @@ public class SfGrid<TValue> : ComponentBase, IGridParent
         var isSelected = _selected.Contains(row);
         var editingThis = _editing && !_isAdd && Equals(_editRecord, row);
         builder.OpenElement(0, "tr");
+        // Keyed by its data, so that a row's elements (and references captured to them) follow the row when the order changes.
+        builder.SetKey(row);
         builder.AddMultipleAttributes(1, rowDom?.Attributes);
         builder.AddAttribute(2, "class", Join(isSelected ? "e-row e-active" : "e-row", rowDom?.Classes ?? new List<string>()));
         builder.AddAttribute(3, "style", string.Join(";", (RowHeight > 0 ? new[] { $"height:{RowHeight}px" } : Array.Empty<string>()).Concat(rowDom?.Styles ?? new List<string>())));

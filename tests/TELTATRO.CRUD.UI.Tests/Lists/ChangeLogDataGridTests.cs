@@ -32,7 +32,7 @@ public class ChangeLogDataGridTests : GridTestContext
     }
 
     [Fact]
-    public async Task The_change_log_entries_are_listed_read_only_and_filtered_by_column()
+    public void The_change_log_entries_are_listed_read_only_and_filtered_in_the_filter_row()
     {
         var cut = Render<ChangeLogDataGrid>(p => p.Add(c => c.DataStoreName, Store));
         var grid = cut.FindComponent<DataGrid<Guid>>();
@@ -40,19 +40,14 @@ public class ChangeLogDataGridTests : GridTestContext
         grid.WaitForAssertion(() => Assert.NotEmpty(grid.FindAll("tr.e-row td")), Wait);
         Settle(grid);
 
-        await Filter(grid, "DataListName", "lists_");
+        grid.Find("input[aria-label='Filter DataListName']").Change("lists_");
         grid.WaitForAssertion(() => Assert.Equal(["Create", "Delete", "Update"], Column(grid, "Event").Order()), Wait);
         Assert.Empty(grid.FindAll("button.b3-data-grid__btn-add"));
         Assert.Empty(grid.FindAll("button.b3-cmd-builtin-edit, button.b3-cmd-builtin-delete"));
 
-        await Filter(grid, "Event", "Upd");
+        Settle(grid);
+        grid.Find("tr.e-filterbar input[type=date]").Change("2024-05-02");
         grid.WaitForAssertion(() => Assert.Equal(["Update"], Column(grid, "Event")), Wait);
         Assert.Equal(("bob", "Qty", "5", "7"), (Column(grid, "Changed By")[0], Column(grid, "Changed Column Name")[0], Column(grid, "Old Value")[0], Column(grid, "New Value")[0]));
-    }
-
-    private static async Task Filter(IRenderedComponent<DataGrid<Guid>> grid, string column, string text)
-    {
-        await grid.InvokeAsync(() => grid.Instance.TheGrid!.FilterByColumnAsync(column, "contains", text));
-        Settle(grid);
     }
 }

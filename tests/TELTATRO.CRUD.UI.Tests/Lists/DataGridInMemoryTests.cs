@@ -1,4 +1,5 @@
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using TELTATRO.Common.Logging;
@@ -135,6 +136,26 @@ public class DataGridInMemoryTests : BunitContext
 
         await DisposeComponentsAsync();
         script.VerifyInvoke("B3_CRUD_UI_Components_detachPickKeys");
+    }
+
+    [Fact]
+    public async Task After_a_sort_the_arrow_key_focuses_the_button_of_the_row_in_its_new_place()
+    {
+        var script = JSInterop.SetupModule(RowPickScript);
+        script.Mode = JSRuntimeMode.Loose;
+        var cut = Grid(RowSelectionMode.Single);
+        var grid = Assert.IsType<DotNetObjectReference<DataGridInMemory>>(script.VerifyInvoke("B3_CRUD_UI_Components_attachPickKeys").Arguments[1]).Value;
+        string Focused() => ((ElementReference)JSInterop.Invocations.Last(i => i.Identifier == "Blazor._internal.domWrapper.focus").Arguments[0]!).Id;
+        await cut.InvokeAsync(() => grid.MovePickFocusAsync(_nut.ToString(), "ArrowDown"));
+        var thirdRowButton = Focused();
+
+        cut.FindAll("th.e-headercell").Single(h => h.TextContent.Contains("Name")).Click();
+        cut.WaitForAssertion(() => Assert.Equal(["Bolt", "Gear", "Nut"], Column(cut, "Name")), Wait);
+        await cut.InvokeAsync(() => grid.MovePickFocusAsync(_bolt.ToString(), "ArrowDown"));
+
+        // Gear moved from the third row to the second: the third row's button now shows Nut.
+        Assert.Equal(_gear.ToString(), cut.Find("button.b3-row-pick[tabindex='0']").GetAttribute("data-row-key"));
+        Assert.NotEqual(thirdRowButton, Focused());
     }
 
     [Fact]
