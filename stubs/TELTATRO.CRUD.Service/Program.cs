@@ -86,6 +86,7 @@ public static class CrudServiceHost
             foreach (var ds in settings.GetChildren()) await Store(ds.Key).CreateChangeLogTableIfNotExist();
         }));
 
+        app.MapRecordFiles();
         var api = app.MapGroup("");
         if (!string.IsNullOrEmpty(apiAccessKey)) api.RequireAuthorization("CRUD");
         const string Lists = "catalogs/{ds}/datalists";
