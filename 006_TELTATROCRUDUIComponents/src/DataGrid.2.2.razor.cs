@@ -194,22 +194,6 @@ namespace TELTATRO.CRUD.UI.Components
             }
         }
 
-        #region DynamicComponent
-
-        public async Task SelectAllRows()
-        {
-            if (TheGrid == null)
-            {
-                ErrorLogger.AddToErrorLog(new Exception($"SelectAllRows() called but _grid is null."));
-
-                return;
-            }
-            var rowCount = TheGrid.TotalItemCount;
-            await TheGrid.SelectRowsByRangeAsync(0, rowCount - 1);
-        }
-
-        #endregion
-
         /// <summary>
         /// Releases the resources, references and event callbacks held by the component.
         /// </summary>

@@ -395,6 +395,18 @@ namespace TELTATRO.CRUD.UI.Components;
         /// </summary>
         public TELTATRO.Common.Navigation.IMenuItem MenuItem => null;
 
+        public async Task SelectAllRows()
+        {
+            if (TheGrid == null)
+            {
+                ErrorLogger.AddToErrorLog(new Exception($"SelectAllRows() called but _grid is null."));
+
+                return;
+            }
+            var rowCount = TheGrid.TotalItemCount;
+            await TheGrid.SelectRowsByRangeAsync(0, rowCount - 1);
+        }
+
         private async Task GroupButtonClick(CaptionTemplateContext captionTemplateContext, int buttonNumber)
         {
             if (DataGridGroupButtonConfigurations is not null && buttonNumber < DataGridGroupButtonConfigurations.Length)

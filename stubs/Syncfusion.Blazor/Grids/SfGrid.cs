@@ -158,6 +158,10 @@ public class SfGrid<TValue> : ComponentBase, IGridParent
         await RerenderAsync();
     }
 
+    /// <summary>Selects the rows from startIndex to endIndex (in the current page) as SelectRowsAsync does.</summary>
+    public Task SelectRowsByRangeAsync(int startIndex, int endIndex)
+        => SelectRowsAsync(Enumerable.Range(startIndex, Math.Max(0, Math.Min(endIndex, _records.Count - 1) - startIndex + 1)).ToArray());
+
     public async Task ClearSelectionAsync()
     {
         if (_selected.Count > 0)

@@ -75,6 +75,18 @@ public class DataGridTests : GridTestContext
     }
 
     [Fact]
+    public async Task SelectAllRows_selects_every_row_of_the_page()
+    {
+        var cut = Grid(Table("selectall", Parts), p => p.Add(g => g.PageSize, 2).Add(g => g.InitialSortColumns, "Name"));
+        cut.WaitForAssertion(() => Assert.Equal(["Bolt", "Gear"], Column(cut, "Name")), Wait);
+
+        await cut.InvokeAsync(() => cut.Instance.SelectAllRows());
+
+        Assert.Equal(["Bolt", "Gear"], cut.Instance.TheGrid!.SelectedRecords.Select(r => ((IDictionary<string, object?>)r)["Name"]));
+        Assert.All(cut.FindAll("tr.e-row"), r => Assert.Equal("true", r.GetAttribute("aria-selected")));
+    }
+
+    [Fact]
     public void Groups_have_captions_whose_buttons_report_the_group()
     {
         var clicked = new List<(string?, string?)>();
