@@ -28,7 +28,8 @@ CREATE TABLE IF NOT EXISTS example_contacts (
 );
 INSERT IGNORE INTO example_contacts (`_id`, FriendlyID, Name, Email, Website, Age, Active, FirstMet, `Company[example_companies]`, `Kind[DL(ContactKind)]`) VALUES
   ('0f0e7a52-1d5e-4a4b-9b43-5b1d2c3e4f01', 'ada', 'Ada Lovelace', 'ada@example.org', 'https://example.org/ada', 36, 1, '1833-06-05', 'analytical', 'Customer'),
-  ('0f0e7a52-1d5e-4a4b-9b43-5b1d2c3e4f02', 'alan', 'Alan Turing', 'alan@example.org', NULL, 41, 0, NULL, 'bletchley', NULL);
+  ('0f0e7a52-1d5e-4a4b-9b43-5b1d2c3e4f02', 'alan', 'Alan Turing', 'alan@example.org', NULL, 41, 0, NULL, 'bletchley', NULL),
+  ('0f0e7a52-1d5e-4a4b-9b43-5b1d2c3e4f03', 'charles', 'Charles Babbage', 'charles@example.org', NULL, 79, 1, '1833-06-05', 'analytical', 'Supplier');
 
 -- The defined lists, all kept in one list told apart by DefinedListType.
 CREATE TABLE IF NOT EXISTS DefinedList (
