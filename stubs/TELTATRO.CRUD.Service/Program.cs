@@ -52,7 +52,7 @@ public static class CrudServiceHost
         {
             var list = await List(ds, dl);
             var idType = list.Columns.GetColumnDefinitionForSimplifiedName("_id", true)?.Type;
-            if ((Nullable.GetUnderlyingType(idType ?? typeof(string)) ?? idType) != typeof(int)) return (list, id);
+            if (idType != typeof(int) && idType != typeof(int?)) return (list, id);
             return (await Store(ds).GetDataList<int>(dl), int.TryParse(id, out var number) ? number : 0);
         }
         async Task<object> Upsert(string ds, string dl, string? id, HttpRequest request)
