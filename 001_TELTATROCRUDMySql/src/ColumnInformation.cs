@@ -19,7 +19,7 @@ public class ColumnInformation
         {
             DataTypeDeclaration += (charMaxLength < 0 ? "(max)" : $"({charMaxLength})");
         }
-        else if (numericPrecision != null && numericScale != null && numericScale > 0)
+        else if (numericPrecision != null && numericScale != null && (numericScale > 0 || string.Equals(dataType, "decimal", StringComparison.OrdinalIgnoreCase)))
         {
             DataTypeDeclaration += $"({numericPrecision.Value},{numericScale.Value})";
         }
