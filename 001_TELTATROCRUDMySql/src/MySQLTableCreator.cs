@@ -95,6 +95,8 @@ namespace TELTATRO.CRUD.MySql
                     if (column.ColumnName.ToUpper().Equals("ID") || column.AutoIncrement)
                     {
                         sb.Append(" auto_increment ");
+                        if (!table.PrimaryKey.Contains(column))
+                            sb.Append("UNIQUE KEY ");
                     }
                 }
 
@@ -152,7 +154,7 @@ namespace TELTATRO.CRUD.MySql
                     sqlType = "BIT";
                     break;
                 case "System.Byte":
-                    sqlType = "VARBINARY";
+                    sqlType = "TINYINT UNSIGNED";
                     break;
                 case "System.String":
                     sqlType = $"TEXT";
