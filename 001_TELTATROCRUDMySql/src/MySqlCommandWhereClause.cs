@@ -45,9 +45,11 @@ public class MySqlCommandWhereClause
             var columnExpression = expression as ColumnExpression;
             AppendToWhereString(columnExpression.ColumnName, columnExpression.Operator, logicalOperator);
         }
-        else if (expression is ColumnValueExpression<int> columnValueExpression)
+        else if (expression.GetType().IsGenericType && expression.GetType().GetGenericTypeDefinition() == typeof(ColumnValueExpression<>))
         {
-            AppendToWhereString(columnValueExpression, logicalOperator);
+            var expressionType = expression.GetType();
+            var wherePartial = $"'`{expressionType.GetProperty("ColumnName").GetValue(expression)}`','{expressionType.GetProperty("Operator").GetValue(expression)}','`{expressionType.GetProperty("ColumnNameToCompare").GetValue(expression)}`'";
+            AppendWherePartialToWhereString(wherePartial, logicalOperator);
         }
         else
         {
