@@ -90,8 +90,9 @@ namespace TELTATRO.CRUD.MySql
 
                 var command = connection.CreateCommand();
                 command.CommandText =
-                    "SELECT TABLE_NAME FROM information_schema.tables where TABLE_NAME = @tableName";
+                    "SELECT TABLE_NAME FROM information_schema.tables where TABLE_NAME = @tableName and table_schema = @schemaName";
                 command.Parameters.AddWithValue("@tableName", dataListName);
+                command.Parameters.AddWithValue("@schemaName", connection.Database);
 
                 var result = await command.ExecuteScalarAsync();
                 var tablename = result;
