@@ -52,6 +52,7 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
         else
         {
             var tableStringPieces = tableName?.Split('.');
+            SchemaName = tableStringPieces[0];
             TableName = tableStringPieces[1];
         }
     }
@@ -181,6 +182,8 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
             {
                 return await GetCount();
             }
+
+            return await GetCount() / dataListItemsFilter.GetEveryNthRecord;
         }
 
         var mySqlParameters = new List<MySqlParameter>()
@@ -204,7 +207,10 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
             "DEALLOCATE PREPARE dynamic_statement; ";
 
         await connection.OpenAsync(cancellationToken);
-        return Convert.ToInt32(await command.ExecuteScalarAsync());
+        var count = Convert.ToInt32(await command.ExecuteScalarAsync());
+        return dataListItemsFilter.GetEveryNthRecord > 1
+            ? count / dataListItemsFilter.GetEveryNthRecord
+            : count;
     }
 
     public async Task<IDictionary<string, object>> GetFirstBy(string fieldName, object fieldValue)
@@ -499,6 +505,14 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
 
                     await command.ExecuteNonQueryAsync(cancellationToken);
 
+                    if (typeof(TIdentifier) == typeof(int))
+                    {
+                        command.Parameters.Clear();
+                        command.CommandText = "SELECT LAST_INSERT_ID();";
+                        newItem[idColumnInformation.ColumnDefinition.Name] =
+                            Convert.ToInt32(await command.ExecuteScalarAsync(cancellationToken));
+                    }
+
                     return (TIdentifier)newItem[idColumnInformation.ColumnDefinition.Name];
                 }
             }
@@ -563,7 +577,7 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
                         newValue = DBNull.Value;
                     }
 
-                    newRow[columnInformation.Name] = newValue;
+                    newRow[columnInformation.Name] = newValue ?? DBNull.Value;
                     newValue = null;
                 }
                 dataTable.Rows.Add(newRow);
@@ -953,7 +967,7 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
             "smallint" => isNullable ? typeof(short?) : typeof(short),
             "text" => typeof(string),
             "time" => isNullable ? typeof(TimeSpan?) : typeof(TimeSpan),
-            "timestamp" => typeof(byte[]),
+            "timestamp" => isNullable ? typeof(DateTime?) : typeof(DateTime),
             "tinyint" => isNullable ? typeof(bool?) : typeof(bool),
             "varbinary" => typeof(byte[]),
             "varchar" => typeof(string),
@@ -1089,7 +1103,7 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
                 try
                 {
                     _eventLogger?.AddToErrorLog(ex,
-                        $"Error running SQL statement on table '{TableName}': {sqlStatements[i]} \r\n\r\n{ex.Message}",
+                        $"Error running SQL statement on table '{TableName}': {(i < sqlStatements.Length ? sqlStatements[i] : "COMMIT")} \r\n\r\n{ex.Message}",
                         "Please check the parameters, accessibility to the database and try again.");
                     await myTrans.RollbackAsync();
                 }
