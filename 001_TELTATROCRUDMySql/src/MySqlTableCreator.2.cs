@@ -72,7 +72,7 @@ public class MySQLTableCreator : IMySQLTableCreator
             sb.AppendFormat("{0} {1}", QuoteIdentifier(column.ColumnName), SqlGetType(column));
 
             if (column.DataType != typeof(Guid) && (column.ColumnName.ToUpper().Equals("ID") || column.AutoIncrement))
-                sb.Append(" auto_increment ");
+                sb.Append(table.PrimaryKey.Length > 0 ? " auto_increment UNIQUE KEY " : " auto_increment PRIMARY KEY ");
 
             if (columnCount > columnIndex)
                 sb.AppendFormat(", ");
@@ -81,7 +81,7 @@ public class MySQLTableCreator : IMySQLTableCreator
 
         if (table.PrimaryKey.Length > 0)
         {
-            sb.AppendFormat(" CONSTRAINT [PK_{0}] PRIMARY KEY (", tableName);
+            sb.AppendFormat(", CONSTRAINT {0} PRIMARY KEY (", QuoteIdentifier("PK_" + tableName));
             int pkColCount = table.PrimaryKey.Length;
             columnIndex = 1;
             foreach (DataColumn column in table.PrimaryKey)
@@ -108,7 +108,7 @@ public class MySQLTableCreator : IMySQLTableCreator
         var sqlTypeName = type.ToString() switch
         {
             "System.Boolean" => "BIT",
-            "System.Byte" => "VARBINARY",
+            "System.Byte" => "TINYINT UNSIGNED",
             "System.String" => "TEXT",
             "System.Decimal" => "DECIMAL(18, 10)",
             "System.Int64" => "BIGINT",
