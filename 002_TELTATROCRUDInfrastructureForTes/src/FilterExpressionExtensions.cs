@@ -49,7 +49,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests
             {
                 if (typedExpression.Operator == "=")
                 {
-                    return x => x[typedExpression.ColumnName].ToString() == typedExpression.ValueToCompare;
+                    return x => x[typedExpression.ColumnName] != null && x[typedExpression.ColumnName].ToString() == typedExpression.ValueToCompare;
                 }
             }
             if (expression is ConstantValueExpression<int> typedExpression2)
@@ -82,7 +82,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests
             {
                 if (typedExpression.Operator == "=")
                 {
-                    return (IDictionary<string, object> x) => x[typedExpression.ColumnName].ToString() == typedExpression.ValueToCompare;
+                    return (IDictionary<string, object> x) => x[typedExpression.ColumnName]?.ToString() == typedExpression.ValueToCompare;
                 }
             }
             if (expression is ConstantValueExpression<int> typedExpression2)
