@@ -47,6 +47,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithGuidID
       this._dataListCatalog.Clear();
       this._workflowTriggers = workflowTriggers ?? new DataListWorkflowTriggerBase[0];  
       this._dataSources[dataSource.DataListName] = dataSource;
+      this._errorLogger = errorLogger;
     }
 
     public InMemoryDataStore(IErrorLogger errorLogger, InMemoryDataSource<Guid>[] dataSources,
@@ -55,6 +56,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithGuidID
     {
       this._dataListCatalog.Clear();
       this._workflowTriggers = workflowTriggers ?? Array.Empty<DataListWorkflowTriggerBase>();  
+      this._errorLogger = errorLogger;
       foreach(var ds in dataSources)
       {  
         this._dataSources[ds.DataListName] = ds;
