@@ -47,6 +47,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithStringID
       ClaimsPrincipal userClaimsPrincipal = null)
     {
       this._dataListCatalog.Clear();
+      this._errorLogger = errorLogger;
       this._workflowTriggers = workflowTriggers ?? new DataListWorkflowTriggerBase[0];  
       this._dataSource = dataSource;
     }
