@@ -202,14 +202,17 @@ public class SQLDataSource<TIdentifier> : IDataSource<TIdentifier>, IColumnOpera
 
                 var comma = new List<string>(parameters.VariablesValues).Count > 0 ? ", " : "";
 
-                var whereClauseStatements = SplitWhereClauseToStatements(whereClause);
+                var whereClauseStatements = string.IsNullOrWhiteSpace(whereClause.WhereString) ? new List<string> { "''" } : SplitWhereClauseToStatements(whereClause);
                 var statementsDeclarations = string.Join(";\n\n", whereClauseStatements.Select((q, index) => (string)$"declare @st{index} nvarchar(max) = {q}"));
                 var finalWhereClause = string.Join(" + ", whereClauseStatements.Select((q, index) => (string)$"@st{index}"));
+                var countSource = dataListItemsFilter.GetEveryNthRecord > 1
+                    ? $"'select count(*) from (select row_number() over(order by {QuoteIdentifier(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as __rowNumber from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + {finalWhereClause} + ') foo where foo.__rowNumber % {dataListItemsFilter.GetEveryNthRecord} = 0'"
+                    : $"'select count(*) from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + {finalWhereClause}";
 
                 command.CommandText = (string)$@"
                             {statementsDeclarations}
                             declare @SqlCmd nvarchar(max) =
-                                'select count(*) from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + {finalWhereClause}
+                                {countSource}
                             exec sp_executesql @SqlCmd, @ExecParams{comma}{string.Join(",", parameters.VariablesValues)};";
 
                 await connection.OpenAsync(cancellationToken);
@@ -422,7 +425,7 @@ declare @SqlCmd nvarchar(max) =
                     // Loop over columns in DB list to build SQL query
                     foreach (var columnInformation in Columns!)
                     {
-                        if (!newItem.ContainsKey(columnInformation.ColumnDefinition.Name))
+                        if (!newItem.ContainsKey(columnInformation.ColumnDefinition.Name) || columnInformation.ColumnDefinition.IsGenerated)
                         {
                             continue;
                         }
@@ -457,7 +460,7 @@ declare @SqlCmd nvarchar(max) =
                     commandText.Append(@" + ')
     values (");
                     commandText.Append(valuesText);
-                    commandText.Append(@");';
+                    commandText.Append(@"); select scope_identity();';
 exec sp_executesql @SqlCmd, @ExecParams,").Append(columnVariableAssignments).Append(';');
 
                     command.Parameters.AddWithValue("@SchemaName", _schemaName);
@@ -467,7 +470,11 @@ exec sp_executesql @SqlCmd, @ExecParams,").Append(columnVariableAssignments).App
                     command.CommandText = commandText.ToString();
 
                     await connection.OpenAsync(cancellationToken);
-                    await command.ExecuteNonQueryAsync(cancellationToken);
+                    var insertedId = await command.ExecuteScalarAsync(cancellationToken);
+                    if (typeof(TIdentifier) == typeof(int))
+                    {
+                        newItem[idColumnInformation.ColumnDefinition.Name] = Convert.ToInt32(insertedId);
+                    }
 
                     return (TIdentifier)newItem[idColumnInformation.ColumnDefinition.Name];
                 }
@@ -548,6 +555,10 @@ exec sp_executesql @SqlCmd, @ExecParams,").Append(columnVariableAssignments).App
                 await bc.WriteToServerAsync(dataTable, cancellationToken);
 
                 await transaction.CommitAsync(cancellationToken);
+                if (typeof(TIdentifier) == typeof(int))
+                {
+                    return null;
+                }
                 return newItems.Select(x => (TIdentifier)x[idColumnInformation.ColumnDefinition.Name]).ToArray();
             }
         }
@@ -1146,7 +1157,7 @@ ORDER BY
             {
                 try
                 {
-                    _eventLogger?.AddToErrorLog(exception, (object)$"Error running SQL statement on table '{_tableName}': {sqlStatements[i]} \r\n\r\n{exception.Message}", "Please check the parameters, accessibility to the database and try again.", LogMetaData.None);
+                    _eventLogger?.AddToErrorLog(exception, (object)$"Error running SQL statement on table '{_tableName}': {(i < sqlStatements.Length ? sqlStatements[i] : string.Empty)} \r\n\r\n{exception.Message}", "Please check the parameters, accessibility to the database and try again.", LogMetaData.None);
                     
                     await myTrans.RollbackAsync();
                 }
