@@ -24,7 +24,7 @@ namespace TELTATRO.CRUD.Auth
             {
                 succeed = true;
             }
-            else if (user.HasClaim(c => c.Value == requirement.Scope))
+            else if (user.HasClaim(c => c.Type == "scope" && c.Value.Split(' ').Contains(requirement.Scope)))
             {
                 succeed = true;
             }
