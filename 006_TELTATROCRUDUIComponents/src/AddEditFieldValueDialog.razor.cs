@@ -75,7 +75,7 @@ namespace TELTATRO.CRUD.UI.Components
                 {
                     List<string> result;
 
-                    if (Regex.IsMatch(currentValues, pattern))
+                    if (Regex.IsMatch(currentValues, pattern) || Regex.IsMatch(currentValues, @"^\s*\[\s*\]\s*$"))
                     {
                         result = JsonSerializer.Deserialize<List<string>>(currentValues);
                         result = result.Where(v => !string.IsNullOrWhiteSpace(v)).ToList();
@@ -89,6 +89,8 @@ namespace TELTATRO.CRUD.UI.Components
                 }
                 catch (JsonException)
                 {
+                    CurrentValuesList = new();
+                    _SelectedValues = Array.Empty<string>();
                     _errorMessage = "Invalid format: Please provide values in a array format (e.g., [\"value1\", \"value2\"]).";
                 }
             }
