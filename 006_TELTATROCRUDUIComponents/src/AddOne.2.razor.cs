@@ -389,27 +389,27 @@ namespace TELTATRO.CRUD.UI.Components
                 {
                     if (!string.IsNullOrEmpty(addressBlockModel.Address1ColumnName))
                     {
-                        Record.Add(addressBlockModel.Address1ColumnName, null);
+                        Record[addressBlockModel.Address1ColumnName] = null;
                     }
 
                     if (!string.IsNullOrEmpty(addressBlockModel.Address2ColumnName))
                     {
-                        Record.Add(addressBlockModel.Address2ColumnName, null);
+                        Record[addressBlockModel.Address2ColumnName] = null;
                     }
 
                     if (!string.IsNullOrEmpty(addressBlockModel.CityColumnName))
                     {
-                        Record.Add(addressBlockModel.CityColumnName, null);
+                        Record[addressBlockModel.CityColumnName] = null;
                     }
 
                     if (!string.IsNullOrEmpty(addressBlockModel.StateColumnName))
                     {
-                        Record.Add(addressBlockModel.StateColumnName, null);
+                        Record[addressBlockModel.StateColumnName] = null;
                     }
 
                     if (!string.IsNullOrEmpty(addressBlockModel.PostalCodeColumnName))
                     {
-                        Record.Add(addressBlockModel.PostalCodeColumnName, null);
+                        Record[addressBlockModel.PostalCodeColumnName] = null;
                     }
                 }
             }
@@ -453,7 +453,10 @@ namespace TELTATRO.CRUD.UI.Components
 
                     if (builderParam.Any(x => x == "[[AddressBlock]]") && AddressBlockModels != null)
                     {
-                        var index = builderParam.ToList();
+                        var definitionIndex = 0;
+                        var index = builderParam.Where(x => (x.StartsWith("[[") || x.EndsWith("]]"))
+                                ? x == "[[AddressBlock]]"
+                                : columnDefinitions.Any(c => c.Name == editFieldDefinitions[definitionIndex++].Name)).ToList();
                         var lastIndex = 0;
                         foreach (var item in AddressBlockModels)
                         {
