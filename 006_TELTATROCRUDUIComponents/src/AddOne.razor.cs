@@ -713,14 +713,17 @@ namespace TELTATRO.CRUD.UI.Components
                         .Select(c => new EditFieldModel(c.columnDefinition, c.fieldDefinition))).ToList<EditDataModel>();
 
                     // Each [[AddressBlock]] token gets the next AddressBlockModel, inserted at the
-                    // token's position in the column's token list. Example: "A,[[AddressBlock]],B"
+                    // token's position among the column's schema-matched tokens. Example: "A,[[AddressBlock]],B"
                     // puts the block at index 1, giving [A, block, B]. The search restarts after
                     // the last match, so repeated tokens take successive models.
                     var containsAddressBlock = VisibleColumnParser.SplitByColumnSeparator(fieldsInColumn)
                         .Any(x => x == "[[AddressBlock]]");
                     if (containsAddressBlock && AddressBlockModels != null)
                     {
-                        var editColumnsFromColumnsDefinition = VisibleColumnParser.SplitByColumnSeparator(fieldsInColumn).ToList();
+                        var editColumnsFromColumnsDefinition = VisibleColumnParser.SplitByColumnSeparator(fieldsInColumn)
+                            .Where(x => x == "[[AddressBlock]]" || (!x.StartsWith("[[") && !x.EndsWith("]]") &&
+                                columnDefinitions.Any(c => c.Name == FieldDefinitionFactory.Create(x, columnDefinitions).Name)))
+                            .ToList();
                         var addressBlockPosition = 0;
                         foreach (var addressBlockModel in AddressBlockModels)
                         {
