@@ -193,7 +193,9 @@ namespace TELTATRO.CRUD.UI.Components
                     await File.WriteAllBytesAsync(path, streamDoc.ToArray());
                 }
 
-                allCsv = Directory.EnumerateFiles(tempFolder, "*.csv", SearchOption.TopDirectoryOnly).ToArray();
+                allCsv = Directory.EnumerateFiles(tempFolder, "*.csv", SearchOption.TopDirectoryOnly)
+                    .OrderBy(f => f, StringComparer.Ordinal)
+                    .ToArray();
                 var allLinesFromEachCsvFile = allCsv.SelectMany(File.ReadLines).ToArray();
                 await File.WriteAllLinesAsync(Path.Combine(tempFolder, "export-result.csv"), allLinesFromEachCsvFile);
 
