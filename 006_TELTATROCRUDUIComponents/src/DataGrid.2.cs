@@ -187,7 +187,7 @@ namespace TELTATRO.CRUD.UI.Components;
             var selectedIndexes = TheGrid.SelectedRowIndexes;
             // If the grid reports no selected index, the -1 fallback rejects the row even though
             // exactly one record is selected.
-            var rowIndex = selectedIndexes?.FirstOrDefault() ?? -1;
+            var rowIndex = selectedIndexes?.DefaultIfEmpty(-1).First() ?? -1;
             if (rowIndex < 0)
             {
                 return null;
@@ -777,13 +777,14 @@ namespace TELTATRO.CRUD.UI.Components;
 
             await _helpersJsModule.LoadJsModule();
 
+            string? tempFolder = null;
             var allCsv = Array.Empty<string>();
             try
             {
                 // A new GUID for every export gives each run its own folder and result file, so
                 // concurrent exports never share files.
                 var exportProcessName = $"process{Guid.NewGuid()}";
-                var tempFolder = Path.Combine(WebHostEnvironment.WebRootPath, "grid-export", exportProcessName);
+                tempFolder = Path.Combine(WebHostEnvironment.WebRootPath, "grid-export", exportProcessName);
                 if (!Directory.Exists(tempFolder))
                 {
                     Directory.CreateDirectory(tempFolder);
@@ -844,14 +845,21 @@ namespace TELTATRO.CRUD.UI.Components;
             }
             catch (Exception e)
             {
+                _csvGenerationProcessInfo.HideCSVGenerationProcessInfo();
+                StateHasChanged();
                 await HandleExceptionAsync(e, "Failed to export grid data");
             }
             finally
             {
-                // Deletes the batch files listed above. allCsv starts empty, so nothing is deleted
-                // here if the listing step was never reached.
+                // Deletes the batch files listed above. If the listing step was never reached, the
+                // batch files written so far are listed here instead.
                 try
                 {
+                    if (allCsv.Length == 0 && tempFolder != null && Directory.Exists(tempFolder))
+                    {
+                        allCsv = Directory.GetFiles(tempFolder, "*.csv", SearchOption.TopDirectoryOnly);
+                    }
+
                     foreach (var file in allCsv)
                     {
                         File.Delete(file);
