@@ -378,9 +378,9 @@ namespace TELTATRO.CRUD.UI.Components
             }
             catch (Exception ex)
             {
-                // The failure is reported through OnException, the call waits synchronously for
-                // that callback, and then null is returned.
-                HandleExceptionAsync(ex, "Could not get toolbar items.").Wait();
+                // The failure is reported through OnException, the callback is started without
+                // waiting for it, and then null is returned.
+                _ = HandleExceptionAsync(ex, "Could not get toolbar items.");
             }
             return null;
         }
