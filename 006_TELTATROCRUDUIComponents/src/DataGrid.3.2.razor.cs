@@ -415,7 +415,7 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, TELTATRO
                         columnsBuilder.AddAttribute(468, "AllowSorting", false);
                         columnsBuilder.AddAttribute(469, "AllowFiltering", false);
                         columnsBuilder.AddAttribute(470, "ShowInColumnChooser", false);
-                        columnsBuilder.AddAttribute(471, "AllowGrouping", true);
+                        columnsBuilder.AddAttribute(471, "AllowGrouping", false);
                         columnsBuilder.AddAttribute(472, "HeaderTemplate", ColumnHeaderTemplate("Actions", () => GetHeaderTooltipText("Actions", "Actions")));
                         columnsBuilder.AddAttribute(484, "ChildContent", (RenderFragment)(actionColumnBuilder =>
                         {
