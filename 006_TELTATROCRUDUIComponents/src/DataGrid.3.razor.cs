@@ -432,11 +432,11 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
     {
         // Each condition is evaluated only if the earlier ones hold. For example, with three
         // configurations, buttonNumber 2 reaches entry 2, while buttonNumber 3 fails the length
-        // test and does nothing. The call also happens only when the entry's delegate reports a
-        // Target object.
+        // test and does nothing. The call also happens only when the entry has a delegate
+        // assigned.
         if (DataGridGroupButtonConfigurations is not null &&
             buttonNumber < DataGridGroupButtonConfigurations.Length &&
-            DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked.Target is not null) 
+            DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked is not null) 
         {
             // Passes the entry's ButtonKey and the caption's group Key, so one handler can tell
             // both which button and which group raised the click. The result is awaited, so an
@@ -464,8 +464,11 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
 
         // The range is zero-based and inclusive at both ends, so the last index is the count minus
         // one. For example, with 25 items this selects rows 0 through 24.
-        int itemCount = TheGrid.TotalItemCount; // total loaded items
-        await TheGrid.SelectRowsByRangeAsync(0, itemCount - 1); // select all rows
+        int itemCount = (await TheGrid.GetCurrentViewRecordsAsync()).Count; // rows loaded in the current view
+        if (itemCount > 0)
+        {
+            await TheGrid.SelectRowsByRangeAsync(0, itemCount - 1); // select all rows
+        }
     }
     
     /// <summary>
@@ -562,14 +565,13 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
             await _helpersJsModule.DisposeAsync();
         }
 
-        // Clear empties the list object itself, so any other holder of the same instance also sees
-        // it empty, not just this component.
-        DataColumns?.Clear();
+        // Only this component's reference is dropped; the list itself belongs to the caller and is
+        // left intact.
         DataColumns = null;
 
         // SelectedRecords reads straight through TheGrid, so this clears whatever list the grid
         // returns for its selection.
-        if (SelectedRecords is not null)
+        if (TheGrid is not null && SelectedRecords is not null)
         {
             SelectedRecords.Clear();
         }
