@@ -262,11 +262,11 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
             ));
             __builder2.CloseComponent();
             __builder2.AddMarkupContent(115, "\r\n\r\n        ");
-            // Cell-mode selection with multiple selection and PersistSelection keeps selections
+            // Row-mode selection with multiple selection and PersistSelection keeps selections
             // across paging, sorting and filtering. Persisting selection relies on the hidden _id
             // primary key column declared among the columns below.
             __builder2.OpenComponent<GridSelectionSettings>(116);
-            __builder2.AddAttribute(117, "Mode", Syncfusion.Blazor.Grids.SelectionMode.Cell);
+            __builder2.AddAttribute(117, "Mode", Syncfusion.Blazor.Grids.SelectionMode.Row);
             __builder2.AddAttribute(118, "PersistSelection", true);
             __builder2.AddAttribute(119, "Type", SelectionType.Multiple);
             __builder2.CloseComponent();
@@ -865,8 +865,8 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                 }
                 // The actions column holds, in order, the custom commands, the built-in edit and
                 // delete buttons, save and cancel, then the sidebar and files buttons. Its width
-                // is CommandColumnWidth in pixels, so 120 becomes "120px". Unlike the other
-                // non-data columns, it allows grouping.
+                // is CommandColumnWidth in pixels, so 120 becomes "120px". Like the other
+                // non-data columns, it does not allow grouping.
                 if (HasActionsColumn)
                 {
                     __builder3.AddContent(490, "                    ");
@@ -876,7 +876,7 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                     __builder3.AddAttribute(494, "AllowSorting", false);
                     __builder3.AddAttribute(495, "AllowFiltering", false);
                     __builder3.AddAttribute(496, "ShowInColumnChooser", false);
-                    __builder3.AddAttribute(497, "AllowGrouping", true);
+                    __builder3.AddAttribute(497, "AllowGrouping", false);
                     __builder3.AddAttribute(498, "HeaderTemplate", (RenderFragment<object>)((context) => (__builder4) => {
                         __builder4.AddMarkupContent(499, "\r\n");
                         if (EnableHeaderTooltips)
