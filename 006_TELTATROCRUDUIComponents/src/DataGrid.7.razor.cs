@@ -515,7 +515,7 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
     /// </summary>
     private string[] _groupColumns;
 
-    private static int countCallsToSetParameters;
+    private int countCallsToSetParameters;
     private string _errorMessage;
     private bool _disposed;
     private bool _isDeleteAllConfirmed;
