@@ -8,7 +8,7 @@ using Syncfusion.Blazor.FileManager;
 
 namespace TELTATRO.CRUD.UI.Components;
 
-public class DataRecordFileManager : ComponentBase, IDynamicComponent
+public partial class DataRecordFileManager : ComponentBase, IDynamicComponent
 {
 	[Parameter]
 	public string? DataStoreName { get; set; }
