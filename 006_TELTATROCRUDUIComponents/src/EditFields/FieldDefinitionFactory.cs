@@ -8,6 +8,7 @@
  * exception.
  */
 using TELTATRO.CRUD.Core.Columns;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using TELTATRO.Common.OtherExtensions;
 
@@ -130,12 +131,12 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
                             regexvalidationmessage = split[1];
                             continue;
                         case "min":
-                            // decimal.Parse uses the current culture, so the decimal separator
-                            // accepted for min, max and step depends on the thread culture.
-                            min = decimal.Parse(split[1]);
+                            // decimal.Parse uses the invariant culture, so min, max and step
+                            // always take a dot as the decimal separator.
+                            min = decimal.Parse(split[1], CultureInfo.InvariantCulture);
                             continue;
                         case "max":
-                            max = decimal.Parse(split[1]);
+                            max = decimal.Parse(split[1], CultureInfo.InvariantCulture);
                             continue;
                         case "ro":
                             // Only the exact value "1" makes the field read-only; any other value,
@@ -143,7 +144,7 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
                             isReadonly = split[1] == "1"; 
                             continue;
                         case "step":
-                            step = decimal.Parse(split[1]);
+                            step = decimal.Parse(split[1], CultureInfo.InvariantCulture);
                             continue;
                         case "ph":
                             placeholderText = split[1]; 
