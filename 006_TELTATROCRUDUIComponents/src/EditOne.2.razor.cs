@@ -679,7 +679,9 @@ public class EditOne<TDataListIdentifierType> : ComponentBase, IDynamicComponent
                 if (isAddressBlockDefined && AddressBlockModels != null)
                 {
                     // Convert the list for easy manipulation
-                    var names = VisibleColumnParser.SplitByColumnSeparator(column).ToList();
+                    var names = VisibleColumnParser.SplitByColumnSeparator(column)
+                        .Where(x => x == "[[AddressBlock]]" || (!x.StartsWith("[[") && !x.EndsWith("]]") && columnDefinitions.Any(c => c.Name == FieldDefinitionFactory.Create(x, columnDefinitions).Name)))
+                        .ToList();
 
                     // Add in AddressBlockModel with an index.. numbering starts at 0
                     var index = 0;
@@ -764,7 +766,7 @@ public class EditOne<TDataListIdentifierType> : ComponentBase, IDynamicComponent
         var allRequestedEditFields = VisibleEditFieldsInGridColumns.SelectMany(x => x).OfType<EditFieldModel>();
 
         // Get the record
-        var record = await DataListQuery.GetDataList(new DataAccess.DataListItemKey(DataStoreName, DataListName, Guid.Parse(RecordID.ToString())));
+        var record = await DataListQuery.GetDataList(new DataAccess.DataListItemKey(DataStoreName, _dataListName, Guid.Parse(RecordID.ToString())));
         if (!record.IsNullOrEmpty())
         {
             foreach (var column in allRequestedEditFields)
@@ -782,7 +784,7 @@ public class EditOne<TDataListIdentifierType> : ComponentBase, IDynamicComponent
                 }
 
                 // validate the value exists
-                if (value == null || value == "")
+                if (value == null || (value is string stringValue && stringValue.Length == 0))
                 {
                     var defaultRecordValue = DefaultValues.OrEmpty().FirstOrDefault(x => x.Key == column.Name).Value; // Get the name value pair
                     Record[column.Name] = defaultRecordValue;
