@@ -215,7 +215,7 @@ namespace TELTATRO.CRUD.UI.Components
                                                 {
                                                     __builder2.AddContent(121, LockWhenReadOnly(editField.FieldDefinition.IsReadonly, __builder3 => {
                                                         __builder3.OpenComponent<TELTATRO.UI.Components.DefinedListMultiSelectSF>(112);
-                                                        __builder3.AddAttribute(113, "ID", $"data_{editField.SimplifiedName}-{ComponentID}-{Guid.NewGuid()}");
+                                                        __builder3.AddAttribute(113, "ID", $"data_{editField.SimplifiedName}-{ComponentID}");
                                                         __builder3.AddAttribute(114, "DataStoreName", DataStoreName);
                                                         __builder3.AddAttribute(115, "DefinedListType", editField.Name.GetDefinedListTypeFromColumnName());
                                                         __builder3.AddAttribute(116, "Value", Record.GetSafeStringValue(editField.Name));
