@@ -153,8 +153,8 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
           var FriendlyIdColumn = columnDefinitions.FirstOrDefault(x => x.Name == "FriendlyID");
           if (FriendlyIdColumn != null)
           {
-            // FriendlyID goes to index 1, which is directly after _id when _id was inserted above.
-            gridColumnModels.Insert(1,new GridColumnModel(FriendlyIdColumn.Name, FriendlyIdColumn.DisplayName, string.Empty, FriendlyIdColumn.Type,
+            // FriendlyID goes to index 1, or 0 when the list is empty, which is directly after _id when _id was inserted above.
+            gridColumnModels.Insert(Math.Min(1, gridColumnModels.Count),new GridColumnModel(FriendlyIdColumn.Name, FriendlyIdColumn.DisplayName, string.Empty, FriendlyIdColumn.Type,
               visible: false, textAlign: TextAlign.Left, autoFit: true));
             if (columnsToExcelExport.ContainsKey(FriendlyIdColumn.Name))
             {
@@ -170,14 +170,15 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
           var exportFieldNames = VisibleColumnParser.SplitByColumnSeparator(exportableColumnsSpecification);
           foreach (var exportFieldName in exportFieldNames)
           {
-            // Names already placed or not defined are ignored. Because entries are not removed
-            // here, a name listed twice is appended twice.
+            // Names already placed or not defined are ignored. Entries are removed once appended,
+            // so a name listed twice is appended once.
             if (columnsToExcelExport.ContainsKey(exportFieldName))
             {
               var columnDef = columnsToExcelExport[exportFieldName];
               // Export-only columns are hidden and auto-fit, with a csv format of 0.
               gridColumnModels.Add(new GridColumnModel(exportFieldName, columnDef.DisplayName, "0",
               columnDef.Type, false, "", TextAlign.Left, true));
+              columnsToExcelExport.Remove(exportFieldName);
             }
           }
         }
