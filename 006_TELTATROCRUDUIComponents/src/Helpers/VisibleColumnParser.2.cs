@@ -41,7 +41,7 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
                     var val = matchesAgg[i].Value.Split("=").Length > 1 ? matchesAgg[i].Value.Split("=")[1] : "";
                     if (matchesAgg[i].Value.Contains(ColumnsSettingType.ColumnWidth.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
-                        if (!char.IsDigit(val[0]))
+                        if (val.Length == 0 || !char.IsDigit(val[0]))
                         {
                             throw new Exception($"Could not parse columns.  Please check the convention.  visibleColumn = '{visibleColumn}'");
                         }
@@ -77,7 +77,7 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
                     }
                     else if (matchesAgg[i].Value.Contains(ColumnsSettingType.ColumnCanSort.ToString(), StringComparison.OrdinalIgnoreCase))
                     {
-                        if ((val.ToLower() == "true" || val.ToLower().Substring(0, 1) == "y"))
+                        if ((val.ToLower() == "true" || val.ToLower().StartsWith("y")))
                         {
                             eachDict.Add(ColumnsSettingType.ColumnCanSort, "true");
                         }
