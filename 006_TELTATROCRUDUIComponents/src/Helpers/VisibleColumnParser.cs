@@ -86,7 +86,7 @@ public static class VisibleColumnParser
                 }
                 else if (results[idx].Value.Contains(ColumnsSettingType.Width.ToString(), StringComparison.OrdinalIgnoreCase))
                 {
-                    if (!char.IsDigit(settingValue[0]))
+                    if (settingValue.Length == 0 || !char.IsDigit(settingValue[0]))
                     {
                         throw new Exception($"Could not parse columns.  Please check the convention.  visibleColumn = '{visibleColumn}'");
                     }
