@@ -6,6 +6,7 @@
  */
 namespace TELTATRO.CRUD.UI.Components.Model;
 
+using System.Globalization;
 using TELTATRO.CRUD.UI.Components.Helpers;
 
 public class FilterDataSourceBy
@@ -79,7 +80,7 @@ public class FilterDataSourceBy
 
     public override int GetHashCode()
     {
-        return this.Value.GetHashCode();
+        return this.Value?.GetHashCode() ?? 0;
     }
 
     /// <summary>
@@ -112,8 +113,8 @@ public class FilterDataSourceBy
                 {
                     // Numbers go through their string form into decimal and are emitted unquoted;
                     // for example, int 42 with ">" gives "<column> > 42".
-                    decimal d = Convert.ToDecimal(Convert.ToString(Value));
-                    return $"{QueryBuilder.GetSafeSqlColumnName(ColumnName)} {Operator} {d}";
+                    decimal d = Convert.ToDecimal(Value, CultureInfo.InvariantCulture);
+                    return $"{QueryBuilder.GetSafeSqlColumnName(ColumnName)} {Operator} {d.ToString(CultureInfo.InvariantCulture)}";
                 }
                 string? s = Convert.ToString(Value);
                 if (s != null)
