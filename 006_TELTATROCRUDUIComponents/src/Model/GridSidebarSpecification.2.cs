@@ -1,3 +1,4 @@
+using System.Net;
 using Microsoft.AspNetCore.Components;
 
 namespace TELTATRO.CRUD.UI.Components.Model;
@@ -18,7 +19,7 @@ public class GridSidebarSpecification
     {
         return builder =>
         {
-            builder.AddMarkupContent(0, _htmlToRender.Replace("{id}", Convert.ToString(id)!));
+            builder.AddMarkupContent(0, _htmlToRender.Replace("{id}", WebUtility.HtmlEncode(Convert.ToString(id))!));
         };
     }
 }
