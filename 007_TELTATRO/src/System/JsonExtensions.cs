@@ -66,6 +66,6 @@ namespace System
             return JsonConvert.DeserializeObject<T>(source, jsonConverter);
         }
 
-        public static bool JsonEquals<T>(this T? original, T? other) => original.ToJson().Equals(other.ToJson());
+        public static bool JsonEquals<T>(this T? original, T? other) => string.Equals(original.ToJson(), other.ToJson());
     }
 }
