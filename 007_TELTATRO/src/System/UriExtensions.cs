@@ -15,7 +15,7 @@ namespace System
 
         public static Uri ToAbsoluteUri(this string uriString)
         {
-            if (Uri.TryCreate(uriString, UriKind.RelativeOrAbsolute, out Uri result))
+            if (Uri.TryCreate(uriString, UriKind.Absolute, out Uri result))
             {
                 return result;
             }
