@@ -90,7 +90,7 @@ namespace TELTATRO.CRUD.Core
                 return simplifiedName.Humanize(LetterCasing.Title).Replace(" Or ", " / ");
             }
 
-            var splitted = Name.Split('_');
+            var splitted = simplifiedName.Split('_');
             if (splitted.Length > 2)
                 return simplifiedName.Humanize(LetterCasing.Title);
 
