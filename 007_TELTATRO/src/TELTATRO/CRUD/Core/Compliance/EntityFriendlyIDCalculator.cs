@@ -39,7 +39,11 @@ public class EntityFriendlyIDCalculator<TEntity> : IFriendlyIDCalculator
                 {
                     // Handle type conversion if needed
                     var propertyType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                    var convertedValue = Convert.ChangeType(kvp.Value, propertyType);
+                    var convertedValue = propertyType.IsEnum
+                        ? (kvp.Value is string enumText ? Enum.Parse(propertyType, enumText) : Enum.ToObject(propertyType, kvp.Value))
+                        : propertyType == typeof(Guid) && kvp.Value is string guidText
+                            ? Guid.Parse(guidText)
+                            : Convert.ChangeType(kvp.Value, propertyType);
                     property.SetValue(entity, convertedValue);
                 }
                 catch
