@@ -27,7 +27,7 @@ namespace TELTATRO.CRUD.Core.DictionaryFunctions
                 var metadata = new DictionaryMetadata(bucket.ToArray());
 
                 //get summable key names; aka keys that can be added together from all rows
-                var summableKeys = metadata.TypeRow.Where(x => !groupByFields.Contains(x.Key) && (x.Value == typeof(int) || x.Value == typeof(decimal) || x.Value == typeof(Int64))).Select(y => y.Key).ToArray();
+                var summableKeys = metadata.TypeRow.Where(x => !groupByFields.Contains(x.Key) && (x.Value == typeof(int) || x.Value == typeof(decimal) || x.Value == typeof(Int64) || x.Value == typeof(double) || x.Value == typeof(float))).Select(y => y.Key).ToArray();
 
                 //running total
                 var aggregated = bucket.Aggregate(metadata.SeedRow, (aggregated, nextItem) =>
@@ -38,7 +38,7 @@ namespace TELTATRO.CRUD.Core.DictionaryFunctions
                         // int total past int.MaxValue throws OverflowException.
                         if (summableKeys.Contains(key.Key)) //sums those fields
                         {
-                            var aggregatedValue = Convert.ToDecimal(aggregated[key.Key]);
+                            var aggregatedValue = aggregated.TryGetValue(key.Key, out var current) ? Convert.ToDecimal(current) : 0m;
                             var nextValue = Convert.ToDecimal(key.Value);
                             var res = aggregatedValue + nextValue;
                             aggregated[key.Key] = Convert.ChangeType(res, metadata.TypeRow[key.Key]);
@@ -52,7 +52,9 @@ namespace TELTATRO.CRUD.Core.DictionaryFunctions
                         {
                             // A comma goes in only after the first value, e.g. "a" then "b" gives
                             // "a,b".
-                            if (Convert.ToString(aggregated[key.Key]).Length > 0)
+                            aggregated.TryGetValue(key.Key, out var existing);
+                            aggregated[key.Key] = existing;
+                            if (Convert.ToString(existing).Length > 0)
                                 aggregated[key.Key] += ",";
 
                             aggregated[key.Key] += Convert.ToString(key.Value);
