@@ -203,7 +203,7 @@ public class DataListQuery : IDataListQuery
 
     public async Task<IDictionary<string, object>?[]> GetByFieldValue(string dataStoreName, string dataListName, string fieldName, string value)
     {
-        using var responseMessage = await _httpClient.GetAsync($"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{value}");
+        using var responseMessage = await _httpClient.GetAsync($"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{Uri.EscapeDataString(value)}");
         await responseMessage.EnsureSuccessStatusCodeOrThrowServiceException2();
         return await responseMessage.ReadContentAs<IDictionary<string, object>?[]>();
     }
