@@ -118,7 +118,7 @@ public class DataListQuery : IDataListQuery
         string fieldName, string value)
     {
         var responseMessage = await _httpClient.GetAsync(
-            $"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{value}");
+            $"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{Uri.EscapeDataString(value)}");
 
         await responseMessage.EnsureSuccessAsync();
         return await responseMessage.ReadContentAs<IDictionary<string, dynamic?>[]>();
