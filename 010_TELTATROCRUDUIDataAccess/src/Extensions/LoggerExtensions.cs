@@ -24,7 +24,8 @@ namespace TELTATRO.CRUD.UI.DataAccess.Extensions
             {
                 var responseContent = await response.Content.ReadAsStringAsync();
                 if (response.Content.Headers.TryGetValues("Content-Type", out var values) &&
-                    values.Any(x => x.Contains("application/problem+json")))
+                    values.Any(x => x.Contains("application/problem+json")) &&
+                    JObject.Parse(responseContent).SelectToken("errors") != null)
                 {
                     // The first Values() yields each field's message array and the second flattens
                     // them, so {"errors":{"Name":["a","b"],"Age":["c"]}} logs "a,b,c".
