@@ -146,7 +146,12 @@ namespace TELTATRO.CRUD.MySql
             var whereResult = dataListItemsFilter.GetWhereClause(_columns);
             if (string.IsNullOrWhiteSpace(whereResult.WhereString))
             {
-                return await GetCount();
+                if (dataListItemsFilter.GetEveryNthRecord <= 1)
+                {
+                    return await GetCount();
+                }
+
+                return await GetCount() / dataListItemsFilter.GetEveryNthRecord;
             }
             var sqlParams = new List<MySqlParameter>()
             {
@@ -162,7 +167,10 @@ namespace TELTATRO.CRUD.MySql
                     whereResult.WhereString+ ");" +
                     "PREPARE dynamic_statement FROM @SqlCmd; EXECUTE dynamic_statement; DEALLOCATE PREPARE dynamic_statement; ";
                 await connection.OpenAsync(cancellationToken);
-                return Convert.ToInt32(await command.ExecuteScalarAsync());
+                var count = Convert.ToInt32(await command.ExecuteScalarAsync());
+                return dataListItemsFilter.GetEveryNthRecord > 1
+                    ? count / dataListItemsFilter.GetEveryNthRecord
+                    : count;
             }
         }
 
@@ -835,7 +843,7 @@ namespace TELTATRO.CRUD.MySql
                 case "time":
                     return isNullable ? typeof(TimeSpan?) : typeof(TimeSpan);
                 case "timestamp":
-                    return typeof(byte[]);
+                    return isNullable ? typeof(DateTime?) : typeof(DateTime);
                 case "tinyint":
                     return isNullable ? typeof(bool?) : typeof(bool);
                 case "varbinary":
@@ -970,7 +978,7 @@ namespace TELTATRO.CRUD.MySql
                 {
                     try
                     {
-                        this._errorLogger?.AddToErrorLog(ex, $"Error running SQL statement on table '{TableName}': {sqlStatements[i]} \r\n\r\n{ex.Message}", "Please check the parameters, accessibility to the database and try again.");
+                        this._errorLogger?.AddToErrorLog(ex, $"Error running SQL statement on table '{TableName}': {(i < sqlStatements.Length ? sqlStatements[i] : "COMMIT")} \r\n\r\n{ex.Message}", "Please check the parameters, accessibility to the database and try again.");
                         await myTrans.RollbackAsync();
                     }
                     catch (MySqlConnector.MySqlException exRollback)
