@@ -47,9 +47,7 @@ public class MySqlCommandWhereClause
         }
         else if (expression.GetType().IsGenericType && expression.GetType().GetGenericTypeDefinition() == typeof(ColumnValueExpression<>))
         {
-            var expressionType = expression.GetType();
-            var wherePartial = $"'`{expressionType.GetProperty("ColumnName").GetValue(expression)}`','{expressionType.GetProperty("Operator").GetValue(expression)}','`{expressionType.GetProperty("ColumnNameToCompare").GetValue(expression)}`'";
-            AppendWherePartialToWhereString(wherePartial, logicalOperator);
+            AppendToWhereString((dynamic)expression, logicalOperator);
         }
         else
         {
@@ -123,7 +121,7 @@ public class MySqlCommandWhereClause
         AppendWherePartialToWhereString(wherePartial, logicalOperator);
     }
 
-    private void AppendToWhereString(ColumnValueExpression<int> columnValueExpression, string logicalOperator)
+    private void AppendToWhereString<T>(ColumnValueExpression<T> columnValueExpression, string logicalOperator)
     {
         var wherePartial = $"'`{columnValueExpression.ColumnName}`','{columnValueExpression.Operator}','`{columnValueExpression.ColumnNameToCompare}`'";
         AppendWherePartialToWhereString(wherePartial, logicalOperator);

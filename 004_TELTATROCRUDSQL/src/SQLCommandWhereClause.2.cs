@@ -52,9 +52,9 @@ namespace TELTATRO.CRUD.SQL
                 var columnExpression = expression as ColumnExpression;
                 this.AppendToWhereString(columnExpression.ColumnName, columnExpression.Operator, logicalOperator);
             }
-            else if (expression is ColumnValueExpression<int> columnValueExpressionInt)
+            else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(ColumnValueExpression<>))
             {
-                this.AppendToWhereString(columnValueExpressionInt, logicalOperator);
+                this.AppendToWhereString((dynamic)expression, logicalOperator);
             }
             else
             {
@@ -159,7 +159,7 @@ namespace TELTATRO.CRUD.SQL
             this.AppendWherePartialToWhereString(clause, logicalOperator);
         }
 
-        private void AppendToWhereString(ColumnValueExpression<int> columnValueExpression, string logicalOperator)
+        private void AppendToWhereString<T>(ColumnValueExpression<T> columnValueExpression, string logicalOperator)
         {
             // Since we can't actually parameterize columns, we need to treat this the same as AppendToWhereString(columnName, @operator, logicalOperator).
             string columnName = columnValueExpression.ColumnName?.Replace("'", "''");

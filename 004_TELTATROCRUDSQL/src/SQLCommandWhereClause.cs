@@ -45,9 +45,9 @@ namespace TELTATRO.CRUD.SQL
                 var columnExpression = expression as ColumnExpression;
                 AppendToWhereString(columnExpression.ColumnName, columnExpression.Operator, logicalOperator);
             }
-            else if (expression is ColumnValueExpression<int> columnValueExpression)
+            else if (expression.GetType().IsGenericType && expression.GetType().GetGenericTypeDefinition() == typeof(ColumnValueExpression<>))
             {
-                AppendToWhereString(columnValueExpression, logicalOperator);
+                AppendToWhereString((dynamic)expression, logicalOperator);
             }
             else
             {
@@ -117,7 +117,7 @@ namespace TELTATRO.CRUD.SQL
             AppendWherePartialToWhereString(wherePartial, logicalOperator);
         }
 
-        private void AppendToWhereString(ColumnValueExpression<int> columnValueExpression, string logicalOperator)
+        private void AppendToWhereString<T>(ColumnValueExpression<T> columnValueExpression, string logicalOperator)
         {
             var columnName = columnValueExpression.ColumnName?.Replace("'", "''");
             var columnNameToCompare = columnValueExpression.ColumnNameToCompare?.Replace("'", "''");
