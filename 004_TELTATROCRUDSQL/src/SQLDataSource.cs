@@ -239,8 +239,8 @@ namespace TELTATRO.CRUD.SQL
         }
 
         /// <summary>
-        /// Counts rows that match the filter's where clause; every-Nth sampling does not change the
-        /// count. It falls back to the plain count twice: before building the where clause when
+        /// Counts rows that match the filter's where clause; every-Nth sampling keeps one row in N.
+        /// It falls back to the plain count twice: before building the where clause when
         /// there are no expressions and no sampling, and again when the expressions produce an
         /// empty WhereString.
         /// </summary>
@@ -259,7 +259,12 @@ namespace TELTATRO.CRUD.SQL
             // if no expressions came out, we can do a normal count
             if (string.IsNullOrWhiteSpace(whereClause.WhereString))
             {
-                return await GetCount();
+                if (dataListItemsFilter.GetEveryNthRecord <= 1)
+                {
+                    return await GetCount();
+                }
+
+                return await GetCount() / dataListItemsFilter.GetEveryNthRecord;
             }
 
             // GetParameters returns three parts. The first is the value assignments to append to
@@ -300,7 +305,10 @@ namespace TELTATRO.CRUD.SQL
                                 'select count(*) from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + {splitSumVariablesSum}
                             exec sp_executesql @SqlCmd, @ExecParams{comma}{string.Join(",", variablesValues)};";
             await connection.OpenAsync(cancellationToken);
-            return (int)await command.ExecuteScalarAsync();
+            var count = (int)await command.ExecuteScalarAsync();
+            return dataListItemsFilter.GetEveryNthRecord > 1
+                ? count / dataListItemsFilter.GetEveryNthRecord
+                : count;
         }
 
         /// <summary>
@@ -1430,7 +1438,7 @@ ORDER BY
 
                 try
                 {
-                    _errorLogger?.AddToErrorLog(ex, $"Error running SQL statement on table '{_tableName}': {sqlStatements[i]} \r\n\r\n{ex.Message}", "Please check the parameters, accessibility to the database and try again.", LogMetaData.None);
+                    _errorLogger?.AddToErrorLog(ex, $"Error running SQL statement on table '{_tableName}': {(i < sqlStatements.Length ? sqlStatements[i] : "COMMIT")} \r\n\r\n{ex.Message}", "Please check the parameters, accessibility to the database and try again.", LogMetaData.None);
                     await myTrans.RollbackAsync();
                 }
                 catch (SqlException sqlEx)
