@@ -179,7 +179,7 @@ public class DataListQuery : IDataListQuery
 
     public async Task<IEnumerable<TModel>> GetByFieldValue<TModel>(string dataStoreName, string dataListName, string fieldName, string value)
     {
-        var resultRaw = await _httpClient.GetStringAsync($"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{value}");
+        var resultRaw = await _httpClient.GetStringAsync($"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{Uri.EscapeDataString(value)}");
         var result = JsonConvert.DeserializeObject<TModel[]>(resultRaw);
         return result!;
     }

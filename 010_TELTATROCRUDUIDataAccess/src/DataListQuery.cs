@@ -95,7 +95,7 @@ public class DataListQuery : IDataListQuery
     public async Task<IEnumerable<TModel>> GetByFieldValue<TModel>(string dataStoreName, string dataListName,
         string fieldName, string value)
     {
-        var result = await _httpClient.GetStringAsync($"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{value}");
+        var result = await _httpClient.GetStringAsync($"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{Uri.EscapeDataString(value)}");
 
         return JsonConvert.DeserializeObject<TModel[]>(result)!;
     }
