@@ -403,15 +403,18 @@ namespace TELTATRO.CRUD.UI.Components;
 
                 return;
             }
-            var rowCount = TheGrid.TotalItemCount;
-            await TheGrid.SelectRowsByRangeAsync(0, rowCount - 1);
+            var rowCount = (await TheGrid.GetCurrentViewRecordsAsync()).Count;
+            if (rowCount > 0)
+            {
+                await TheGrid.SelectRowsByRangeAsync(0, rowCount - 1);
+            }
         }
 
         private async Task GroupButtonClick(CaptionTemplateContext captionTemplateContext, int buttonNumber)
         {
             if (DataGridGroupButtonConfigurations is not null && buttonNumber < DataGridGroupButtonConfigurations.Length)
             {
-                if (DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked.Target is not null)
+                if (DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked is not null)
                 {
                     await DataGridGroupButtonConfigurations[buttonNumber].ButtonClicked.Invoke(new GroupButtonClickEventArgs()
                     {

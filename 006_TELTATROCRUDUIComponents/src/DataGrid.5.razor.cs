@@ -115,10 +115,9 @@ public partial class DataGrid<TDataListIdentifierType>
     }
 
     /// <summary>
-    /// Being static, this count is shared by all instances of the same closed generic type. A grid
-    /// keyed by int and one keyed by string keep separate counts.
+    /// Each grid instance keeps its own count.
     /// </summary>
-    private static int countCallsToSetParameters = 0;
+    private int countCallsToSetParameters = 0;
 
     /// <summary>
     /// Because these are hash sets, a column name added twice is stored only once per grid
