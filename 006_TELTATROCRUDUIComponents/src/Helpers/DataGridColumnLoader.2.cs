@@ -118,7 +118,7 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
                     var colDef = columnDefinitions.FirstOrDefault(x => x.Name == "FriendlyID");
                     if (colDef != null)
                     {
-                        columns.Insert(1, new GridColumnModel(colDef.Name, colDef.DisplayName, string.Empty, colDef.Type, false, string.Empty, TextAlign.Left, true)); //add from metadata
+                        columns.Insert(Math.Min(1, columns.Count), new GridColumnModel(colDef.Name, colDef.DisplayName, string.Empty, colDef.Type, false, string.Empty, TextAlign.Left, true)); //add from metadata
                         if (exportableCols.ContainsKey(colDef.Name)) exportableCols.Remove(colDef.Name);
                     }
                 }
@@ -133,6 +133,7 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
                         {
                             var colDef = exportableCols[exportCols];
                             columns.Add(new GridColumnModel(exportCols, colDef.DisplayName, "0", colDef.Type, false, "", TextAlign.Left, true));
+                            exportableCols.Remove(exportCols);
                         }
                     }
                 }
