@@ -101,7 +101,7 @@ namespace TELTATRO.CRUD.UI.Components
 
         /// <summary>
         /// When set, saves go to this data list and the container gets a different CSS class.
-        /// Column definitions and the record are still read from DataListName.
+        /// Column definitions are still read from DataListName.
         /// </summary>
         [Parameter]
         public string DataListNameForEdit { get; set; }
@@ -462,8 +462,7 @@ namespace TELTATRO.CRUD.UI.Components
                 if (FriendlyIDCalculator != null)
                     Record["FriendlyID"] = FriendlyIDCalculator.CalculateFriendlyID(Record);
 
-                // Loading reads from DataListName, but the write goes to _dataListName, which may
-                // be the edit override.
+                // Loading and the write both use _dataListName, which may be the edit override.
                 await DataListWrite.Upsert(new DataListItemKey(DataStoreName, _dataListName, Guid.Parse(recordID)), Record);
 
                 await RecordSaved.InvokeAsync(new RecordSavedEventArgs(recordID, isNew: false, Record));
@@ -640,13 +639,15 @@ namespace TELTATRO.CRUD.UI.Components
                         VisibleColumnParser.SplitByColumnSeparator(fieldNames).Any(x => x == "[[AddressBlock]]") && AddressBlockModels != null;
                     if (addressBlockReplacements)
                     {
-                        var visibleColumns = VisibleColumnParser.SplitByColumnSeparator(fieldNames).ToList();
+                        var visibleColumns = VisibleColumnParser.SplitByColumnSeparator(fieldNames)
+                            .Where(x => x == "[[AddressBlock]]" || (!x.StartsWith("[[") && !x.EndsWith("]]") && columnDefinitions.Any(c => c.Name == FieldDefinitionFactory.Create(x, columnDefinitions).Name)))
+                            .ToList();
                         var currentIndex = 0;
                         foreach (var addressModel in AddressBlockModels)
                         {
                             // Each address model takes the next placeholder after the previous
-                            // match. The placeholder's index in the parsed list is used as the
-                            // insert position. For a parsed list [A, [[AddressBlock]], B], the
+                            // match. The placeholder's index among the schema-matched names is
+                            // used as the insert position. For a parsed list [A, [[AddressBlock]], B], the
                             // fields [A, B] become [A, block, B]. The search starts again at zero
                             // for every layout column.
                             var found = visibleColumns.IndexOf("[[AddressBlock]]", currentIndex);
@@ -711,9 +712,9 @@ namespace TELTATRO.CRUD.UI.Components
         private async Task LoadRecord()
         {
             IEnumerable<EditFieldModel> allRequestedEditFields = VisibleEditFieldsInGridColumns.SelectMany(x => x).OfType<EditFieldModel>();
-            // The record is read from DataListName, not the edit override, with the ID text parsed
-            // as a Guid.
-            var record = await DataListQuery.GetDataList(new DataListItemKey(DataStoreName, DataListName, Guid.Parse(RecordID.ToString())));
+            // The record is read from _dataListName, the edit override when given, with the ID text
+            // parsed as a Guid.
+            var record = await DataListQuery.GetDataList(new DataListItemKey(DataStoreName, _dataListName, Guid.Parse(RecordID.ToString())));
 
             if (!record.IsNullOrEmpty())
             {
@@ -734,7 +735,7 @@ namespace TELTATRO.CRUD.UI.Components
 
                     // With no DefaultValues entry, FirstOrDefault returns an empty pair, so the
                     // column is stored with a null value.
-                    if (value == null || value == "")
+                    if (value == null || (value is string stringValue && stringValue.Length == 0))
                     {
                         var defaultValueKeyMatch = DefaultValues.OrEmpty().FirstOrDefault(x => x.Key == column.Name);
 
