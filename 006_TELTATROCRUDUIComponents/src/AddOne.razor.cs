@@ -645,22 +645,22 @@ namespace TELTATRO.CRUD.UI.Components
             // ToDictionary throws on a repeated name, which the uniqueness check in
             // ValidateComponentParameters rules out for the layout string.
             Record = VisibleEditFieldsInGridColumns.SelectMany(x => x).OfType<EditFieldModel>().ToDictionary(kv => kv.Name, kv => (object)null);
-            // Dictionary.Add throws when the key already exists, so an address column must not
-            // also be a visible edit field or a column of another block.
+            // The indexer overwrites, so an address column may also be a visible edit field, as it
+            // is when no layout is given.
             if (AddressBlockModels != null)
             {
                 foreach (var addressBlockModel in AddressBlockModels)
                 {
                     if (!string.IsNullOrEmpty(addressBlockModel.Address1ColumnName))
-                        Record.Add(addressBlockModel.Address1ColumnName, null);
+                        Record[addressBlockModel.Address1ColumnName] = null;
                     if (!string.IsNullOrEmpty(addressBlockModel.Address2ColumnName))
-                        Record.Add(addressBlockModel.Address2ColumnName, null);
+                        Record[addressBlockModel.Address2ColumnName] = null;
                     if (!string.IsNullOrEmpty(addressBlockModel.CityColumnName))
-                        Record.Add(addressBlockModel.CityColumnName, null);
+                        Record[addressBlockModel.CityColumnName] = null;
                     if (!string.IsNullOrEmpty(addressBlockModel.StateColumnName))
-                        Record.Add(addressBlockModel.StateColumnName, null);
+                        Record[addressBlockModel.StateColumnName] = null;
                     if (!string.IsNullOrEmpty(addressBlockModel.PostalCodeColumnName))
-                        Record.Add(addressBlockModel.PostalCodeColumnName, null);
+                        Record[addressBlockModel.PostalCodeColumnName] = null;
                 }
             }
 
