@@ -30,6 +30,7 @@ public class AuthorizationTests
 
         Assert.False((await authorization.AuthorizeAsync(User(new Claim("Orders", "None")), "Orders")).Succeeded);
         Assert.False((await authorization.AuthorizeAsync(User(new Claim("Invoices", "Edit")), "Orders")).Succeeded);
+        Assert.False((await authorization.AuthorizeAsync(User(new Claim("name", "Orders")), "Orders")).Succeeded);
     }
 
     [Fact]

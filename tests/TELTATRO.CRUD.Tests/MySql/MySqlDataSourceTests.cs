@@ -64,12 +64,15 @@ public class MySqlDataSourceTests
 
         var sameAsShipped = new DataListItemsFilter { ExpressionGroup = new ExpressionGroup { Expressions = new Expression[] { new ColumnValueExpression<int> { ColumnName = "Qty", Operator = "=", ColumnNameToCompare = "Shipped" } } } };
         Assert.Equal(new[] { "a1", "a3", "a5" }, Ids(await source.GetWithFilter(sameAsShipped, 0, 0)));
+        var moreThanShipped = new DataListItemsFilter { ExpressionGroup = new ExpressionGroup { Expressions = new Expression[] { new ColumnValueExpression<long> { ColumnName = "Qty", Operator = ">", ColumnNameToCompare = "Shipped" } } } };
+        Assert.Equal(new[] { "a2", "a4", "a6" }, Ids(await source.GetWithFilter(moreThanShipped, 0, 0)));
 
         var everySecond = new DataListItemsFilter { GetEveryNthRecord = 2, GetEveryNthRecordOrderingColumnName = "Qty" };
         Assert.Equal(new[] { "a2", "a4", "a6" }, Ids(await source.GetWithFilter(everySecond, 0, 0, "Qty")));
-        Assert.Equal(6, await source.GetCount(everySecond));
+        Assert.Equal(3, await source.GetCount(everySecond));
         var activeEverySecond = new DataListItemsFilter { GetEveryNthRecord = 2, ExpressionGroup = new ExpressionGroup { Expressions = new Expression[] { Is("Active", "=", true) } } };
         Assert.Equal(new[] { "a3" }, Ids(await source.GetWithFilter(activeEverySecond, 0, 0)));
+        Assert.Equal(1, await source.GetCount(activeEverySecond));
 
         var selected = (await source.GetWithFilter(filter, new[] { "_id", "Qty" })).First();
         Assert.Equal(new[] { "_id", "Qty" }, selected.Keys);

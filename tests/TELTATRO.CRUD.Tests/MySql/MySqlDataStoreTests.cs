@@ -74,7 +74,7 @@ public class MySqlDataStoreTests
     [Fact]
     public async Task Tables_are_created_from_a_data_table_and_from_an_entity_type()
     {
-        MariaDb.Execute("DROP TABLE IF EXISTS st_regions; DROP TABLE IF EXISTS Warehouses;");
+        MariaDb.Execute("DROP TABLE IF EXISTS st_regions; DROP TABLE IF EXISTS Warehouses; DROP TABLE IF EXISTS st_levels;");
         var database = new MySqlConnector.MySqlConnectionStringBuilder(MariaDb.ConnectionString).Database;
         var creator = new MySQLTableCreator(MariaDb.ConnectionString, database);
 
@@ -87,6 +87,14 @@ public class MySqlDataStoreTests
         creator.CreateTable(regions);
         MariaDb.Execute("INSERT INTO st_regions (Name) VALUES ('North'), ('South');");
         Assert.Equal(2, await new MySqlDataSource<int>(new MySqlDataSourceConfiguration("st_regions", MariaDb.ConnectionString), MariaDb.Logger).GetCount());
+
+        // An ID with no primary key still gets a key for its auto_increment; a byte is a small number.
+        var levels = new DataTable("st_levels");
+        levels.Columns.Add("ID", typeof(int)).AllowDBNull = false;
+        levels.Columns.Add("Level", typeof(byte));
+        creator.CreateTable(levels);
+        MariaDb.Execute("INSERT INTO st_levels (Level) VALUES (7), (200);");
+        Assert.Equal(2, await new MySqlDataSource<int>(new MySqlDataSourceConfiguration("st_levels", MariaDb.ConnectionString), MariaDb.Logger).GetCount());
 
         creator.CreateTable<Warehouse>();
         var columns = await new MySqlDataSource<string>(new MySqlDataSourceConfiguration("Warehouses", MariaDb.ConnectionString), MariaDb.Logger).GetColumns();

@@ -60,6 +60,6 @@ public class SqlWhereClauseTests
         Assert.Equal("' + quotename('O''Brien') + ' < ' + quotename('Max') + '", quoted.WhereString);
 
         Assert.Throws<NotSupportedException>(() => Where("AND", Is("Qty", "=", 2L)).GetWhereClause(Array.Empty<ColumnInformation>()));
-        Assert.Throws<NotSupportedException>(() => Where("AND", new ColumnValueExpression<string> { ColumnName = "A", Operator = "=", ColumnNameToCompare = "B" }).GetWhereClause(Array.Empty<ColumnInformation>()));
+        Assert.Equal("' + quotename('A') + ' = ' + quotename('B') + '", Where("AND", new ColumnValueExpression<string> { ColumnName = "A", Operator = "=", ColumnNameToCompare = "B" }).GetWhereClause(Array.Empty<ColumnInformation>()).WhereString);
     }
 }

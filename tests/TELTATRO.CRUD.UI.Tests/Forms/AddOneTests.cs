@@ -1,6 +1,7 @@
 using Bunit;
 using TELTATRO.CRUD.UI.Components;
 using TELTATRO.CRUD.UI.Components.Events;
+using TELTATRO.CRUD.UI.Components.Model.Blocks;
 using Xunit;
 
 namespace TELTATRO.CRUD.UI.Tests.Forms;
@@ -73,5 +74,14 @@ public class AddOneTests : FormsContext
         await cut.Find("form").SubmitAsync();
 
         Assert.Equal("globex", (await Row(List, Guid.Parse(saved!.ID)))!["Company[forms_companies]"]);
+    }
+
+    [Fact]
+    public void Without_a_layout_an_address_block_over_the_list_columns_loads()
+    {
+        Sql("DROP TABLE IF EXISTS forms_sites; CREATE TABLE forms_sites (`_id` varchar(64) PRIMARY KEY, FriendlyID varchar(64), Street varchar(64), City varchar(64));");
+        var cut = Render<AddOne<Guid>>(p => p.Add(c => c.DataStoreName, Store).Add(c => c.DataListName, "forms_sites")
+            .Add(c => c.AddressBlockModels, new[] { new AddressBlockModel { Address1ColumnName = "Street", CityColumnName = "City" } }));
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("[id^='data_Street-']")), Wait);
     }
 }

@@ -120,6 +120,15 @@ public class EditOneTests : FormsContext
     }
 
     [Fact]
+    public void With_an_edit_list_the_record_is_loaded_from_it()
+    {
+        Sql($"CREATE OR REPLACE VIEW forms_edit_shown AS SELECT `_id`, FriendlyID, UPPER(Name) AS Name FROM {List};");
+        var cut = Render<EditOne<Guid>>(p => p.Add(c => c.DataStoreName, Store).Add(c => c.DataListName, "forms_edit_shown")
+            .Add(c => c.DataListNameForEdit, List).Add(c => c.RecordID, Bolt).Add(c => c.ShowDataColumnsInGridColumns, "Name"));
+        cut.WaitForAssertion(() => Assert.Equal("Bolt", Field(cut, "Name").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
     public async Task RecordBeforeSave_can_cancel_the_save_and_a_missing_record_or_layout_is_reported()
     {
         var cancel = true;
