@@ -83,5 +83,6 @@ public class AddOneTests : FormsContext
         var cut = Render<AddOne<Guid>>(p => p.Add(c => c.DataStoreName, Store).Add(c => c.DataListName, "forms_sites")
             .Add(c => c.AddressBlockModels, new[] { new AddressBlockModel { Address1ColumnName = "Street", CityColumnName = "City" } }));
         cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("[id^='data_Street-']")), Wait);
+        Assert.Empty(cut.FindAll(".error"));
     }
 }
