@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion Blazor (not served), written from 006's caller (DataGrid.4.razor.cs, the
+// Stand-in for Syncfusion Blazor (not served), written from 006's caller (DataGrid.Render.cs, the
 // date columns' filter): a date picker.
 using System.Globalization;
 using Microsoft.AspNetCore.Components;

@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion Blazor (not served), written from 006's callers (CustomDataGridAdaptor.cs,
-// DataGrid.4.razor.cs, CustomWhereFilter.cs): the adaptor base, its query types and its result.
+// DataGrid.Render.cs, CustomWhereFilter.cs): the adaptor base, its query types and its result.
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Collections;

@@ -1,5 +1,5 @@
-// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.4.razor.cs,
-// DataGridInMemory.razor.cs, DataGrid.2.cs): the child components that configure an SfGrid. They
+// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.Render.cs,
+// DataGridInMemory.razor.cs, DataGrid.RowActions.cs): the child components that configure an SfGrid. They
 // render nothing visible; each registers itself with the enclosing grid (cascading value).
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

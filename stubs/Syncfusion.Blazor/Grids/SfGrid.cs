@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.4.razor.cs and the
+// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.Render.cs and the
 // DataGrid*.cs code-behind, DataGridInMemory.razor.cs, CustomDataGridAdaptor.cs): a grid drawn as a
 // plain HTML table.
 using System.Collections;

@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.4.razor.cs,
+// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.Render.cs,
 // ImageControl.razor.cs / ImageControl.cs): a text box and a file uploader.
 using System.Linq.Expressions;
 using Microsoft.AspNetCore.Components;

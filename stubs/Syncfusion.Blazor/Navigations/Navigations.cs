@@ -1,5 +1,5 @@
-// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.2.razor.cs,
-// DataGrid.5.2.razor.cs, DataGrid.4.razor.cs): toolbar items, a sidebar and tabs.
+// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.RowStateAndToolbar.cs,
+// DataGrid.ToolbarClick.cs, DataGrid.Render.cs): toolbar items, a sidebar and tabs.
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

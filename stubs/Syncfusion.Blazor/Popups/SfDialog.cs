@@ -1,4 +1,4 @@
-// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.4.razor.cs,
+// Stand-in for Syncfusion Blazor (not served), written from 006's callers (DataGrid.Render.cs,
 // OneRecord.razor, AddEditFieldValueDialog.razor, DataGrid.cs): a dialog and a tooltip.
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

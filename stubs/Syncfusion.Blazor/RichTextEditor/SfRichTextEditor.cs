@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion Blazor (not served), written from 006's callers (RichTextEditor.razor.cs /
-// RichTextEditor.cs, DataGrid.5.razor.cs, EditOne/AddOne): a plain text area in place of the editor.
+// RichTextEditor.cs, DataGrid.Settings.cs, EditOne/AddOne): a plain text area in place of the editor.
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion Blazor (not served), written from 006's callers (Spinner.razor.cs,
-// OneRecord.razor, DataGrid.4.razor.cs): a busy indicator.
+// OneRecord.razor, DataGrid.Render.cs): a busy indicator.
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
