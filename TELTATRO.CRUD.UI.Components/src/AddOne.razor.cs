@@ -152,11 +152,11 @@ namespace TELTATRO.CRUD.UI.Components
         /// OnEdit callback of AddEditFieldValueDialog; the tuple holds the field name and the new
         /// value, and both go through UpdateModel, so read-only fields are left unchanged.
         /// </summary>
-        private async void HandleOnAdd((string textField, string textValue) textField)
+        private async void HandleOnEdit((string fieldName, string value) editedValue)
         {
             try
             {
-                await UpdateModel(textField.textField, textField.textValue);
+                await UpdateModel(editedValue.fieldName, editedValue.value);
 
                 //This method is required after an awaited async task to update the component
                 StateHasChanged();
@@ -589,8 +589,7 @@ namespace TELTATRO.CRUD.UI.Components
         {
             var fieldErrors = GetFieldValidationErrors();
             if (ValidationTiming != ValidationTiming.TouchedFields) return fieldErrors;
-            var errorsToreturn = fieldErrors.Where(x => _touchedFieldNames.Contains(x.Key)).ToList();
-            return errorsToreturn;
+            return fieldErrors.Where(x => _touchedFieldNames.Contains(x.Key)).ToList();
         }
 
         /// <summary>
@@ -768,15 +767,15 @@ namespace TELTATRO.CRUD.UI.Components
                 // The user is fetched only when some specification applies.
                 var currentUser = await GetCurrentUser();
                 // the rule is if its an editfield && it has a columnsecurityspecification then and only then enforce security roles
-                return fields.Select(col => new { col, edifFieldModel = col as EditFieldModel })
+                return fields.Select(col => new { col, editFieldModel = col as EditFieldModel })
                     .Select(c => new
                     {
                         c.col,
                         columnSecuritySpecification =
-                            c.edifFieldModel == null
+                            c.editFieldModel == null
                                 ? null
                                 : columnSecuritySpecifications.FirstOrDefault(q =>
-                                    q.ColumnName == c.edifFieldModel.Name)
+                                    q.ColumnName == c.editFieldModel.Name)
                     }).Where(c => c.columnSecuritySpecification == null || c.columnSecuritySpecification
                         .RolesWithViewRights.Any(q => currentUser.IsInRole(q))).Select(c => c.col).ToArray();
             }
@@ -809,11 +808,11 @@ namespace TELTATRO.CRUD.UI.Components
         /// Called from a TextField's edit icon; failures while opening the dialog go to the error
         /// banner instead of escaping the event.
         /// </summary>
-        private async Task ShowEditValuesDialog((string datastoreName, string dataListName, string dataListIdentifier) data)
+        private async Task ShowEditValuesDialog((string currentValues, string displayName, string fieldName) data)
         {
             try
             {
-                await _addEditDialog.OpenDialog(data.datastoreName, data.dataListName, data.dataListIdentifier);
+                await _addEditDialog.OpenDialog(data.currentValues, data.displayName, data.fieldName);
 
             }
             catch (Exception ex)

@@ -470,8 +470,8 @@ namespace TELTATRO.CRUD.UI.Components
             // A record with no non-empty _id is treated as new. For a list named Customer, a
             // missing _id gives "Add Customer", while _id "abc" with FriendlyID "C-12" gives "Edit
             // Customer: C-12".
-            string? dataListQueryID = context.OrEmpty().Any(x => x.Key == "_id") ? context.GetSafeStringValue("_id") : null;
-            if (dataListQueryID.IsNullOrEmpty())
+            string? recordId = context.OrEmpty().Any(x => x.Key == "_id") ? context.GetSafeStringValue("_id") : null;
+            if (recordId.IsNullOrEmpty())
             {
                 return $"Add {FriendlyDataListName}";
             }
@@ -637,18 +637,16 @@ namespace TELTATRO.CRUD.UI.Components
         private async Task<ClaimsPrincipal> GetCurrentUser()
         {
             var authState = await AuthenticationStateProvider.GetAuthenticationStateAsync();
-            var user = authState.User;
-            return user;
+            return authState.User;
         }
 
         private GridColumnTemplateSpecification GetTemplateSpecificationForColumn(string columnName)
         {
             // Matching ignores case and takes the first specification, so later specifications for
             // the same column are ignored.
-            var templateSpecification = GridColumnTemplateSpecifications
+            return GridColumnTemplateSpecifications
                 .OrEmpty()
                 .FirstOrDefault(q => q.ColumnName.Equals(columnName, StringComparison.OrdinalIgnoreCase));
-            return templateSpecification;
         }
 
         /// <summary>

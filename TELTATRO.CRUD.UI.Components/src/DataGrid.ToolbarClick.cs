@@ -23,9 +23,9 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase
 				return;
 			}
 
-			var name = eventArgs.Item.CssClass ?? "";
+			var cssClass = eventArgs.Item.CssClass ?? "";
 
-			if (name.Contains(GetCssClass("__btn-add")))
+			if (cssClass.Contains(GetCssClass("__btn-add")))
 			{
 				if (BeginAddRecord.HasDelegate)
 				{
@@ -44,7 +44,7 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase
 				return;
 			}
 
-			if (name.Contains(GetCssClass("__btn-delete-all")))
+			if (cssClass.Contains(GetCssClass("__btn-delete-all")))
 			{
 				if (TheGrid.SelectedRecords.Any())
 				{
@@ -58,19 +58,19 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase
 				return;
 			}
 
-			if (name.Contains(GetCssClass("__btn-export-excel")))
+			if (cssClass.Contains(GetCssClass("__btn-export-excel")))
 			{
 				await ExportToExcel();
 				return;
 			}
 
-			if (name.Contains(GetCssClass("__btn-export-csv")))
+			if (cssClass.Contains(GetCssClass("__btn-export-csv")))
 			{
 				await ExportToCSV();
 				return;
 			}
 
-			if (name.Contains(GetCssClass("__btn-print")))
+			if (cssClass.Contains(GetCssClass("__btn-print")))
 			{
 				await InvokeAsync(TheGrid.PrintAsync);
 				return;

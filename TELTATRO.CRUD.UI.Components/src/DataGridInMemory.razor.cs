@@ -493,11 +493,11 @@ public class DataGridInMemory : ComponentBase, IAsyncDisposable
 
         // The count before pruning. For example, with 3 picks and one picked row gone, the count
         // drops to 2 and the pruning is reported.
-        var droppedKeys = _selectedKeys.Count;
+        var countBeforePruning = _selectedKeys.Count;
         _selectedKeys.IntersectWith(presentKeys);
 
         // A pick whose row is gone is reported as a changed selection.
-        if (_selectedKeys.Count < droppedKeys)
+        if (_selectedKeys.Count < countBeforePruning)
         {
             _selectionPruned = true;
         }
@@ -1215,7 +1215,7 @@ public class DataGridInMemory : ComponentBase, IAsyncDisposable
 
         builder.OpenComponent<SfGrid<ExpandoObject>>(8);
         builder.AddAttribute(9, "ID", GridId);
-        builder.AddAttribute(10, "DataSource", (IEnumerable<ExpandoObject>)_data);
+        builder.AddAttribute(10, "DataSource", _data);
         builder.AddAttribute(11, "AllowFiltering", false);
         builder.AddAttribute(12, "AllowSorting", AllowSorting);
         // Multi-column sorting is off while missing values sort last, since the comparer tracks
@@ -1336,7 +1336,7 @@ public class DataGridInMemory : ComponentBase, IAsyncDisposable
                 cellBuilder.AddAttribute(4, "aria-label", GetPickLabel(row));
                 cellBuilder.AddAttribute(5, "aria-pressed", GetPickedText(rowKey));
                 // A row without a key gets no value, since a null attribute is left out.
-                cellBuilder.AddAttribute(6, "data-row-key", (object?)rowKey);
+                cellBuilder.AddAttribute(6, "data-row-key", rowKey);
                 // Captured into the stored reference so MovePickFocusAsync can focus this button.
                 cellBuilder.AddElementReferenceCapture(7, element => pickButton.Element = element);
 

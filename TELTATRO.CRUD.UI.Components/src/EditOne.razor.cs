@@ -635,9 +635,9 @@ namespace TELTATRO.CRUD.UI.Components
                         .ToList();
 
                     // Placeholders are only acted on when AddressBlockModels was supplied.
-                    var addressBlockReplacements =
+                    var hasAddressBlockPlaceholder =
                         VisibleColumnParser.SplitByColumnSeparator(fieldNames).Any(x => x == "[[AddressBlock]]") && AddressBlockModels != null;
-                    if (addressBlockReplacements)
+                    if (hasAddressBlockPlaceholder)
                     {
                         var visibleColumns = VisibleColumnParser.SplitByColumnSeparator(fieldNames)
                             .Where(x => x == "[[AddressBlock]]" || (!x.StartsWith("[[") && !x.EndsWith("]]") && columnDefinitions.Any(c => c.Name == FieldDefinitionFactory.Create(x, columnDefinitions).Name)))
@@ -829,14 +829,14 @@ namespace TELTATRO.CRUD.UI.Components
         }
 
         /// <summary>
-        /// Raised by a text field's edit icon with the field name, data store name and current
-        /// text. It opens the captured dialog, whose OnEdit result comes back through HandleOnEdit.
+        /// Raised by a text field's edit icon with the field's current text, display name and
+        /// name. It opens the captured dialog, whose OnEdit result comes back through HandleOnEdit.
         /// </summary>
-        private async Task ShowEditValuesDialog((string fieldName, string dataStoreName, string strValue) data)
+        private async Task ShowEditValuesDialog((string currentValues, string displayName, string fieldName) data)
         {
             try
             {
-                await _addEditDialog.OpenDialog(data.fieldName, data.dataStoreName, data.strValue);
+                await _addEditDialog.OpenDialog(data.currentValues, data.displayName, data.fieldName);
             }
             catch (Exception ex)
             {

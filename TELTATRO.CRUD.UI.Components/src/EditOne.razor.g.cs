@@ -101,7 +101,7 @@ namespace TELTATRO.CRUD.UI.Components
                     __builder2.OpenElement(43, "div");
                     __builder2.AddAttribute(44, "class", "row");
                     __builder2.AddMarkupContent(45, "\n");
-                    int i = 0;
+                    int addressBlockIndex = 0;
                     __builder2.AddMarkupContent(46, "\n");
                     for (int j = 0; j < VisibleEditFieldsInGridColumns?.Count; j++)
                     {
@@ -131,17 +131,17 @@ namespace TELTATRO.CRUD.UI.Components
                             __builder2.AddMarkupContent(62, "\n");
                             foreach (var column in VisibleEditFieldsInGridColumns[j])
                             {
-                                if (column is AddressBlockModel && AddressBlockModels != null && AddressBlockModels.Length > i)
+                                if (column is AddressBlockModel && AddressBlockModels != null && AddressBlockModels.Length > addressBlockIndex)
                                 {
                                     __builder2.AddContent(63, "                                        ");
                                     __builder2.OpenComponent<TELTATRO.CRUD.UI.Components.BlockComponents.AddressBlock>(64);
-                                    __builder2.AddAttribute(65, "ComponentID", i + "-" + ComponentID);
-                                    __builder2.AddAttribute(66, "AddressBlockModel", AddressBlockModels[i]);
+                                    __builder2.AddAttribute(65, "ComponentID", addressBlockIndex + "-" + ComponentID);
+                                    __builder2.AddAttribute(66, "AddressBlockModel", AddressBlockModels[addressBlockIndex]);
                                     __builder2.AddAttribute(67, "Record", Record);
                                     __builder2.AddAttribute(68, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<System.ValueTuple<string, object>>(this, async (x) => { await UpdateModel(x.Item1, x.Item2); }));
                                     __builder2.CloseComponent();
                                     __builder2.AddMarkupContent(69, "\n");
-                                    i++;
+                                    addressBlockIndex++;
                                 }
 
                                 var editField = column as EditFieldModel;

@@ -279,14 +279,14 @@ namespace TELTATRO.CRUD.UI.Components
                 }
                 else if (SafeDictionaryValues.GetSafeStringValue(Record, columnDefinition.Name).IsValidEmail())
                 {
-                    var strSafeDictionaryValues = SafeDictionaryValues.GetSafeStringValue(Record, columnDefinition.Name);
-                    var encodedValue = WebUtility.HtmlEncode(strSafeDictionaryValues);
+                    var email = SafeDictionaryValues.GetSafeStringValue(Record, columnDefinition.Name);
+                    var encodedValue = WebUtility.HtmlEncode(email);
                     return (new MarkupString($"<a href=\"mailto:{encodedValue}\">{encodedValue}</a>"));
                 }
                 else if (SafeDictionaryValues.GetSafeStringValue(Record, columnDefinition.Name).IsValidUri())
                 {
-                    var strSafeDictionaryValues = SafeDictionaryValues.GetSafeStringValue(Record, columnDefinition.Name);
-                    var encodedValue = WebUtility.HtmlEncode(strSafeDictionaryValues);
+                    var url = SafeDictionaryValues.GetSafeStringValue(Record, columnDefinition.Name);
+                    var encodedValue = WebUtility.HtmlEncode(url);
                     return (new MarkupString($"<a href=\"{encodedValue}\" target=\"_blank\">{encodedValue}</a>"));
                 }
                 else
@@ -308,8 +308,8 @@ namespace TELTATRO.CRUD.UI.Components
 
         private bool ColumnDataIsProbablyCurrencyType(IColumnDefinition columnDefinition, object data)
         {
-            var currency = CultureInfo.CurrentCulture;
-            var isNumeric = double.TryParse(Convert.ToString(data), NumberStyles.Any, currency, out double parsedQuantity);
+            var culture = CultureInfo.CurrentCulture;
+            var isNumeric = double.TryParse(Convert.ToString(data), NumberStyles.Any, culture, out double parsedQuantity);
             if (columnDefinition.Type.IsDecimal() && isNumeric)
             {
                 if (columnDefinition.DisplayName.EndsWith("Price") || columnDefinition.DisplayName.EndsWith("Cost") ||

@@ -38,7 +38,7 @@ public class AddressBlock : ComponentBase
         builder.OpenElement(2, "label");
         builder.AddAttribute(3, "id", "label_AddressBlock-" + ComponentID);
         builder.AddAttribute(4, "class", "font-weight-bold");
-        builder.AddContent(5, AddressHeaderTest);
+        builder.AddContent(5, AddressHeaderText);
         builder.CloseElement();
 
         builder.OpenElement(6, "div");
@@ -126,5 +126,5 @@ public class AddressBlock : ComponentBase
         return string.Empty;
     }
 
-    private string AddressHeaderTest => AddressBlockModel?.AddressHeaderText ?? "Address";
+    private string AddressHeaderText => AddressBlockModel?.AddressHeaderText ?? "Address";
 }

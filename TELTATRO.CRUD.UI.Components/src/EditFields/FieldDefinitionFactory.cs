@@ -37,7 +37,7 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
             string? regexvalidationmessage = null;
             var isReadonly = false;
             string? placeholderText = null;
-            string? displayNameHtml = null;
+            string? displayNameText = null;
 
             string[] splits;
             
@@ -53,8 +53,8 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
                     ? Regex.Matches(visibleField, @"[A-Za-z0-9 /\[\]\=\.\(\)\\-_]+(?=\([^)]*\))|\b[A-Za-z0-9\-\=\. ]+\b|=", RegexOptions.Compiled).ToArray()
                     : Regex.Matches(visibleField, @"[A-Za-z0-9 /\[\]\=.()_]+\w*", RegexOptions.Compiled).ToArray();
 
-                var bracketStart = new List<string>();
-                var nestedBracketStart = new List<string>();
+                var optionParts = new List<string>();
+                var nameAndOptions = new List<string>();
                 // The first regex match becomes the field name, and every later match is joined
                 // with '|' into one option string. So whenever at least one match is found, splits
                 // ends up with exactly two entries; a single match gives the name plus an empty
@@ -63,16 +63,16 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
                 {
                     if (i == 0)
                     {
-                        nestedBracketStart.Add(bracketStartMatches[i].Value);
+                        nameAndOptions.Add(bracketStartMatches[i].Value);
                     }
                     else
                     {
-                        bracketStart.Add(bracketStartMatches[i].Value);
+                        optionParts.Add(bracketStartMatches[i].Value);
                     }
                 }
 
-                nestedBracketStart.Add(string.Join("|", bracketStart.ToArray()));
-                splits = nestedBracketStart.ToArray();
+                nameAndOptions.Add(string.Join("|", optionParts.ToArray()));
+                splits = nameAndOptions.ToArray();
             }
             else
             {
@@ -150,7 +150,7 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
                             placeholderText = split[1]; 
                             continue;
                         case "dn":
-                            displayNameHtml = split[1]; 
+                            displayNameText = split[1]; 
                             continue;
 
                     }
@@ -166,20 +166,20 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
                 {
                     if (height > 0)
                     {
-                        return new TextAreaFieldDefinition(fieldName, fieldType, 3, columnDefinition.MaxLengthAtDataSource, isReadonly, placeholderText, displayNameHtml, height);
+                        return new TextAreaFieldDefinition(fieldName, fieldType, 3, columnDefinition.MaxLengthAtDataSource, isReadonly, placeholderText, displayNameText, height);
                     }
                 }
                 else if (fieldType == DataInputType.Number)
                 {
-                    return new NumberFieldDefinition(fieldName, min, max, step, isReadonly, placeholderText, displayNameHtml);
+                    return new NumberFieldDefinition(fieldName, min, max, step, isReadonly, placeholderText, displayNameText);
                 }
                 else if (fieldType == DataInputType.Currency)
                 {
-                    return new CurrencyFieldDefinition(fieldName, min, max, step, isReadonly, placeholderText, displayNameHtml);
+                    return new CurrencyFieldDefinition(fieldName, min, max, step, isReadonly, placeholderText, displayNameText);
                 }
                 else if (fieldType == DataInputType.Wysiwyg)
                 {
-                    return new WysiwygFieldDefinition(fieldName, isReadonly, placeholderText, displayNameHtml);
+                    return new WysiwygFieldDefinition(fieldName, isReadonly, placeholderText, displayNameText);
                 }
             }
             else if (columnDefinition.Type.IsNumber())
@@ -194,7 +194,7 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
             {
                 case TextAreaColumnDefinition:
                     var inputType = fieldType == DataInputType.MultiEmail ? DataInputType.MultiEmail : DataInputType.Text;
-                    return new TextAreaFieldDefinition(fieldName, inputType, 3, columnDefinition.MaxLengthAtDataSource, isReadonly, placeholderText, displayNameHtml);
+                    return new TextAreaFieldDefinition(fieldName, inputType, 3, columnDefinition.MaxLengthAtDataSource, isReadonly, placeholderText, displayNameText);
             }
             
             // Without a "v" option the message is built from the name and pattern; for example,
@@ -203,7 +203,7 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
             // For text fields, min and max act as length bounds. Convert.ToInt32 rounds a decimal
             // to the nearest integer with ties to even, so min=2.5 gives 2, and a value beyond the
             // int range throws and is wrapped.
-            return new TextFieldDefinition(fieldName, fieldType, min == null ? null : Convert.ToInt32(min), max == null ? null : Convert.ToInt32(max), pattern, regexvalidationmessage, isReadonly, placeholderText, displayNameHtml);
+            return new TextFieldDefinition(fieldName, fieldType, min == null ? null : Convert.ToInt32(min), max == null ? null : Convert.ToInt32(max), pattern, regexvalidationmessage, isReadonly, placeholderText, displayNameText);
 
         }
         catch (Exception ex)

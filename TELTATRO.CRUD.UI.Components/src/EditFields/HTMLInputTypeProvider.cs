@@ -76,15 +76,15 @@ public class HTMLInputTypeProvider : IHTMLInputTypeProvider
     {
         // Finds the entry whose key is the requested type and whose list contains a type with the
         // same display name as the column type.
-        var typesMap = _typesMap.FirstOrDefault(x =>
+        var match = _typesMap.FirstOrDefault(x =>
             x.Key == preferredInputType && x.Value.Any(t => t.GetDisplayName() == columnType.GetDisplayName()));
 
         var usedInputType = DataInputType.Text;
         // FirstOrDefault returns the default pair when nothing matches, so equality with default
         // means no match was found.
-        if (!typesMap.Equals(default(KeyValuePair<DataInputType, Type[]>)))
+        if (!match.Equals(default(KeyValuePair<DataInputType, Type[]>)))
         {
-            usedInputType = typesMap.Key;
+            usedInputType = match.Key;
         }
         else
         {

@@ -27,16 +27,16 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
 
       // In ascending order, a null x returns 1 and sorts after y. In descending order, the sign
       // flips to -1.
-      var i = Direction == SortDirection.Descending ? -1 : 1;
+      var missingValueOrder = Direction == SortDirection.Descending ? -1 : 1;
 
       if (vx is null)
       {
-        return i;
+        return missingValueOrder;
       }
 
       if (vy is null)
       {
-        return -i;
+        return -missingValueOrder;
       }
 
       if (vx is string x1 && vy is string y1)

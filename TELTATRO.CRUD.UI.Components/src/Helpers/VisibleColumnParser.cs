@@ -45,9 +45,9 @@ public static class VisibleColumnParser
 
         // Defined-list expressions select one of the first two patterns, depending on whether any
         // '=' is present; all other text uses the third pattern.
-        var invalidExpression = maskedSettings.Contains("[DL(")
+        var isDefinedListExpression = maskedSettings.Contains("[DL(")
                              || maskedSettings.Contains("[DL_CSV(");
-        var results = invalidExpression
+        var results = isDefinedListExpression
                     ? maskedSettings.Contains('=')
                     ? Regex.Matches(maskedSettings, @"[A-Za-z0-9_ /\[\]\=\.\(\)\\-]+(?=\([^)]*\))|\b[A-Za-z0-9\-\=\.? ]+(?:\b|(?<=\?))|=", RegexOptions.Compiled).ToArray()
                     : Regex.Matches(maskedSettings, @"[A-Za-z0-9_ /\[\]\=.()?]+\w*", RegexOptions.Compiled).ToArray()

@@ -33,9 +33,9 @@ namespace TELTATRO.CRUD.UI.Components.InputComponents
             try {
                 // Only a ForeignKey passed as null or empty is rejected. The exception is caught
                 // and handed to OnException, like the base class checks.
-                if (parameters.TryGetValue<string>(nameof(this.ForeignKey), out var itemRef))
+                if (parameters.TryGetValue<string>(nameof(this.ForeignKey), out var foreignKey))
                 {
-                    if (itemRef.IsNullOrEmpty())
+                    if (foreignKey.IsNullOrEmpty())
                         throw new ArgumentNullException(nameof(ForeignKey));
                 }
                  await base.SetParametersAsync(parameters);

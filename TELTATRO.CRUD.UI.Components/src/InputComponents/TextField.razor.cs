@@ -62,13 +62,13 @@ namespace TELTATRO.CRUD.UI.Components.InputComponents
     {
       // This is worked out again on every render from the current text, so the wrapper and the
       // readonly state follow edits made elsewhere.
-      bool IsValuePartofTable = IsArrayValues(CurrentValueAsString);
+      bool isArrayValue = IsArrayValues(CurrentValueAsString);
 
       // Array values can't be typed over directly unless IsEditable allows it. They are meant to
       // be changed through the Edit button.
-      bool enableReadonly = IsValuePartofTable && IsEditable == false;
+      bool enableReadonly = isArrayValue && IsEditable == false;
 
-      if (IsValuePartofTable)
+      if (isArrayValue)
       {
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", "input-group edit-textfield-icon");
@@ -117,7 +117,7 @@ namespace TELTATRO.CRUD.UI.Components.InputComponents
       // && binds tighter than ||, so the button shows when AllowEdit is set and the value is an
       // array, or whenever InitialInputValue is already captured, even if the text is no longer an
       // array.
-      if (AllowEdit && IsValuePartofTable || InitialInputValue != "")
+      if (AllowEdit && isArrayValue || InitialInputValue != "")
       {
         if (!this.IsEditable)
         {
@@ -135,7 +135,7 @@ namespace TELTATRO.CRUD.UI.Components.InputComponents
         builder.CloseElement(); // Close button
       }
 
-      if (IsValuePartofTable)
+      if (isArrayValue)
       {
         builder.CloseElement(); // Close div
       }

@@ -59,16 +59,15 @@ namespace TELTATRO.CRUD.UI.Components.Model
             // Exactly one underscore yields the part before it: "Address_City" gives "Address",
             // and "Address_" still gives "Address". "A_B_C" splits into three parts and gives "",
             // as does any name with a leading underscore or no underscore.
-            string[] full = column.Name.Split('_');
+            string[] nameParts = column.Name.Split('_');
 
-            // Return "" if full contains more than 2 elements
-            if (full.Length != 2)
+            // Return "" if nameParts contains more than 2 elements
+            if (nameParts.Length != 2)
             {
                 return "";
             }
 
-            string group = full[0];
-            return group;
+            return nameParts[0];
         }
     }
 }
