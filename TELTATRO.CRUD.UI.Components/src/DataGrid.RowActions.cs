@@ -655,7 +655,7 @@ namespace TELTATRO.CRUD.UI.Components;
             
             // Hidden columns are left out and template columns kept. All pages are requested, and
             // the skip and take above limit the rows actually supplied.
-            var syncAdaptorExportProperties = new ExcelExportProperties
+            return new ExcelExportProperties
             {
                 ExportType = ExportType.AllPages,
                 FileName = $"{FriendlyDataListName}{exportedFileExtension}",
@@ -667,8 +667,6 @@ namespace TELTATRO.CRUD.UI.Components;
                     await CustomDataGridAdapter.GetFullDataRows(dataSourceSkipRowsCount, dataSourceTakeRowsCount),
                     DataColumns),
             };
-
-            return syncAdaptorExportProperties;
         }
 
         // Datetime columns with their own IANA time zone hold UTC values; convert the export copy

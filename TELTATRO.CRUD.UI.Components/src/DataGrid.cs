@@ -392,7 +392,7 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
     {
         get
         {
-            var newList = new GridDropDownItem[]
+            return new GridDropDownItem[]
             {
             new GridDropDownItem
             {
@@ -410,7 +410,6 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
                 Text = "Yes"
             }
             };
-            return newList;
         }
     }
 

@@ -43,7 +43,7 @@ public static class ServiceCollectionExtensions
     /// </remarks>
     public static IServiceCollection AddCRUDComponents(this IServiceCollection services)
     {
-        services.AddOptions<CRUDBlickConfiguration>().BindConfiguration("CRUDBlick");
+        services.AddOptions<CRUDBlickConfiguration>().BindConfiguration(CRUDBlickConfiguration.SectionName);
         // Also registers the editing helpers and local storage from ServicesExtensions.
         services.AddCRUDUIDependencies();
         services.AddHttpClient();
