@@ -170,8 +170,7 @@ public class DataListQuery : IDataListQuery
         {
             responseMessage.EnsureSuccessStatusCode();
             var resultRaw = await responseMessage.Content.ReadAsStringAsync();
-            var result = JsonConvert.DeserializeObject<TModel>(resultRaw);
-            return result;
+            return JsonConvert.DeserializeObject<TModel>(resultRaw);
         }
 
         return default;
@@ -180,8 +179,7 @@ public class DataListQuery : IDataListQuery
     public async Task<IEnumerable<TModel>> GetByFieldValue<TModel>(string dataStoreName, string dataListName, string fieldName, string value)
     {
         var resultRaw = await _httpClient.GetStringAsync($"catalogs/{dataStoreName}/datalists/{dataListName}/find/{fieldName}/{Uri.EscapeDataString(value)}");
-        var result = JsonConvert.DeserializeObject<TModel[]>(resultRaw);
-        return result!;
+        return JsonConvert.DeserializeObject<TModel[]>(resultRaw)!;
     }
 
     public async Task<TModel?> GetFirstOneByFieldValue<TModel>(string dataStoreName, string dataListName, string fieldName, string value)

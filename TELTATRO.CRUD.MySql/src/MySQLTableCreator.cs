@@ -157,10 +157,10 @@ namespace TELTATRO.CRUD.MySql
                     sqlType = "TINYINT UNSIGNED";
                     break;
                 case "System.String":
-                    sqlType = $"TEXT";
+                    sqlType = "TEXT";
                     break;
                 case "System.Decimal":
-                    sqlType = string.Format("DECIMAL(18, 10)");
+                    sqlType = "DECIMAL(18, 10)";
                     break;
                 case "System.Int64":
                     sqlType = "BIGINT";

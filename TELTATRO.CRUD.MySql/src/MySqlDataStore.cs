@@ -65,8 +65,7 @@ namespace TELTATRO.CRUD.MySql
 
 		public async Task<IEnumerable<string>> GetDataListNames()
 		{
-			var tableNames = await GetTableNames();
-			return tableNames;
+			return await GetTableNames();
 		}
 		
 		/// <summary>

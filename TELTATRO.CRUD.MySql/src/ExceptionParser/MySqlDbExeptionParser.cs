@@ -58,7 +58,7 @@ namespace TELTATRO.CRUD.MySql.ExceptionParser
             return match.Groups[1].Value;
         }
 
-        private static bool TryToGetMySqlException(Exception ex, out MySqlException mySqlEx) => TryToParse(ex, out mySqlEx) && (mySqlEx.ErrorCode == MySqlErrorCode.DuplicateKeyEntry || mySqlEx.ErrorCode == MySqlErrorCode.DuplicateUnique);
+        private static bool TryToGetMySqlException(Exception ex, out MySqlException mySqlEx) => TryToParse(ex, out mySqlEx) && (mySqlEx.ErrorCode == MySqlViolationOfUniqueIndex || mySqlEx.ErrorCode == MySqlViolationOfUniqueConstraint);
         /// <summary>
         /// RightToLeft makes the last "for key" in the message win, and any prefix up to the last
         /// dot is dropped. Example: "for key 'users.IX_Email'" yields "IX_Email".

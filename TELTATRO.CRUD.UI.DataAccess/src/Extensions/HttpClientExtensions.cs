@@ -9,16 +9,13 @@ public static class HttpClientExtensions
     public static async Task<HttpResponseMessage> PostAsJson<T>(this HttpClient httpClient, string url, T data)
     {
         var requestContent = new StringContent(data.ToJson(), System.Text.Encoding.UTF8, "application/json");
-        var response = await httpClient.PostAsync(url, requestContent);
-        
-        return response;
+        return await httpClient.PostAsync(url, requestContent);
     }
     
     public static Task<HttpResponseMessage> PutAsJson<T>(this HttpClient httpClient, string url, T data)
     {
         var requestContent = new StringContent(data.ToJson(), System.Text.Encoding.UTF8, "application/json");
-        var response = httpClient.PutAsync(url, requestContent);
-        return response;
+        return httpClient.PutAsync(url, requestContent);
     }
     
     public static async Task<T> ReadContentAs<T>(this HttpResponseMessage response)

@@ -8,7 +8,7 @@ namespace TELTATRO.CRUD.Core.Columns
         /// </summary>
         public static ColumnSpecification GetColumnSpecification(IColumnDefinition columnDefinition)
         {
-            var columnSpecification = new ColumnSpecification()
+            return new ColumnSpecification()
             {
                 ColumnNumber = columnDefinition.ColumnNumber,
                 Name = columnDefinition.Name,
@@ -17,7 +17,6 @@ namespace TELTATRO.CRUD.Core.Columns
                 IsGenerated = columnDefinition.IsGenerated,
                 MaxLengthAtDataSource = columnDefinition.MaxLengthAtDataSource
             };
-            return columnSpecification;
         }
 
         /// <summary>
@@ -25,14 +24,13 @@ namespace TELTATRO.CRUD.Core.Columns
         /// </summary>
         public static ColumnSpecification GetColumnSpecification(string name, Type type, bool isRequired, bool isGenerated)
         {
-            var columnSpecification = new ColumnSpecification()
+            return new ColumnSpecification()
             {
                 Name = name,
                 Type = type,
                 IsRequired = isRequired,
                 IsGenerated = isGenerated
             };
-            return columnSpecification;
         }
     }
 }
