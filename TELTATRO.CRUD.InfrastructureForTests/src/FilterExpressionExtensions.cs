@@ -52,24 +52,24 @@ namespace TELTATRO.CRUD.InfrastructureForTests
                     return x => x[typedExpression.ColumnName] != null && x[typedExpression.ColumnName].ToString() == typedExpression.ValueToCompare;
                 }
             }
-            if (expression is ConstantValueExpression<int> typedExpression2)
+            if (expression is ConstantValueExpression<int> intConstantExpression)
             {
-                switch (typedExpression2.Operator)
+                switch (intConstantExpression.Operator)
                 {
                     case "=":
-                        return x => Convert.ToDecimal(x[typedExpression2.ColumnName]) == (decimal)typedExpression2.ValueToCompare;
+                        return x => Convert.ToDecimal(x[intConstantExpression.ColumnName]) == (decimal)intConstantExpression.ValueToCompare;
                     case ">=":
-                        return x => Convert.ToDecimal(x[typedExpression2.ColumnName]) >= (decimal)typedExpression2.ValueToCompare;
+                        return x => Convert.ToDecimal(x[intConstantExpression.ColumnName]) >= (decimal)intConstantExpression.ValueToCompare;
                 }
             }
-            if (expression is ColumnValueExpression<int> typedExpression1)
+            if (expression is ColumnValueExpression<int> intColumnExpression)
             {
-                switch (typedExpression1.Operator)
+                switch (intColumnExpression.Operator)
                 {
                     case "=":
-                        return x => Convert.ToInt32(x[typedExpression1.ColumnName]) == Convert.ToInt32(x[typedExpression1.ColumnNameToCompare]);
+                        return x => Convert.ToInt32(x[intColumnExpression.ColumnName]) == Convert.ToInt32(x[intColumnExpression.ColumnNameToCompare]);
                     case ">":
-                        return x => Convert.ToInt32(x[typedExpression1.ColumnName]) > Convert.ToInt32(x[typedExpression1.ColumnNameToCompare]);
+                        return x => Convert.ToInt32(x[intColumnExpression.ColumnName]) > Convert.ToInt32(x[intColumnExpression.ColumnNameToCompare]);
                 }
             }
 
@@ -85,24 +85,24 @@ namespace TELTATRO.CRUD.InfrastructureForTests
                     return (IDictionary<string, object> x) => x[typedExpression.ColumnName]?.ToString() == typedExpression.ValueToCompare;
                 }
             }
-            if (expression is ConstantValueExpression<int> typedExpression2)
+            if (expression is ConstantValueExpression<int> intConstantExpression)
             {
-                switch (typedExpression2.Operator)
+                switch (intConstantExpression.Operator)
                 {
                     case "=":
-                        return (IDictionary<string, object> x) => Convert.ToDecimal(x[typedExpression2.ColumnName]) == (decimal)typedExpression2.ValueToCompare;
+                        return (IDictionary<string, object> x) => Convert.ToDecimal(x[intConstantExpression.ColumnName]) == (decimal)intConstantExpression.ValueToCompare;
                     case ">=":
-                        return (IDictionary<string, object> x) => Convert.ToDecimal(x[typedExpression2.ColumnName]) >= (decimal)typedExpression2.ValueToCompare;
+                        return (IDictionary<string, object> x) => Convert.ToDecimal(x[intConstantExpression.ColumnName]) >= (decimal)intConstantExpression.ValueToCompare;
                 }
             }
-            if (expression is ColumnValueExpression<int> typedExpression1)
+            if (expression is ColumnValueExpression<int> intColumnExpression)
             {
-                switch (typedExpression1.Operator)
+                switch (intColumnExpression.Operator)
                 {
                     case "=":
-                        return (IDictionary<string, object> x) => Convert.ToInt32(x[typedExpression1.ColumnName]) == Convert.ToInt32(x[typedExpression1.ColumnNameToCompare]);
+                        return (IDictionary<string, object> x) => Convert.ToInt32(x[intColumnExpression.ColumnName]) == Convert.ToInt32(x[intColumnExpression.ColumnNameToCompare]);
                     case ">":
-                        return (IDictionary<string, object> x) => Convert.ToInt32(x[typedExpression1.ColumnName]) > Convert.ToInt32(x[typedExpression1.ColumnNameToCompare]);
+                        return (IDictionary<string, object> x) => Convert.ToInt32(x[intColumnExpression.ColumnName]) > Convert.ToInt32(x[intColumnExpression.ColumnNameToCompare]);
                 }
             }
             return null;

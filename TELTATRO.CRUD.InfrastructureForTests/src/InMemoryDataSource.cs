@@ -70,11 +70,11 @@ namespace TELTATRO.CRUD.InfrastructureForTests
 
             if (builder.ContainsKey("ColumnSpecifications"))
             {
-                var tmpStr = builder["ColumnSpecifications"]?.ToString();
+                var columnSpecificationsJson = builder["ColumnSpecifications"]?.ToString();
 
-                if (!string.IsNullOrWhiteSpace(tmpStr))
+                if (!string.IsNullOrWhiteSpace(columnSpecificationsJson))
                 {
-                    var columns = JsonConvert.DeserializeObject<IEnumerable<ColumnSpecification>>(tmpStr);
+                    var columns = JsonConvert.DeserializeObject<IEnumerable<ColumnSpecification>>(columnSpecificationsJson);
                     if (columns != null)
                     {
                         var columnDefinitions = new List<IColumnDefinition>();
@@ -93,12 +93,12 @@ namespace TELTATRO.CRUD.InfrastructureForTests
             if (!builder.ContainsKey("Items"))
                 return;
 
-            var tmp = builder["Items"]?.ToString();
+            var itemsJson = builder["Items"]?.ToString();
 
-            if (string.IsNullOrWhiteSpace(tmp))
+            if (string.IsNullOrWhiteSpace(itemsJson))
                 return;
 
-            var items = JsonConvert.DeserializeObject<IEnumerable<IDictionary<string, object>>>(tmp);
+            var items = JsonConvert.DeserializeObject<IEnumerable<IDictionary<string, object>>>(itemsJson);
 
             if (items == null)
                 return;
@@ -276,11 +276,11 @@ namespace TELTATRO.CRUD.InfrastructureForTests
 
             var results = _records.Values.Where(x =>
                 {
-                    var tmp = x.GetSafeObjectValue(fieldName);
+                    var rowValue = x.GetSafeObjectValue(fieldName);
 
-                    if (tmp is IComparable)
+                    if (rowValue is IComparable)
                     {
-                        var compareValue = ((IComparable)tmp).CompareTo(fieldValue);
+                        var compareValue = ((IComparable)rowValue).CompareTo(fieldValue);
                         return compareValue == 0;
                     }
                     else
@@ -330,11 +330,11 @@ namespace TELTATRO.CRUD.InfrastructureForTests
         {
             var result = _records.Values.FirstOrDefault(x =>
                 {
-                    var tmp = x.GetSafeObjectValue(fieldName);
+                    var rowValue = x.GetSafeObjectValue(fieldName);
 
-                    if (tmp is IComparable)
+                    if (rowValue is IComparable)
                     {
-                        var compareValue = ((IComparable)tmp).CompareTo(fieldValue);
+                        var compareValue = ((IComparable)rowValue).CompareTo(fieldValue);
                         return compareValue == 0;
                     }
                     else

@@ -33,11 +33,11 @@ namespace TELTATRO.CRUD.MySql
         {
             _errorLogger = errorLogger;
 
-			var connectionString = new System.Data.Common.DbConnectionStringBuilder();
-            connectionString.ConnectionString = configuration.ConnectionString;
-            connectionString.TryGetValue("DatabaseConnectionString", out object connectionString_result);
+			var connectionStringBuilder = new System.Data.Common.DbConnectionStringBuilder();
+            connectionStringBuilder.ConnectionString = configuration.ConnectionString;
+            connectionStringBuilder.TryGetValue("DatabaseConnectionString", out object connectionString_result);
             DatabaseConnectionString = Convert.ToString(connectionString_result);
-            connectionString.TryGetValue("TableName", out object tableName_result);
+            connectionStringBuilder.TryGetValue("TableName", out object tableName_result);
             string tableName = Convert.ToString(tableName_result);
             if(string.IsNullOrEmpty(tableName))
             {
@@ -51,9 +51,9 @@ namespace TELTATRO.CRUD.MySql
             }
             else
             {
-                string[] strTable = tableName?.Split('.');
-                SchemaName = strTable[0];
-                TableName = strTable[1];
+                string[] tableNameParts = tableName?.Split('.');
+                SchemaName = tableNameParts[0];
+                TableName = tableNameParts[1];
             }
         }
 
@@ -785,7 +785,7 @@ namespace TELTATRO.CRUD.MySql
                     byte? numericPrecision = null;
                     if (!reader.IsDBNull(++counter))
                     {
-                        numericPrecision = Convert.ToByte(reader.GetByte(counter));
+                        numericPrecision = reader.GetByte(counter);
                     }
                     byte? numericScale = null;
                     if (!reader.IsDBNull(++counter))
@@ -901,7 +901,7 @@ namespace TELTATRO.CRUD.MySql
 
         private Dictionary<string, Object> ReadRecord(string[] columnNamesInQueryResult, DbDataReader reader)
         {
-            var colIdsToCheck = _columns.Where(x => x.DataType == "bit" || x.DataType == "tinyint")
+            var booleanColumnNames = _columns.Where(x => x.DataType == "bit" || x.DataType == "tinyint")
                 .Select(x => x.ColumnDefinition.Name).ToHashSet();
             Object[] values = new Object[reader.FieldCount];
             reader.GetValues(values);
@@ -923,7 +923,7 @@ namespace TELTATRO.CRUD.MySql
                 else
                 {
                     // boolean source data is stored in a bit (1 or 0) in MYSQL - so we will convert it back here - as BIT and TINYINT are the same in MYSQL
-                    if (colIdsToCheck.Contains(columnName))
+                    if (booleanColumnNames.Contains(columnName))
                     {
                         var value = item[columnName];
                         if (value != null) item[columnName] = Convert.ToBoolean(value);

@@ -29,10 +29,10 @@ namespace TELTATRO.CRUD.MySql
 			// DbConnectionStringBuilder quotes values as needed, so the semicolons inside the
 			// database connection string stay part of one value instead of splitting into separate
 			// keys.
-			var connectionString = new DbConnectionStringBuilder();
-			connectionString[ConnectionStringKeys.TableNameKey] = tableName;
-			connectionString[ConnectionStringKeys.DatabaseConnectionStringKey] = databaseConnectionString;
-			ConnectionString = connectionString.ConnectionString;
+			var connectionStringBuilder = new DbConnectionStringBuilder();
+			connectionStringBuilder[ConnectionStringKeys.TableNameKey] = tableName;
+			connectionStringBuilder[ConnectionStringKeys.DatabaseConnectionStringKey] = databaseConnectionString;
+			ConnectionString = connectionStringBuilder.ConnectionString;
 		}
 	}
 }

@@ -389,7 +389,7 @@ namespace TELTATRO.CRUD.SQL
         {
             await FillColumnDefinitions();
 
-            var params1 = new List<string>();
+            var branchSelects = new List<string>();
             var splitRows = new List<string>();
             var paramsDeclaration = new List<string>();
             var paramsValues = new List<string>();
@@ -408,13 +408,13 @@ namespace TELTATRO.CRUD.SQL
             for (int queryNo = 0; queryNo < dataListItemsFilters.Length; queryNo++)
             {
                 var dataListItemsFilter = dataListItemsFilters[queryNo];
-                var columns1 = string.Join(",", selectColumnsTmp); // need a columns per iteration so we can add __rowNumber properly
+                var selectList = string.Join(",", selectColumnsTmp); // need a columns per iteration so we can add __rowNumber properly
 
                 // With an explicit column list, a sampled filter also returns __rowNumber. With *
                 // the inner select's row_number column is already included.
-                if (columns1 != "*" && dataListItemsFilter.GetEveryNthRecord > 1)
+                if (selectList != "*" && dataListItemsFilter.GetEveryNthRecord > 1)
                 {
-                    columns1 += $",{ROW_NUMBER_COLUMN_NAME}";
+                    selectList += $",{ROW_NUMBER_COLUMN_NAME}";
                 }
 
                 string query = "";
@@ -429,17 +429,17 @@ namespace TELTATRO.CRUD.SQL
                         // and the modulo keeps rows N, 2N, 3N and so on; for example, N = 3 over
                         // 10 rows keeps rows 3, 6 and 9. The derived table alias includes queryNo
                         // so each union branch has its own name.
-                        query = $"'select {columns1} from (SELECT row_number() over(order by {GetOrderByColumnSql(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {ROW_NUMBER_COLUMN_NAME}, * FROM '+ quoteName(@SchemaName) + '.' + quotename(@TableName) +') foo_{queryNo} where foo_{queryNo}.{ROW_NUMBER_COLUMN_NAME} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                        query = $"'select {selectList} from (SELECT row_number() over(order by {GetOrderByColumnSql(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {ROW_NUMBER_COLUMN_NAME}, * FROM '+ quoteName(@SchemaName) + '.' + quotename(@TableName) +') foo_{queryNo} where foo_{queryNo}.{ROW_NUMBER_COLUMN_NAME} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
                     }
                     else
                     {
                         query =
-                            "'select " + columns1 + " from ' + quoteName(@SchemaName) + '.' + quotename(@TableName)";
+                            "'select " + selectList + " from ' + quoteName(@SchemaName) + '.' + quotename(@TableName)";
 
                     }
                     // Filters without a where clause add their select and no parameters or piece
                     // variables.
-                    params1.Add(query);
+                    branchSelects.Add(query);
                 }
                 else
                 {
@@ -472,17 +472,17 @@ namespace TELTATRO.CRUD.SQL
                     {
                         // Here row_number() runs after the where clause filters the table, so the
                         // sample keeps every Nth matching row, not every Nth row of the table.
-                        query = $"'select {columns1} from (select row_number() over(order by {GetOrderByColumnSql(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {ROW_NUMBER_COLUMN_NAME}, * from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + {splitSumVariablesSum} + ') foo_{queryNo}\r\n" +
+                        query = $"'select {selectList} from (select row_number() over(order by {GetOrderByColumnSql(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {ROW_NUMBER_COLUMN_NAME}, * from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + {splitSumVariablesSum} + ') foo_{queryNo}\r\n" +
                                                                 $"                                 where foo_{queryNo}.{ROW_NUMBER_COLUMN_NAME} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
                     }
                     else
                     {
                         query =
-                            "'select " + columns1 + " from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + " +
+                            "'select " + selectList + " from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + " +
                             splitSumVariablesSum;
                     }
 
-                    params1.Add(query);
+                    branchSelects.Add(query);
                 }
 
             }
@@ -499,7 +499,7 @@ namespace TELTATRO.CRUD.SQL
             // ALL. The union has no ORDER BY, so rows come back in whatever order the server
             // produces.
             command.CommandText = $"{string.Join(";\n", splitRows)}; \n" +
-                                  $"declare @SqlCmd nvarchar(max) = {string.Join("\n+ ' UNION ALL '+\n ", params1)}; \n" +
+                                  $"declare @SqlCmd nvarchar(max) = {string.Join("\n+ ' UNION ALL '+\n ", branchSelects)}; \n" +
                                   $"exec sp_executesql @SqlCmd, @ExecParams{comma}{string.Join(",", paramsValues)};";
 
             var cancellationToken = new CancellationToken();
@@ -679,11 +679,11 @@ exec sp_executesql @SqlCmd, @ExecParams,")
                     // handles nullability through DBNull and not through Nullable<T>.
                     if (dataTable.Columns.Count == 0)
                     {
-                        var columns1 = columns.Select(c => new DataColumn(c.Name, Nullable.GetUnderlyingType(c.ColumnDefinition.Type) ?? c.ColumnDefinition.Type));
-                        dataTable.Columns.AddRange(columns1.ToArray());
+                        var dataColumns = columns.Select(c => new DataColumn(c.Name, Nullable.GetUnderlyingType(c.ColumnDefinition.Type) ?? c.ColumnDefinition.Type));
+                        dataTable.Columns.AddRange(dataColumns.ToArray());
                     }
 
-                    var dr = dataTable.NewRow();
+                    var dataRow = dataTable.NewRow();
                     // Every table column gets a value in each row. A key that is missing from the
                     // item, or a null value, becomes DBNull.
                     foreach (var column in columns)
@@ -700,10 +700,10 @@ exec sp_executesql @SqlCmd, @ExecParams,")
                             v = DBNull.Value;
                         }
 
-                        dr[column.Name] = v ?? DBNull.Value;
+                        dataRow[column.Name] = v ?? DBNull.Value;
                     }
 
-                    dataTable.Rows.Add(dr);
+                    dataTable.Rows.Add(dataRow);
                 }
 
 
@@ -1061,7 +1061,7 @@ ORDER BY
                         // widened to long here. NUMERIC_PRECISION is a tinyint and NUMERIC_SCALE
                         // is an int, which is why they are read with different getters.
                         long? characterMaxLength = reader.IsDBNull(++ord) ? null : Convert.ToInt64(reader.GetValue(ord));
-                        byte? numericPrecision = reader.IsDBNull(++ord) ? null : Convert.ToByte(reader.GetByte(ord));
+                        byte? numericPrecision = reader.IsDBNull(++ord) ? null : reader.GetByte(ord);
                         byte? numericScale = reader.IsDBNull(++ord) ? null : Convert.ToByte(reader.GetInt32(ord));
                         var columnType = GetColumnType(dataType, isNullable);
                         // Computed and identity are passed together as one flag to the column

@@ -136,9 +136,9 @@ public class SQLDataStore : IDataStore
             using (var connection = new SqlConnection(_connectionString))
             {
                 await connection.OpenAsync();
-                DataTable ex = connection.GetSchema("Tables");
+                DataTable tablesSchema = connection.GetSchema("Tables");
                 var result = new List<string>();
-                foreach (DataRow row in ex.Rows)
+                foreach (DataRow row in tablesSchema.Rows)
                 {
                     // Columns 1 and 2 of the Tables schema hold the schema name and the table
                     // name.

@@ -64,11 +64,11 @@ public abstract class DbExceptionParser : IDbExceptionParser
     /// <summary>
     /// Only the exception itself and its direct InnerException are checked, not deeper levels.
     /// </summary>
-    protected static bool TryToParse<TException>(Exception? ex, out TException? excepctedException)
+    protected static bool TryToParse<TException>(Exception? ex, out TException? expectedException)
         where TException : Exception
     {
         var success = false;
-        excepctedException = default;
+        expectedException = default;
 
         if (ex is null)
         {
@@ -76,12 +76,12 @@ public abstract class DbExceptionParser : IDbExceptionParser
         }
         else if (ex is TException casted)
         {
-            excepctedException = casted;
+            expectedException = casted;
             success = true;
         }
         else if (ex.InnerException is TException innerCase)
         {
-            excepctedException = innerCase;
+            expectedException = innerCase;
             success = true;
         }
 

@@ -78,22 +78,22 @@ namespace TELTATRO.CRUD.InfrastructureCommon.ExceptionParser
         /// Checks only ex and its direct InnerException, not deeper levels; on false the out value
         /// is default.
         /// </summary>
-        protected static bool TryToParse<TException>(Exception ex, out TException excepctedException) where TException : Exception
+        protected static bool TryToParse<TException>(Exception ex, out TException expectedException) where TException : Exception
         {
             bool res = false;
-            excepctedException = default!;
+            expectedException = default!;
             if (ex == null)
             {
                 res = false;
             }
             else if (ex is TException exc)
             {
-                excepctedException = exc;
+                expectedException = exc;
                 res = true;
             }
-            else if (ex.InnerException is TException viol)
+            else if (ex.InnerException is TException innerException)
             {
-                excepctedException = viol;
+                expectedException = innerException;
                 res = true;
             }
             return res;

@@ -26,8 +26,8 @@ namespace TELTATRO.CRUD.InfrastructureForTests.Fakes
         }
         public async Task Delete(DataListItemKey key)
         {
-            var dataStore = await _dataStore.GetDataList<Guid>(key.DataListName, false);
-            await dataStore.DeleteItem(key.ID);
+            var dataList = await _dataStore.GetDataList<Guid>(key.DataListName, false);
+            await dataList.DeleteItem(key.ID);
         }
 
         /// <summary>
@@ -37,18 +37,18 @@ namespace TELTATRO.CRUD.InfrastructureForTests.Fakes
         /// </summary>
         public async Task DeleteByQuery(string dataListName, string dataStoreName, string query)
         {
-            var dataStore = await _dataStore.GetDataList<Guid>(dataListName, false);
+            var dataList = await _dataStore.GetDataList<Guid>(dataListName, false);
             if (_dataGridFilterProvider == null)
             {
-                await dataStore.DeleteItems(query);
+                await dataList.DeleteItems(query);
             }
             else
             {
-                var record = await dataStore.GetFirstBy("FriendlyID", _dataGridFilterProvider.FriendlyID);
+                var record = await dataList.GetFirstBy("FriendlyID", _dataGridFilterProvider.FriendlyID);
                 // The row's "_id" text must be a valid Guid; Guid.Parse throws FormatException
                 // otherwise.
                 var id = Guid.Parse(record.GetSafeStringValue("_id"));
-                await dataStore.DeleteItem(id);
+                await dataList.DeleteItem(id);
             }
         }
 
@@ -58,14 +58,14 @@ namespace TELTATRO.CRUD.InfrastructureForTests.Fakes
         /// </summary>
         public async Task Update(DataListItemKey key, IDictionary<string, object> record)
         {
-            var dataStore = await _dataStore.GetDataList<Guid>(key.DataListName, false);
-            await dataStore.UpsertItem(key.ID, record);
+            var dataList = await _dataStore.GetDataList<Guid>(key.DataListName, false);
+            await dataList.UpsertItem(key.ID, record);
         }
 
         public async Task Upsert(DataListItemKey key, IDictionary<string, object> record)
         {
-            var dataStore = await _dataStore.GetDataList<Guid>(key.DataListName, true);
-            await dataStore.UpsertItem(key.ID, record);
+            var dataList = await _dataStore.GetDataList<Guid>(key.DataListName, true);
+            await dataList.UpsertItem(key.ID, record);
         }
 
         public Task Update<TModel>(DataListItemKey key, TModel record)

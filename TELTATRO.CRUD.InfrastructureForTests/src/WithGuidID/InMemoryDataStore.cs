@@ -75,7 +75,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithGuidID
     }
 
     public async Task<IDataList<TIdentifier>> GetDataList<TIdentifier>(string dataListName, bool createIfNotExist,
-      int level)
+      int accessLevel)
     {
       if (typeof(TIdentifier) != typeof(Guid))
         throw new Exception("Must use type of Guid for InMemory");
@@ -119,7 +119,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithGuidID
       {
         var dataList = new DataList<Guid>(this._errorLogger, dataSource, new NullDbExceptionParser(),
           dataListName,
-          this, level);
+          this, accessLevel);
         await dataList.AddColumns();
         foreach (var workflowTrigger in this._workflowTriggers.Union(triggers))
         {
@@ -136,7 +136,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests.WithGuidID
           seedData ?? new List<IDictionary<string, object>>());
 
         var dataList = new DataList<Guid>(this._errorLogger, dataSourceConfiguration, new NullDbExceptionParser(), dataListName,
-          this, level);
+          this, accessLevel);
         await dataList.AddColumns();
         foreach (var workflowTrigger in this._workflowTriggers.Union(triggers))
         {

@@ -39,17 +39,17 @@ namespace TELTATRO.CRUD.Core.Columns
             int accessLevelForModify = 0;
             // An access suffix "<read,modify>" is taken from the last angle brackets. For
             // "Salary<3,5>" the result is read 3, modify 5, and the name becomes "Salary".
-            var lengthOpenAngleIdx = simple.LastIndexOf('<');
-            var lengthClosingAngleIdx = simple.LastIndexOf('>');
+            var accessOpenAngleIdx = simple.LastIndexOf('<');
+            var accessCloseAngleIdx = simple.LastIndexOf('>');
             // Requires '<' after the first character, so a name that starts with '<' is not
             // parsed.
-            if ((0 < lengthOpenAngleIdx) && (lengthOpenAngleIdx < lengthClosingAngleIdx))
+            if ((0 < accessOpenAngleIdx) && (accessOpenAngleIdx < accessCloseAngleIdx))
             {
-                var lengths = simple.Substring(lengthOpenAngleIdx+1, lengthClosingAngleIdx-lengthOpenAngleIdx-1).Split(',');
-                simple = simple.Substring(0, lengthOpenAngleIdx) + simple.Substring(lengthClosingAngleIdx+1, simple.Length - lengthClosingAngleIdx - 1);
+                var accessLevels = simple.Substring(accessOpenAngleIdx+1, accessCloseAngleIdx-accessOpenAngleIdx-1).Split(',');
+                simple = simple.Substring(0, accessOpenAngleIdx) + simple.Substring(accessCloseAngleIdx+1, simple.Length - accessCloseAngleIdx - 1);
                 // A missing or non-numeric part defaults to 9. "<4>" gives read 4 and modify 9.
-                accessLevelForRead = (lengths.Length > 0 && int.TryParse(lengths[0], out int readLength)) ? readLength : 9;
-                accessLevelForModify = (lengths.Length > 1 && int.TryParse(lengths[1], out int writeLength)) ? writeLength : 9;
+                accessLevelForRead = (accessLevels.Length > 0 && int.TryParse(accessLevels[0], out int readLevel)) ? readLevel : 9;
+                accessLevelForModify = (accessLevels.Length > 1 && int.TryParse(accessLevels[1], out int modifyLevel)) ? modifyLevel : 9;
             }
 
             // Checked after angle-bracket removal, so "DateCreated<2,2>" is still treated as

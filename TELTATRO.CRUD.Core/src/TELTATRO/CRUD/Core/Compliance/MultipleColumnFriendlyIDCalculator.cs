@@ -59,17 +59,17 @@ namespace TELTATRO.CRUD.Core.Compliance
             
             // Null and whitespace values are dropped without leaving an empty slot. With keys A,
             // B, C and values "x", null, "y", the result is "x y" rather than "x  y".
-            var configParts = _sourceColumnKeys
+            var formattedValues = _sourceColumnKeys
                 .Select(key => FriendlyIDFormatter.GetSafeFormattedValue(rowData[key], _dateFormat))
                 .Where(value => !string.IsNullOrWhiteSpace(value))
                 .ToList();
             
             // Throws only when every column is empty or null. One non-empty value is enough to
             // produce an ID.
-            if (configParts.Count == 0)
+            if (formattedValues.Count == 0)
                 throw new Exception("FriendlyID calculation resulted in empty data. All specified columns contained empty or null values.");
             
-            return string.Join(_delimiter.ToString(), configParts);
+            return string.Join(_delimiter.ToString(), formattedValues);
         }
     }
 }

@@ -22,9 +22,9 @@ public static class EnumerableExtensions
         
         // SingleOrDefault throws if two columns share the name, so duplicates fail here rather
         // than returning either one.
-        var foundColumns = columns.SingleOrDefault(x => x.SimplifiedName == simplifiedName);
+        var foundColumn = columns.SingleOrDefault(x => x.SimplifiedName == simplifiedName);
         // When returnNullIfNotFound is true a missing column yields null instead of an exception.
-        if (foundColumns != null || returnNullIfNotFound) return foundColumns;
+        if (foundColumn != null || returnNullIfNotFound) return foundColumn;
 
         throw new Exception($"Column '{simplifiedName}' not found");
     }
@@ -45,8 +45,8 @@ public static class EnumerableExtensions
             throw new ArgumentNullException(nameof(dataList.Columns));
         }
         
-        var foundColumns = dataList.Columns.SingleOrDefault(x => x.SimplifiedName == simplifiedName);
-        if (foundColumns != null || returnNullIfNotFound) return foundColumns;
+        var foundColumn = dataList.Columns.SingleOrDefault(x => x.SimplifiedName == simplifiedName);
+        if (foundColumn != null || returnNullIfNotFound) return foundColumn;
 
         throw new Exception($"Column '{simplifiedName}' not found in list of columns for {dataList.Name}");
     }
