@@ -487,8 +487,8 @@ namespace TELTATRO.CRUD.UI.Components
             if (columnSecuritySpecifications.Any())
             {
                 var currentUser = await GetCurrentUser();
-                return fields.Select(col => new { col, edifFieldModel = col as EditFieldModel })
-                    .Select(c => new { c, columnSecuritySpecification = c.edifFieldModel == null ? null : columnSecuritySpecifications.FirstOrDefault(q => q.ColumnName == c.edifFieldModel.Name) })
+                return fields.Select(col => new { col, editFieldModel = col as EditFieldModel })
+                    .Select(c => new { c, columnSecuritySpecification = c.editFieldModel == null ? null : columnSecuritySpecifications.FirstOrDefault(q => q.ColumnName == c.editFieldModel.Name) })
                     .Where(c => c.columnSecuritySpecification == null || c.columnSecuritySpecification.RolesWithViewRights.Any(q => currentUser.IsInRole(q)))
                     .Select(c => c.c.col)
                     .ToArray();

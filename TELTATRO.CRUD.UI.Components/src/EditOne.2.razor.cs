@@ -732,11 +732,11 @@ public class EditOne<TDataListIdentifierType> : ComponentBase, IDynamicComponent
         // Join the fields to their security specification if available
         var join =
             from col in fields
-            let edifFieldModel = col as EditFieldModel
+            let editFieldModel = col as EditFieldModel
             select new
             {
                 col,
-                columnSecuritySpecification = edifFieldModel == null ? null : columnSecuritySpecifications.FirstOrDefault(q => q.ColumnName == edifFieldModel.Name)
+                columnSecuritySpecification = editFieldModel == null ? null : columnSecuritySpecifications.FirstOrDefault(q => q.ColumnName == editFieldModel.Name)
             };
 
         // Filter by security specifications

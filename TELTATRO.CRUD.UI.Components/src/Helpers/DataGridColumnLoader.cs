@@ -57,7 +57,7 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
           // These are reset for each section, so settings from one column never carry over to the
           // next.
           string fieldName = "", displayName = "", visibility = "", format = "", csvFormat = "", width = "", textAlign ="", timezone = null;
-          var useGivenDisplayNameForTime = false;
+          var hasCustomDisplayName = false;
           // Each settings entry is tested against the keys in this order, and only the first
           // matching key is read. IANATimeZone is read only from an entry that also carries
           // Format.
@@ -71,7 +71,7 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
             {
               // Once a display name setting is present, it is used even if empty, which gives a
               // blank header instead of the definition's name.
-              useGivenDisplayNameForTime = true;
+              hasCustomDisplayName = true;
               kv.TryGetValue(ColumnsSettingType.DisplayName, out displayName);
             }
             else if (kv.ContainsKey(ColumnsSettingType.HorizontalAlignment))
@@ -115,7 +115,7 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
           var column = columnDefinitions.FirstOrDefault(x => x.Name == fieldName);
           if (column != null)
           {
-            var name = (!string.IsNullOrWhiteSpace(displayName) || useGivenDisplayNameForTime) ? displayName : column.DisplayName;
+            var name = (!string.IsNullOrWhiteSpace(displayName) || hasCustomDisplayName) ? displayName : column.DisplayName;
             // Only the exact lower-case text false hides a column. An empty or other visibility
             // value leaves it visible.
             gridColumnModels.Add(new GridColumnModel(column.Name, name, csvFormat, column.Type, visibility != "false",
@@ -130,7 +130,7 @@ namespace TELTATRO.CRUD.UI.Components.Helpers
           }
         }
 
-        // adding ID DEF: 13310
+        // adding ID
         if (!gridColumnModels.Any(x => x.Name == "_id"))
         {
           // A missing _id is added at index 0, hidden and auto-fit, so it is always available to

@@ -119,7 +119,7 @@ internal static class RowValues
             case null:
                 return null;
             case IDictionary<string, object?> nullableDictionary:
-                return nullableDictionary.TryGetValue(field, out var a) ? a : null;
+                return nullableDictionary.TryGetValue(field, out var value) ? value : null;
             case IDictionary dictionary:
                 return dictionary.Contains(field) ? dictionary[field] : null;
             default:
