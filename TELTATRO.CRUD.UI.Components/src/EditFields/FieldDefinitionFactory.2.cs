@@ -9,6 +9,7 @@
 using TELTATRO.CRUD.Core.Columns;
 using TELTATRO.Common.Logging;
 using TELTATRO.Common.OtherExtensions;
+using System.Globalization;
 using System.Text.RegularExpressions;
 
 namespace TELTATRO.CRUD.UI.Components.EditFields;
@@ -119,11 +120,11 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
                         case "min":
                             // min, max and step parse under the current culture, and a bad number
                             // surfaces as an ArgumentException.
-                            min = decimal.Parse(ps[1]);
+                            min = decimal.Parse(ps[1], CultureInfo.InvariantCulture);
                             break;
 
                         case "max":
-                            max = decimal.Parse(ps[1]);
+                            max = decimal.Parse(ps[1], CultureInfo.InvariantCulture);
                             break;
 
                         case "ro":
@@ -131,7 +132,7 @@ public class FieldDefinitionFactory : IFieldDefinitionFactory
                             break;
 
                         case "step":
-                            step = decimal.Parse(ps[1]);
+                            step = decimal.Parse(ps[1], CultureInfo.InvariantCulture);
                             break;
 
                         case "ph":

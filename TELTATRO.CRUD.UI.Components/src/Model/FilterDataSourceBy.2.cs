@@ -1,3 +1,4 @@
+using System.Globalization;
 using TELTATRO.CRUD.UI.Components.Helpers;
 
 namespace TELTATRO.CRUD.UI.Components.Model;
@@ -53,8 +54,8 @@ public class FilterDataSourceBy
 
         if (IsNumber(Value))
         {
-            var decValue = Convert.ToDecimal(Convert.ToString(Value));
-            return $"{QueryBuilder.GetSafeSqlColumnName(ColumnName)} {Operator} {decValue}";
+            var decValue = Convert.ToDecimal(Value, CultureInfo.InvariantCulture);
+            return $"{QueryBuilder.GetSafeSqlColumnName(ColumnName)} {Operator} {decValue.ToString(CultureInfo.InvariantCulture)}";
         }
 
         var stringValue = Convert.ToString(Value);
