@@ -678,7 +678,7 @@ namespace TELTATRO.CRUD.UI.Components
                                                 if (editField.Name.Contains("_CSV"))
                                                 {
                                                     formBuilder.OpenComponent<global::TELTATRO.UI.Components.DefinedListMultiSelectSF>(103);
-                                                    formBuilder.AddAttribute(104, "ID", $"data_{editField.SimplifiedName}-{ComponentID}-{Guid.NewGuid()}");
+                                                    formBuilder.AddAttribute(104, "ID", $"data_{editField.SimplifiedName}-{ComponentID}");
                                                     formBuilder.AddAttribute(105, "DataStoreName", DataStoreName);
                                                     formBuilder.AddAttribute(106, "DefinedListType", ColumnDefinitionExtensions.GetDefinedListTypeFromColumnName(editField.Name));
                                                     formBuilder.AddAttribute(107, "Value", Record.GetSafeStringValue(editField.Name));
