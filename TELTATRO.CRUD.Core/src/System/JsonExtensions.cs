@@ -15,6 +15,7 @@ namespace System
             settings.Converters.Add(new TELTATRO.CRUD.Core.Serialization.DecimalJsonConverter());
             settings.DateTimeZoneHandling = DateTimeZoneHandling.RoundtripKind;
             settings.TypeNameHandling = TypeNameHandling.Auto;
+            settings.SerializationBinder = new TELTATRO.CRUD.Core.Serialization.KnownTypesSerializationBinder();
             return settings;
         }
 
