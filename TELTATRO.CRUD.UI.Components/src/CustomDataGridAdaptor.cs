@@ -200,6 +200,11 @@ public class CustomDataGridAdaptor : DataAdaptor
             {
                 queryBuilder.Where(string.Join(" OR ", idQueries));
             }
+            else
+            {
+                // No ids select no rows, so nothing is deleted.
+                return;
+            }
             query = queryBuilder.Build();
 
             // Capture identifying fields before the delete.

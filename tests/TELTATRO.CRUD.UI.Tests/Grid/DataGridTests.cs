@@ -1,7 +1,10 @@
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
+using TELTATRO.CRUD.DataAccess;
 using TELTATRO.CRUD.Tests.MySql;
+using TELTATRO.CRUD.UI.Components;
 using TELTATRO.CRUD.UI.Components.ComponentParameters;
 using TELTATRO.CRUD.UI.Components.Messaging;
 using TELTATRO.CRUD.UI.Components.Model;
@@ -174,7 +177,7 @@ public class DataGridTests : GridTestContext
     }
 
     [Fact]
-    public void Selected_rows_are_deleted_by_query()
+    public async Task Selected_rows_are_deleted_by_query()
     {
         var table = Table("delsel", Parts);
         var cut = Grid(table, p => p.Add(g => g.ShowSelectionCheckbox, true));
@@ -192,6 +195,10 @@ public class DataGridTests : GridTestContext
         cut.WaitForAssertion(() => Assert.Equal(["Gear"], Column(cut, "Name")), Wait);
         Assert.Equal(["Gear"], Names(table));
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("#delete-selected-confirmation-dialog")), Wait);
+
+        // No ids delete no rows.
+        await new CustomDataGridAdaptor { DataListWrite = Services.GetRequiredService<IDataListWrite>(), DataStoreName = Store, DataListNameForEdit = table }.RemoveSelectedRowsAsync([]);
+        Assert.Equal(["Gear"], Names(table));
     }
 
     [Fact]
