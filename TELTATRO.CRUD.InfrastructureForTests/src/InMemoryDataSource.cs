@@ -148,6 +148,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests
 
                 if (intID == 0) 
                     intID = ++_integerID;
+                _integerID = Math.Max(_integerID, intID);
 
                 safeItem[idColumnName] = intID;
             } else
@@ -278,7 +279,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests
                 {
                     var rowValue = x.GetSafeObjectValue(fieldName);
 
-                    if (rowValue is IComparable)
+                    if (rowValue is IComparable && (fieldValue == null || rowValue.GetType() == fieldValue.GetType()))
                     {
                         var compareValue = ((IComparable)rowValue).CompareTo(fieldValue);
                         return compareValue == 0;
@@ -332,7 +333,7 @@ namespace TELTATRO.CRUD.InfrastructureForTests
                 {
                     var rowValue = x.GetSafeObjectValue(fieldName);
 
-                    if (rowValue is IComparable)
+                    if (rowValue is IComparable && (fieldValue == null || rowValue.GetType() == fieldValue.GetType()))
                     {
                         var compareValue = ((IComparable)rowValue).CompareTo(fieldValue);
                         return compareValue == 0;

@@ -1116,6 +1116,7 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
                             $"attempting to roll back the transaction.  Error was: {rollbackException.Message}");
                     }
                 }
+                throw;
             }
             finally
             {

@@ -991,6 +991,7 @@ namespace TELTATRO.CRUD.MySql
                             this._errorLogger?.AddToErrorLog(ex, $"An exception of type {exRollback.GetType()} was encountered while attempting to roll back the transaction.  Error was: {exRollback.Message}");
                         }
                     }
+                    throw;
                 }
                 finally
                 {

@@ -1168,6 +1168,7 @@ ORDER BY
                         _eventLogger?.AddToErrorLog(exception, $"An exception of type {rollbackException.GetType()} was encountered while attempting to roll back the transaction.  Error was: {rollbackException.Message}", LogMetaData.None);
                     }
                 }
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(exception);
             }
             await connection.CloseAsync();
         }

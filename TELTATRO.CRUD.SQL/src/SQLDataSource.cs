@@ -1383,9 +1383,7 @@ ORDER BY
 
         /// <summary>
         /// Runs the statements in order on one connection inside one transaction and commits only
-        /// after all of them succeed. A failure is logged and rolled back instead of thrown, and
-        /// the method still returns arrays filled up to the failing statement. Any later count
-        /// slots stay 0.
+        /// after all of them succeed. A failure is logged, rolled back and thrown again.
         /// </summary>
         public async Task<(int[] numAffectedRecords, object[] scalarResults)> ExecuteSQL(string[] sqlStatements, int commandTimeout = 30)
         {
@@ -1451,6 +1449,7 @@ ORDER BY
                         _errorLogger?.AddToErrorLog(ex, $"An exception of type {sqlEx.GetType()} was encountered while attempting to roll back the transaction.  Error was: {sqlEx.Message}", LogMetaData.None);
                     }
                 }
+                throw;
             }
             finally
             {

@@ -75,11 +75,16 @@ public class InMemoryDataTests
         await byInt.Delete(1);
         Assert.Null(await byInt.Read(1));
         Assert.Equal(new object[] { 2 }, (await byInt.GetAll("Name", "a")).Select(r => r["_id"]));
+        Assert.Equal(new object[] { 2 }, (await byInt.GetAll("Qty", 3)).Select(r => r["_id"]));
 
         var filter = new DataListItemsFilter { ExpressionGroup = new ExpressionGroup { Operator = "OR", Expressions = new Expression[] { Is("Name", "=", "a"), Is("Qty", ">=", 5) } } };
         Assert.Equal(new object[] { 2, 5, 6 }, (await byInt.GetWithFilter(filter)).Select(r => r["_id"]));
         Assert.Equal(3, await byInt.GetCount(filter));
         Assert.Equal(new object[] { 2, 6 }, (await byInt.GetWithFilter(new DataListItemsFilter { GetEveryNthRecord = 2, ExpressionGroup = filter.ExpressionGroup })).Select(r => r["_id"]));
+
+        // A new id follows the highest id given.
+        Assert.Equal(7, await byInt.Create(Row(7, "g", 0)));
+        Assert.Equal(8, await byInt.Create(Row(null, "h", 0)));
     }
 
     [Fact]

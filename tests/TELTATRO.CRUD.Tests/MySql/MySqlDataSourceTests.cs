@@ -135,7 +135,7 @@ public class MySqlDataSourceTests
         Assert.Equal(new[] { 3, -1 }, affected);
         Assert.Equal(51m, Convert.ToDecimal(scalars[0]));
 
-        await source.ExecuteSQL(new[] { $"UPDATE {Table} SET Qty = 0", "UPDATE no_such_table SET x = 1" });
+        await Assert.ThrowsAnyAsync<Exception>(() => source.ExecuteSQL(new[] { $"UPDATE {Table} SET Qty = 0", "UPDATE no_such_table SET x = 1" }));
         Assert.Equal(4, (int)(await source.Read("a4"))!["Qty"]);
     }
 }
