@@ -290,18 +290,21 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
         var validSelectedColumns = selectColumns?.OrEmpty().Where(c => _columns.Any(x => x.Name == c))
                                    ?? new[] { "*" };
 
+        // When one filter samples, every branch numbers its rows, so that all give the same columns; a
+        // filter that does not sample keeps every row.
+        var sampled = dataListItemsFilters.Any(f => f.GetEveryNthRecord > 1);
         int queryNo;
         for (queryNo = 0; queryNo < dataListItemsFilters.Length; queryNo++)
         {
             var dataListItemsFilter = dataListItemsFilters[queryNo];
             var columsToBeSelected = string.Join(",", validSelectedColumns);
 
-            if (columsToBeSelected != "*" && dataListItemsFilter.GetEveryNthRecord > 1)
+            if (columsToBeSelected != "*" && sampled)
             {
                 columsToBeSelected += ",__rowNumber";
             }
 
-            if (dataListItemsFilter.GetEveryNthRecord > 1)
+            if (sampled)
             {
                 mySqlParameters.Add(new($"@everyNthOrderingColumn_{queryNo}",
                     QuoteIdentifier(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)));
@@ -312,10 +315,10 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
 
             if (string.IsNullOrWhiteSpace(whereClause.WhereString))
             {
-                if (dataListItemsFilter.GetEveryNthRecord > 1)
+                if (sampled)
                     sqlQuery = $"'select {columsToBeSelected} " +
                                $"from (SELECT row_number() over(order by ',@everyNthOrderingColumn_{queryNo},') as __rowNumber," +
-                               $"',@tableName,'.* FROM ',@schemaName,'.',@tableName,') foo_{queryNo} where foo_{queryNo}.__rowNumber % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                               $"',@tableName,'.* FROM ',@schemaName,'.',@tableName,') foo_{queryNo} where foo_{queryNo}.__rowNumber % {Math.Max(1, dataListItemsFilter.GetEveryNthRecord)} = 0'";
                 else
                 {
                     sqlQuery = "'SELECT " + columsToBeSelected + " FROM ',@schemaName,'.',@tableName";
@@ -333,11 +336,11 @@ public class MySqlDataSource<TIdentifier> : IDataSource<TIdentifier>
                     }
                 }
 
-                if (dataListItemsFilter.GetEveryNthRecord > 1)
+                if (sampled)
                     sqlQuery = $"'SELECT {columsToBeSelected} FROM ( " +
                                $"SELECT row_number() over(order by ',@everyNthOrderingColumn_{queryNo},' ) as __rowNumber,',@tableName,'.* " +
                                $"FROM ',@schemaName,'.',@tableName,' WHERE ',{whereClause.WhereString},' ORDER BY ',@everyNthOrderingColumn_{queryNo},'" +
-                               $") as foo_{queryNo} WHERE foo_{queryNo}.__rowNumber % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                               $") as foo_{queryNo} WHERE foo_{queryNo}.__rowNumber % {Math.Max(1, dataListItemsFilter.GetEveryNthRecord)} = 0'";
                 else
                 {
                     sqlQuery = "'SELECT " + columsToBeSelected + " FROM ',@schemaName,'.',@tableName,' WHERE '," +

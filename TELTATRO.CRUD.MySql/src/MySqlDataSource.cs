@@ -239,6 +239,9 @@ namespace TELTATRO.CRUD.MySql
                 ? new[] { "*" }
                 : selectColumns.OrEmpty().Where(c => _columns.Any(x => x.Name == c)).ToArray();
 
+            // When one filter samples, every branch numbers its rows, so that all give the same columns; a
+            // filter that does not sample keeps every row.
+            var sampled = dataListItemsFilters.Any(f => f.GetEveryNthRecord > 1);
             for (int j = 0; j < dataListItemsFilters.Length; j++)
             {
                 var dataListItemsFilter = dataListItemsFilters[j];
@@ -246,7 +249,7 @@ namespace TELTATRO.CRUD.MySql
                 const string rowNumberColumn = "__rowNumber";
                 var escapedRowNumberColumn = MySqlIdentifierHelper.EscapeColumnOrTableName(rowNumberColumn);
                 var everyNthRecordOrderingColumnName = MySqlIdentifierHelper.EscapeColumnOrTableName(dataListItemsFilter.GetEveryNthRecordOrderingColumnName);
-                if (selectColumn != "*" && dataListItemsFilter.GetEveryNthRecord > 1)
+                if (selectColumn != "*" && sampled)
                 {
                     selectColumn = selectColumn + "," + escapedRowNumberColumn;
                 }
@@ -254,11 +257,11 @@ namespace TELTATRO.CRUD.MySql
                 var whereResult = dataListItemsFilter.GetWhereClause(j, _columns);
                 if (string.IsNullOrWhiteSpace(whereResult.WhereString))
                 {
-                    if (dataListItemsFilter.GetEveryNthRecord > 1)
+                    if (sampled)
                     {
                         // Nth select is 
                         //// select [selectColumns] from (SELECT row_number() over(order by <NthOrderColumn>) as __rowNumber,<tableName>.* FROM @schemaName.@tableName) foo_j where foo_j.__rowNumber % <nth> = 0
-                        sqlText = $"'select {selectColumn} from (SELECT row_number() over(order by {everyNthRecordOrderingColumnName}) as {escapedRowNumberColumn},',@tableName,'.* FROM ',@schemaName,'.',@tableName,') foo_{j} where foo_{j}.{escapedRowNumberColumn} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                        sqlText = $"'select {selectColumn} from (SELECT row_number() over(order by {everyNthRecordOrderingColumnName}) as {escapedRowNumberColumn},',@tableName,'.* FROM ',@schemaName,'.',@tableName,') foo_{j} where foo_{j}.{escapedRowNumberColumn} % {Math.Max(1, dataListItemsFilter.GetEveryNthRecord)} = 0'";
                     }
                     else
                     {
@@ -275,10 +278,10 @@ namespace TELTATRO.CRUD.MySql
                             allSqlParamsValues.Add(sqlParam);
                     }
 
-                    if (dataListItemsFilter.GetEveryNthRecord > 1)
+                    if (sampled)
                     {
                         sqlText = $"'SELECT {selectColumn} FROM ( " +     // 1. data select
-                                  $"SELECT row_number() over(order by {everyNthRecordOrderingColumnName} ) as {escapedRowNumberColumn},',@tableName,'.* FROM ',@schemaName,'.',@tableName,' WHERE ',{whereResult.WhereString},' ORDER BY {everyNthRecordOrderingColumnName}) as foo_{j} WHERE foo_{j}.{escapedRowNumberColumn} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                                  $"SELECT row_number() over(order by {everyNthRecordOrderingColumnName} ) as {escapedRowNumberColumn},',@tableName,'.* FROM ',@schemaName,'.',@tableName,' WHERE ',{whereResult.WhereString},' ORDER BY {everyNthRecordOrderingColumnName}) as foo_{j} WHERE foo_{j}.{escapedRowNumberColumn} % {Math.Max(1, dataListItemsFilter.GetEveryNthRecord)} = 0'";
                     }
                     else
                     {

@@ -301,11 +301,14 @@ public class SQLDataSource<TIdentifier> : IDataSource<TIdentifier>, IColumnOpera
 
         var validSelectedColumns = selectColumns?.OrEmpty().Where(c => Columns.Any(x => x.Name == c)) ?? new[] { "*" };
 
+        // When one filter samples, every branch numbers its rows, so that all give the same columns; a
+        // filter that does not sample keeps every row.
+        var sampled = dataListItemsFilters.Any(f => f.GetEveryNthRecord > 1);
         for (int queryNo = 0; queryNo < dataListItemsFilters.Length; queryNo++)
         {
             var dataListItemsFilter = dataListItemsFilters[queryNo];
             var columsToBeSelected = string.Join(",", validSelectedColumns);
-            if (columsToBeSelected != "*" && dataListItemsFilter.GetEveryNthRecord > 1)
+            if (columsToBeSelected != "*" && sampled)
             {
                 columsToBeSelected += ",__rowNumber";
             }
@@ -314,8 +317,8 @@ public class SQLDataSource<TIdentifier> : IDataSource<TIdentifier>, IColumnOpera
 
             if (string.IsNullOrWhiteSpace(whereClause.WhereString))
             {
-                if (dataListItemsFilter.GetEveryNthRecord > 1)
-                    sqlQuery = $"'select {columsToBeSelected} from (SELECT row_number() over(order by {QuoteIdentifier(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {"__rowNumber"}, * FROM '+ quoteName(@SchemaName) + '.' + quotename(@TableName) +') foo_{queryNo} where foo_{queryNo}.{"__rowNumber"} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                if (sampled)
+                    sqlQuery = $"'select {columsToBeSelected} from (SELECT row_number() over(order by {QuoteIdentifier(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {"__rowNumber"}, * FROM '+ quoteName(@SchemaName) + '.' + quotename(@TableName) +') foo_{queryNo} where foo_{queryNo}.{"__rowNumber"} % {Math.Max(1, dataListItemsFilter.GetEveryNthRecord)} = 0'";
                 else
                 {
                     sqlQuery = $"'select {columsToBeSelected} from " + "' + quoteName(@SchemaName) + '.' + quotename(@TableName)";
@@ -343,13 +346,13 @@ public class SQLDataSource<TIdentifier> : IDataSource<TIdentifier>, IColumnOpera
 
             whereStatementDeclaration.Add(statementsDeclarations);
 
-            if (dataListItemsFilter.GetEveryNthRecord > 1)
+            if (sampled)
                 sqlQuery =
                     $"'select {columsToBeSelected} from (" +
                     $"select row_number() over(order by {QuoteIdentifier(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {"__rowNumber"}, * from '" +
                     $" + quoteName(@SchemaName) + '.' + quotename(@TableName) + {finalWhereClause}" +
                     $" + ') foo_{queryNo}\r\n" +
-                    $" where foo_{queryNo}.{"__rowNumber"} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                    $" where foo_{queryNo}.{"__rowNumber"} % {Math.Max(1, dataListItemsFilter.GetEveryNthRecord)} = 0'";
             else
             {
                 sqlQuery = $"'select {columsToBeSelected} from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + " + finalWhereClause;

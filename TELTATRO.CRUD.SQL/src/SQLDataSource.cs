@@ -405,14 +405,17 @@ namespace TELTATRO.CRUD.SQL
                     ? new[] { "*" }
                     : selectColumns.OrEmpty().Where(c => Columns.Any(x => x.Name == c));
 
+            // When one filter samples, every branch numbers its rows, so that all give the same columns; a
+            // filter that does not sample keeps every row.
+            var sampled = dataListItemsFilters.Any(f => f.GetEveryNthRecord > 1);
             for (int queryNo = 0; queryNo < dataListItemsFilters.Length; queryNo++)
             {
                 var dataListItemsFilter = dataListItemsFilters[queryNo];
                 var selectList = string.Join(",", selectColumnsTmp); // need a columns per iteration so we can add __rowNumber properly
 
-                // With an explicit column list, a sampled filter also returns __rowNumber. With *
+                // With an explicit column list, a numbered branch also returns __rowNumber. With *
                 // the inner select's row_number column is already included.
-                if (selectList != "*" && dataListItemsFilter.GetEveryNthRecord > 1)
+                if (selectList != "*" && sampled)
                 {
                     selectList += $",{ROW_NUMBER_COLUMN_NAME}";
                 }
@@ -423,13 +426,13 @@ namespace TELTATRO.CRUD.SQL
 
                 if (string.IsNullOrWhiteSpace(whereClause.WhereString))
                 {
-                    if (dataListItemsFilter.GetEveryNthRecord > 1)
+                    if (sampled)
                     {
                         // row_number() numbers rows from 1 in the order of the sampling column,
                         // and the modulo keeps rows N, 2N, 3N and so on; for example, N = 3 over
                         // 10 rows keeps rows 3, 6 and 9. The derived table alias includes queryNo
                         // so each union branch has its own name.
-                        query = $"'select {selectList} from (SELECT row_number() over(order by {GetOrderByColumnSql(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {ROW_NUMBER_COLUMN_NAME}, * FROM '+ quoteName(@SchemaName) + '.' + quotename(@TableName) +') foo_{queryNo} where foo_{queryNo}.{ROW_NUMBER_COLUMN_NAME} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                        query = $"'select {selectList} from (SELECT row_number() over(order by {GetOrderByColumnSql(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {ROW_NUMBER_COLUMN_NAME}, * FROM '+ quoteName(@SchemaName) + '.' + quotename(@TableName) +') foo_{queryNo} where foo_{queryNo}.{ROW_NUMBER_COLUMN_NAME} % {Math.Max(1, dataListItemsFilter.GetEveryNthRecord)} = 0'";
                     }
                     else
                     {
@@ -468,12 +471,12 @@ namespace TELTATRO.CRUD.SQL
 
                     splitRows.Add(splitDeclarationRows);
 
-                    if (dataListItemsFilter.GetEveryNthRecord > 1)
+                    if (sampled)
                     {
                         // Here row_number() runs after the where clause filters the table, so the
                         // sample keeps every Nth matching row, not every Nth row of the table.
                         query = $"'select {selectList} from (select row_number() over(order by {GetOrderByColumnSql(dataListItemsFilter.GetEveryNthRecordOrderingColumnName)}) as {ROW_NUMBER_COLUMN_NAME}, * from ' + quoteName(@SchemaName) + '.' + quotename(@TableName) + {splitSumVariablesSum} + ') foo_{queryNo}\r\n" +
-                                                                $"                                 where foo_{queryNo}.{ROW_NUMBER_COLUMN_NAME} % {dataListItemsFilter.GetEveryNthRecord} = 0'";
+                                                                $"                                 where foo_{queryNo}.{ROW_NUMBER_COLUMN_NAME} % {Math.Max(1, dataListItemsFilter.GetEveryNthRecord)} = 0'";
                     }
                     else
                     {

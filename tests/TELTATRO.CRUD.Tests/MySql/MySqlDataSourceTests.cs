@@ -79,6 +79,9 @@ public class MySqlDataSourceTests
 
         var union = await source.GetUnionAllWithFilter(new[] { filter, new DataListItemsFilter { ExpressionGroup = new ExpressionGroup { Expressions = new Expression[] { Is("Customer", "=", "Cid") } } } });
         Assert.Equal(new[] { "a2", "a3", "a4", "a5", "a6" }, Ids(union).OrderBy(i => i));
+        var sampledAndNot = new[] { everySecond, sameAsShipped };
+        Assert.Equal(new[] { "a1", "a2", "a3", "a4", "a5", "a6" }, Ids(await source.GetUnionAllWithFilter(sampledAndNot)).OrderBy(i => i));
+        Assert.Equal(new[] { "a1", "a2", "a3", "a4", "a5", "a6" }, Ids(await source.GetUnionAllWithFilter(sampledAndNot, new[] { "_id" })).OrderBy(i => i));
     }
 
     [Fact]
