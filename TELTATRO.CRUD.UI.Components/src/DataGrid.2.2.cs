@@ -319,8 +319,15 @@ namespace TELTATRO.CRUD.UI.Components
         {
             var rowData = args.Data;
             if (rowData is null) return;
-            await ApplyCustomCommandPerRowState(GridCustomCommandSpecifications, rowData, args.Row);
-            await ApplyCustomCommandPerRowState(FirstColumnGridCustomCommandSpecifications, rowData, args.Row);
+            try
+            {
+                await ApplyCustomCommandPerRowState(GridCustomCommandSpecifications, rowData, args.Row);
+                await ApplyCustomCommandPerRowState(FirstColumnGridCustomCommandSpecifications, rowData, args.Row);
+            }
+            catch (Exception exception)
+            {
+                ErrorLogger.AddToErrorLog(exception);
+            }
         }
 
         private void CustomizeCell(QueryCellInfoEventArgs<ExpandoObject> args)

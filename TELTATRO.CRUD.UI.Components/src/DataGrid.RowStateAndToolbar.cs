@@ -45,10 +45,17 @@ namespace TELTATRO.CRUD.UI.Components
                 GridRowSpecification.ApplyTo(GridRowSpecification, rowData, args.Row, ReportRowFunctionFailure);
                 ApplyCommandRowLabels(GridCustomCommandSpecifications, rowData, args.Row, ReportRowFunctionFailure);
                 ApplyCommandRowLabels(FirstColumnGridCustomCommandSpecifications, rowData, args.Row, ReportRowFunctionFailure);
-                // The per-row state calls take no failure callback, so exceptions from visibility
-                // or enabled functions do not pass through ReportRowFunctionFailure.
-                await ApplyCustomCommandPerRowState(GridCustomCommandSpecifications, rowData, args.Row);
-                await ApplyCustomCommandPerRowState(FirstColumnGridCustomCommandSpecifications, rowData, args.Row);
+                // A failing visibility or enabled function goes to the same callback, and the row
+                // is drawn without the state classes still to come.
+                try
+                {
+                    await ApplyCustomCommandPerRowState(GridCustomCommandSpecifications, rowData, args.Row);
+                    await ApplyCustomCommandPerRowState(FirstColumnGridCustomCommandSpecifications, rowData, args.Row);
+                }
+                catch (Exception ex)
+                {
+                    ReportRowFunctionFailure(ex);
+                }
             }
         }
 
@@ -182,7 +189,7 @@ namespace TELTATRO.CRUD.UI.Components
             _rowFunctionFailureLogged = true;
             // When ErrorLogger is null, the flag is still set and nothing is recorded.
             ErrorLogger?.AddToErrorLog(ex,
-                "The grid's row class, row id or command label function failed; the rows are drawn without it.",
+                "The grid's row class, row id, command label or command state function failed; the rows are drawn without it.",
                 LogMetaData.None);
         }
 

@@ -2,6 +2,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
+using TELTATRO.Common.Logging;
 using TELTATRO.CRUD.DataAccess;
 using TELTATRO.CRUD.Tests.MySql;
 using TELTATRO.CRUD.UI.Components;
@@ -267,8 +268,12 @@ public class DataGridTests : GridTestContext
             CustomCommandEventCallback = EventCallback.Factory.Create<CustomCommandEventCallbackArgs<Guid>>(this,
                 e => ran.Add((e.ID, ((IDictionary<string, object?>)e.RowData)["Name"]))),
         };
+        // A command whose row function fails leaves the grid and the other commands working.
+        var failing = new GridCustomCommandSpecification<Guid>("audit") { CommandText = "Audit", IsVisibleForRow = _ => throw new InvalidOperationException("No audit") };
+        var log = new List<string>();
+        Services.AddSingleton<IErrorLogger>(new Lists.DataGridInMemoryTests.Log(log));
         var table = Table("commands", Parts);
-        var cut = Grid(table, p => p.Add(g => g.GridCustomCommandSpecifications, [command]).Add(g => g.DoubleClickCommandIDs, "reorder"));
+        var cut = Grid(table, p => p.Add(g => g.GridCustomCommandSpecifications, [command, failing]).Add(g => g.DoubleClickCommandIDs, "reorder"));
         Guid Id(string name) => Guid.Parse(Query($"SELECT `_id` FROM {table} WHERE Name = '{name}'")[0]);
 
         Row(cut, "Bolt").QuerySelectorAll("button").Single(b => b.TextContent == "Reorder").Click();
@@ -277,6 +282,7 @@ public class DataGridTests : GridTestContext
 
         Assert.Equal([(Id("Bolt"), (object?)"Bolt"), (Id("Nut"), "Nut")], ran);
         Assert.Empty(cut.FindAll(".e-edit-dialog"));
+        Assert.Contains(log, e => e.Contains("command state function failed"));
     }
 
     [Fact]

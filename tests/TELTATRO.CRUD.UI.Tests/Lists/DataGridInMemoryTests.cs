@@ -225,7 +225,7 @@ public class DataGridInMemoryTests : BunitContext
         Assert.Contains(_log, e => e.Contains("1 of 3 rows carry no Guid under '_id'"));
     }
 
-    private sealed class Log(List<string> entries) : IErrorLogger
+    internal sealed class Log(List<string> entries) : IErrorLogger
     {
         public void AddToErrorLog(Exception exception, LogMetaData? metaData = null) => entries.Add(exception.Message);
         public void AddToErrorLog(Exception exception, object? message, LogMetaData? metaData = null) => entries.Add($"{message}");
