@@ -724,6 +724,10 @@ public class CustomDataGridAdaptor : DataAdaptor
         }
 
         var fieldColumn = DataColumns.FirstOrDefault(x => x.Name == field);
+        if (fieldColumn == null)
+        {
+            return null;
+        }
 
         if (fieldColumn.Type.IsLocalDate())
         {

@@ -53,6 +53,11 @@ public class DataGridTests : GridTestContext
         await cut.InvokeAsync(() => cut.Instance.UpdatePredicate());
         await cut.InvokeAsync(() => cut.Instance.TheGrid!.FilterByColumnAsync("Name", "contains", "ol"));
         cut.WaitForAssertion(() => Assert.Equal(["Bolt"], Column(cut, "Name")), Wait);
+
+        // A filter on a column that the list does not have is left out.
+        await cut.InvokeAsync(() => cut.Instance.TheGrid!.FilterByColumnAsync("Missing", "contains", "x"));
+        await cut.InvokeAsync(() => cut.Instance.TheGrid!.ClearFilteringAsync("Name"));
+        cut.WaitForAssertion(() => Assert.Equal(["Bolt", "Gear"], Column(cut, "Name").Order()), Wait);
     }
 
     [Fact]
