@@ -68,7 +68,7 @@ namespace TELTATRO.CRUD.MySql
             var exceptionParser = _dbExceptionParserProvider.GetExceptionParser(DataProviderType.MySql);
 
             var dataList1 = new DataList<TIdentifier>(_eventLogger, mySqlDataSource, exceptionParser,
-                dataListName, this);
+                dataListName, this, accessLevel);
             await dataList1.AddColumns(null);
 
             foreach (var t in wfTriggers.Where(w => w.TenantCode == TenantCode))

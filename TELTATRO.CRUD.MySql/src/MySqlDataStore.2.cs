@@ -66,7 +66,7 @@ public class MySqlDataStore : IDataStore
         MySqlDataSource<TIdentifier> dataSource = new MySqlDataSource<TIdentifier>(dataSourceConfiguration, _eventLogger);
         IDbExceptionParser dbExceptionParser = _dbExceptionParserProvider.GetExceptionParser(DataProviderType.MySql);
         DataList<TIdentifier> dataList = new DataList<TIdentifier>(_eventLogger, dataSource,
-            dbExceptionParser, dataListName, this);
+            dbExceptionParser, dataListName, this, accessLevel);
         await dataList.AddColumns();
 
         foreach (var workflowTrigger in workflowTriggers.Where(w => w.TenantCode == TenantCode))

@@ -72,7 +72,7 @@ public class SQLDataStore : IDataStore
 		var dataSourceConfiguration = new SQLDataSourceConfiguration(dataListName, _connectionString);
 		var dataSource = new SQLDataSource<TIdentifier>(dataSourceConfiguration, _eventLogger);
 		var generalExceptionParser = _dbExceptionParserProvider.GetExceptionParser(DataProviderType.MsSQLServer);
-		var dataList = new DataList<TIdentifier>(_eventLogger, dataSource, generalExceptionParser, dataListName, this);
+		var dataList = new DataList<TIdentifier>(_eventLogger, dataSource, generalExceptionParser, dataListName, this, accessLevel);
 
 		await dataList.AddColumns();
 

@@ -163,10 +163,11 @@ namespace TELTATRO.CRUD.UI.Components
             await componentHelpersJsModule.LoadJsModule();
 
             string[] allCsv = [];
+            string? tempFolder = null;
             try
             {
                 var exportProcessName = $"process{Guid.NewGuid()}";
-                var tempFolder = Path.Combine(WebHostEnvironment.WebRootPath, "grid-export", exportProcessName);
+                tempFolder = Path.Combine(WebHostEnvironment.WebRootPath, "grid-export", exportProcessName);
 
                 if (!Directory.Exists(tempFolder)) Directory.CreateDirectory(tempFolder);
 
@@ -211,6 +212,10 @@ namespace TELTATRO.CRUD.UI.Components
             {
                 try
                 {
+                    // Batch files written before a failure are listed here.
+                    if (allCsv.Length == 0 && tempFolder is not null && Directory.Exists(tempFolder))
+                        allCsv = Directory.GetFiles(tempFolder, "*.csv", SearchOption.TopDirectoryOnly);
+
                     foreach (var filePath in allCsv)
                     {
                         File.Delete(filePath);

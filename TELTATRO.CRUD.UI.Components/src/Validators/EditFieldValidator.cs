@@ -89,8 +89,7 @@ public class EditFieldValidator : IEditFieldValidator
         {
             if (!String.IsNullOrWhiteSpace(inputValue))
             {
-                var inputValueDate = Convert.ToDateTime(inputValue);
-                if (inputValueDate < SqlDateTime.MinValue.Value)
+                if (!DateTime.TryParse(inputValue, out var inputValueDate) || inputValueDate < SqlDateTime.MinValue.Value)
                 {
                     return (false, "Invalid date!");
                 }
