@@ -170,6 +170,7 @@ namespace TELTATRO.CRUD.UI.Components
                 tempFolder = Path.Combine(WebHostEnvironment.WebRootPath, "grid-export", exportProcessName);
 
                 if (!Directory.Exists(tempFolder)) Directory.CreateDirectory(tempFolder);
+                _exportFolders.Add(tempFolder);
 
                 var totalRowsCount = await CustomDataGridAdapter.GetTodalRowsCountForLatestUsedFilter();
                 _csvGenerationProcessInfo.ShowTotalRecordsCount(totalRowsCount);

@@ -194,6 +194,8 @@ namespace TELTATRO.CRUD.UI.Components
             }
         }
 
+        private readonly List<string> _exportFolders = new();
+
         /// <summary>
         /// Releases the resources, references and event callbacks held by the component.
         /// </summary>
@@ -299,6 +301,12 @@ namespace TELTATRO.CRUD.UI.Components
 
                 // Release reference to Add/Edit Dialog:
                 _addEditDialogSettings = null;
+
+                // The CSV export folders kept for the browser's download go with the grid.
+                foreach (var exportFolder in _exportFolders)
+                {
+                    if (Directory.Exists(exportFolder)) Directory.Delete(exportFolder, recursive: true);
+                }
 
                 // Finally dispose the CancellationTokenSource
                 _cts.Dispose();

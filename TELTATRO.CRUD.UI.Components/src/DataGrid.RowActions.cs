@@ -790,6 +790,7 @@ namespace TELTATRO.CRUD.UI.Components;
                 {
                     Directory.CreateDirectory(tempFolder);
                 }
+                _exportFolders.Add(tempFolder);
                 
                 var totalRecordsCount = await CustomDataGridAdapter.GetTodalRowsCountForLatestUsedFilter();
                 _csvGenerationProcessInfo.ShowTotalRecordsCount(totalRecordsCount);

@@ -6,7 +6,8 @@
  * letting it escape. OnParametersSet then derives dependent state: the effective dialog settings,
  * the add-field list and the read-only fallback for the FriendlyID convention. Each reload path
  * clears the adapter cache before asking TheGrid to refresh, and each grid call is skipped until
- * TheGrid or the adapter has been assigned. DisposeAsync releases the helper JS module once.
+ * TheGrid or the adapter has been assigned. DisposeAsync deletes the CSV export folders and
+ * releases the helper JS module once.
  */
 using TELTATRO.Common.DynamicComponent;
 using TELTATRO.Common.ErrorHandling.Exceptions;
@@ -746,6 +747,8 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
     private bool _rowFunctionFailureLogged;
     private string? _errorMessage;
     private bool _disposed;
+    // The CSV export folders under the web root, kept for the browser's download until the grid goes.
+    private readonly List<string> _exportFolders = new();
 
     /// <summary>
     /// Can be called more than once: after the first call, _disposed makes later calls return at
@@ -755,6 +758,18 @@ public partial class DataGrid<TDataListIdentifierType> : ComponentBase, IDynamic
     {
         if (_disposed)
             return;
+
+        foreach (var exportFolder in _exportFolders)
+        {
+            try
+            {
+                Directory.Delete(exportFolder, recursive: true);
+            }
+            catch
+            {
+                // Temporary files, so failing to delete them is not an error.
+            }
+        }
 
         if (_helpersJsModule != null)
         {

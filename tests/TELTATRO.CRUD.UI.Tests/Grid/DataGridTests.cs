@@ -291,7 +291,7 @@ public class DataGridTests : GridTestContext
     }
 
     [Fact]
-    public void CSV_export_writes_the_rows_and_has_the_browser_download_them()
+    public async Task CSV_export_writes_the_rows_and_has_the_browser_download_them()
     {
         var helpers = JSInterop.SetupModule(i => i.Arguments.FirstOrDefault() is string path
             && path.StartsWith("./_content/B3.CRUD.UI.Components/B3_CRUD_UI_Components_helpers.js?v="), false);
@@ -303,10 +303,15 @@ public class DataGridTests : GridTestContext
         cut.WaitForAssertion(() => Assert.NotEmpty(helpers.Invocations["B3_CRUD_UI_Components_triggerFileDownload"]), Wait);
         var download = helpers.VerifyInvoke("B3_CRUD_UI_Components_triggerFileDownload");
         Assert.Equal("data.csv", download.Arguments[0]);
-        var lines = File.ReadAllLines(Path.Combine(WebRoot, ((string)download.Arguments[1]!).TrimStart('/')));
+        var result = Path.Combine(WebRoot, ((string)download.Arguments[1]!).TrimStart('/'));
+        var lines = File.ReadAllLines(result);
         Assert.Equal(4, lines.Length);
         Assert.Contains("Name", lines[0]);
         Assert.Contains(lines, l => l.Contains("Bolt") && l.Contains("red"));
+
+        // The export leaves the web root with the grid.
+        await DisposeComponentsAsync();
+        Assert.False(Directory.Exists(Path.GetDirectoryName(result)));
         Directory.Delete(WebRoot, recursive: true);
     }
 
